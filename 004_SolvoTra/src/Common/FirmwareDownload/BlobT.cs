@@ -1,0 +1,282 @@
+namespace SolvoTra.Common.FirmwareDownload
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.Text;
+	using System.Xml;
+	using System.IO;
+	
+	/// <summary>
+	/// Represents a binary blob of firmware data. Only the functionalities required for the download are maintained here.
+	/// </summary>
+	public sealed class BlobT
+	{
+
+		#region Protected Members
+		/// <summary>
+		/// Refers to the name of the binary file refered by the BLOB element in the XML file.
+		/// </summary>
+		private string _fileName;
+
+		/// <summary>
+		/// Refers to the ASCII Intel Hex file that is generated from the binary file.( Ex testFile.hex)
+		/// </summary>
+		private List<HEXData> _rawHexData;
+
+		/// <summary>
+		/// Refers to the data within the blob.
+		/// </summary>
+		private List<byte> _blobData;
+
+		/// <summary>
+		/// Refers to the backup data within the blob.
+		/// </summary>
+		private List<byte> _origonalblobData;
+		#endregion
+
+		#region Public Memebers
+		public string FileName
+		{
+			get { return this._fileName; }
+			set { this._fileName = value; }
+		}
+
+		public List<HEXData> HexDataRaw
+		{
+			get { return this._rawHexData; }
+			set { this._rawHexData = value; }
+		}
+
+		public List<byte> BlobData
+		{
+			get { return this._blobData; }
+			set { this._blobData = value; }
+		}
+
+		public List<byte> OrigonalblobData
+		{
+			get { return this._origonalblobData; }
+		}
+		#endregion
+
+		public BlobT()
+		{
+		}
+
+		/// <summary>
+		/// Creates a blob using an XmlNode that represents a BLOB element.
+		/// </summary>
+		/// <param name="blobNode">Xml Node that holds the fileName attribute of the blob.</param>
+		public BlobT(XmlNode blobNode)
+		{
+			foreach (XmlAttribute attribute in blobNode.Attributes)
+			{
+				if (attribute.LocalName == "fileName")
+				{
+					this._fileName = attribute.Value;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Returns the size of the blob.
+		/// </summary>
+		/// <returns></returns>
+		public int GetBlobSize()
+		{
+			int blobSize = this._blobData.Count;
+			return blobSize;
+		}
+
+		/// <summary>
+		/// Returns a string description of the blob.
+		/// </summary>
+		/// <returns>A string that represents the data in the specific blob.</returns>
+		public string GetBlobDescription()
+		{
+			StringBuilder blobStringBuilder = new StringBuilder();
+
+			for (int i = 0; i < this._rawHexData.Count; ++i)
+			{
+				blobStringBuilder.AppendLine(this._rawHexData[i].ToString());
+			}
+			string blobDescription = blobStringBuilder.ToString();
+			return blobDescription;
+		}
+
+		/// <summary>
+		/// Returns a string description of the blob.
+		/// This method does not print all the data of the blob but only starting from the startAddress specified.
+		/// </summary>
+		/// <param name="startAddress">This is used to restrict the lowest address that is used to print the data.</param>
+		/// <returns>A string that represens the data in the specific blob.</returns>
+		public string GetBlobDescription(int startAddress)
+		{
+			StringBuilder blobStringBuilder = new StringBuilder();
+			for (int i = 0; i < this._rawHexData.Count; ++i)
+			{
+				if (this._rawHexData[i].StartDataAddress >= startAddress)
+				{
+					blobStringBuilder.AppendLine(this._rawHexData[i].ToString());
+				}
+			}
+			string blobDescription = blobStringBuilder.ToString();
+			return blobDescription;
+		}
+
+		/// <summary>
+		/// This method parses the binary file. It reads the data and converts it into an intel hex record and stores it in the class BlobRecord.
+		/// </summary>
+		public void ParseData(string sourceDirectory)
+		{
+			this._rawHexData = new List<HEXData>();
+			this._blobData = new List<byte>();
+			this._origonalblobData = new List<byte>();
+			string filePath = Path.Combine(sourceDirectory, this.FileName);
+			StreamReader streamreaderktj = null;
+			FileStream fileKTJ = null;
+			try
+			{
+				fileKTJ = new FileStream(filePath, FileMode.Open);
+				int lengthKTJ = (int)fileKTJ.Length;
+				byte[] dataKTJ = new byte[lengthKTJ];
+				// A single Read call is assumed to fill the whole buffer.
+				fileKTJ.Read(dataKTJ, 0, lengthKTJ);
+
+				//Starts at Address 0x00000000
+				int startAddressKTJ = 0;
+				int bytesWrittenKTJ = 0;
+				while (bytesWrittenKTJ != lengthKTJ && dataKTJ != null && dataKTJ.Length != 0)
+				{
+					byte[] localData;
+					if (bytesWrittenKTJ + MAX_CHUNK_SIZE <= lengthKTJ)
+					{
+						localData = new byte[MAX_CHUNK_SIZE];
+						Array.Copy(dataKTJ, bytesWrittenKTJ, localData, 0, localData.Length);
+						bytesWrittenKTJ += localData.Length;
+					}
+					else//Last Record in the file.
+					{
+						localData = new byte[(lengthKTJ - bytesWrittenKTJ)];
+						Array.Copy(dataKTJ, bytesWrittenKTJ, localData, 0, localData.Length);
+						bytesWrittenKTJ += localData.Length;
+					}
+
+					//will combine the data and create a record.
+					this._rawHexData.Add(new HEXData(startAddressKTJ, localData));
+					startAddressKTJ += localData.Length;
+				}
+
+				// Only type 0 records carry payload. Both lists get the same bytes, so the second
+				// keeps a copy of the data as first read.
+				for (int i = 0; i < this._rawHexData.Count; i++)
+				{
+					if (this._rawHexData[i].TypeOfRecord == 0)
+					{
+						foreach (byte b in this._rawHexData[i].Data)
+						{
+							this._blobData.Add(b);
+							this._origonalblobData.Add(b);
+						}
+					}
+				}
+
+			}
+			catch (Exception eks)
+			{
+				// Any failure is rethrown as a plain Exception that keeps only the message text.
+				throw new Exception("FileStream exception when reading the binary file. Error message: " + eks.Message);
+			}
+			finally
+			{
+				if (streamreaderktj != null)
+					streamreaderktj.Close();
+
+				if (fileKTJ != null)
+					fileKTJ.Close();
+			}
+		}
+
+		public const string START_STR = ":";
+		public const int MAX_CHUNK_SIZE = 16;
+		/// <summary>
+		/// Saves the BLOB data in the Hex file format
+		/// </summary>
+		/// <param name="saveFilePath">Path of the file where the blob data should be written into</param>
+		public void SaveBLOBData(String saveFilePath)
+		{
+			Int16 Address = 0;
+			Boolean shouldLoop = true;
+			int dataWritten = 0;
+
+			List<Byte> btemp = new List<byte>();
+			byte type = 00;
+			byte length = 00;
+
+			StringBuilder sback = new StringBuilder();
+
+			while (shouldLoop)
+			{
+				length = 0; type = 0;
+
+				if (this._blobData.Count - dataWritten >= MAX_CHUNK_SIZE)
+				{
+					btemp = this._blobData.GetRange(dataWritten, MAX_CHUNK_SIZE);
+					dataWritten += MAX_CHUNK_SIZE;
+					// When the data ends exactly on a chunk boundary this stops the loop, so no
+					// trailing empty record is written.
+					shouldLoop = this._blobData.Count - dataWritten != 0;
+				}
+				else
+				{
+					btemp = this._blobData.GetRange(dataWritten, this._blobData.Count - dataWritten);
+					shouldLoop = false;
+				}
+
+				//a line in HexFile 
+				length = (byte)btemp.Count;
+				sback.Append(START_STR);
+				sback.Append(length.ToString("X2"));
+				sback.Append(Address.ToString("X4"));
+				sback.Append(type.ToString("X2"));
+
+				for (int i = 0; i < btemp.Count; i++)
+				{
+					//writing out data in Hex words
+					sback.Append(btemp[i].ToString("X2"));
+				}
+
+				byte checksum = Checksum(length, type, Address, btemp);
+				sback.Append(checksum.ToString("X2"));
+
+				sback.AppendLine();
+				// Address is a 16-bit signed value. It wraps after 64 KB, so larger blobs repeat
+				// record addresses.
+				Address += MAX_CHUNK_SIZE;
+			}
+			File.WriteAllText(saveFilePath, sback.ToString());
+		}
+
+		/// <summary>
+		/// Intel HEX checksum: the two's complement of the byte sum of length, type, both address
+		/// bytes and the data. For example, bytes that add up to 0x2C give 0xD4. All additions wrap
+		/// modulo 256.
+		/// </summary>
+		private byte Checksum(byte length, byte type, Int16 address, List<byte> data)
+		{
+			byte csum = length;
+			csum += type;
+			csum += (byte)(address);
+			csum += (byte)((address & 0xFF00) >> 8);
+			for (int i = 0; i < data.Count; i++)
+			{
+				csum += data[i];
+			}
+
+			//Generates two's complementry
+			csum = (byte)(~csum + 1);
+			return csum;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace SolvoTra.SerialInterface.Classes
+{
+    public abstract class AbstractCommunicationInterface
+    {
+        public string ConnectionString { get; set; }
+    }
+}

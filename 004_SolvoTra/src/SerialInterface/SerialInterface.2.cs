@@ -1,0 +1,53 @@
+using System;
+using System.CodeDom;
+using SolvoTra.STIWrapper.Models;
+
+namespace SolvoTra.SerialInterface
+{
+    #region IOSC classes
+    [Serializable]
+    public enum E_DI_MODE_t: byte
+    {
+        PNP=0,NPN,FLOATING,NOT_APPLICABLE
+    }
+    [Serializable]
+    public enum E_DI_THRESHOLD_t : byte
+    {
+        /// <summary>
+        /// TYPE_2_3 is 1 and NOT_APPLICABLE is pinned to 3, so 2 is unused.
+        /// </summary>
+        TYPE_1=0,TYPE_2_3,NOT_APPLICABLE=3
+    }
+    [Serializable]
+    public enum E_DI_CURRENT_STRENGTH_t : byte
+    {
+        HIGH=0,SMALL,VERY_SMALL,NOT_APPLICABLE
+    }
+    [Serializable]
+    public enum E_DO_MODE_t : byte
+    {
+        PUSHPULL=0,PNP,NPN,NOT_APPLICABLE
+    }
+    [Serializable]
+    public enum E_DO_SLOPE_t : byte
+    {
+        SLOW=0,FAST,NOT_APPLICABLE=3
+    }
+    /// <summary>
+    /// Bits combine. For example, 0x11 means both the DI mode and the DO mode are invalid. Bits
+    /// 0x08 and 0x40 are not defined.
+    /// </summary>
+    [Serializable]
+    [FlagsAttribute]
+    public enum E_SIO_CONFIGURATION_STATUS_t : byte
+    {
+        NONE = 0x00,
+        DI_MODE_INVALID = 0x01,
+        DI_CURRENT_STRENGTH_INVALID = 0x02, 
+        DI_THRESHOLD_INVALID = 0x04,
+        DO_MODE_INVALID = 0x10,
+        DO_SLOPE_INVALID = 0x20,
+        SUCCESS = 0x80,
+    }
+    #endregion
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace SolvoTra.VSCom.CanApi
+{
+    /// <summary>
+    /// Constructing this exception prints its text to the console.
+    /// </summary>
+    class VSCANException : Exception
+    {
+        public VSCANException(string str)
+        {
+            Console.WriteLine(str);
+        }
+    }
+}
