@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using SolvoTra.VSCom;
 using SolvoTra.Peak.Can.Basic;
-using SolvoTra.Aardvark;
 using System.IO;
 
 namespace SolvoTra.SerialInterface

@@ -1,4 +1,3 @@
-using Aardvark;
 using System;
 using System.Collections;
 using System.Text;

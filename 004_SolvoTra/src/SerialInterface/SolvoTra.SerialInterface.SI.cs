@@ -181,7 +181,7 @@ namespace SolvoTra.SerialInterface
         static Aardvark_DLL AardvarkApi = new Aardvark_DLL();
         static USB2PMB_DLL USB2PMB = new USB2PMB_DLL();
         object _RV18_port_status = USB2PMB.PMB_STATUS;
-        static object _RV18_port = USB2PMB.baseClass();
+        static dynamic _RV18_port = USB2PMB.baseClass();
 
         UInt16 m_PcanHandle = 81;
         UInt32 m_IO = 100u;

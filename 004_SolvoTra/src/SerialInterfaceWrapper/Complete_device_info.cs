@@ -22,5 +22,24 @@ namespace SolvoTra.SerialInterfaceWrapper
         public string productName = "-";
 
         public UInt16 functionID;
+
+        public Complete_device_info() { }
+
+        public Complete_device_info(Complete_device_info other)
+        {
+            vendorID = other.vendorID;
+            deviceID = other.deviceID;
+            cycleTime = other.cycleTime;
+            minCycleTime = other.minCycleTime;
+            msequenceCapability = other.msequenceCapability;
+            revisionID = other.revisionID;
+            processDataIn = other.processDataIn;
+            processDataOut = other.processDataOut;
+            productID = other.productID;
+            serialNumber = other.serialNumber;
+            vendorName = other.vendorName;
+            productName = other.productName;
+            functionID = other.functionID;
+        }
     }
 }

@@ -32,5 +32,16 @@ namespace SolvoTra.SerialInterfaceWrapper
         /// Code of the occured generated event
         /// </summary>
         public UInt16 event_code;
+
+        public Event() { }
+
+        public Event(Event other)
+        {
+            e_instance = other.e_instance;
+            e_mode = other.e_mode;
+            e_type = other.e_type;
+            e_origin = other.e_origin;
+            event_code = other.event_code;
+        }
     }
 }

@@ -57,5 +57,21 @@ namespace SolvoTra.SerialInterfaceWrapper
         /// Defines the use of IQS telegrams
         /// </summary>
         public SolvoTra.SerialInterface.E_IQBEHAVIOR_t iq_behavior;
+
+        public IOLink_configuration() { }
+
+        public IOLink_configuration(IOLink_configuration other)
+        {
+            e_target_mode = other.e_target_mode;
+            e_backup_level = other.e_backup_level;
+            cycle_time = other.cycle_time;
+            vendor_id = other.vendor_id;
+            device_id = other.device_id;
+            serial_number = other.serial_number;
+            revision_id = other.revision_id;
+            pd_in_length = other.pd_in_length;
+            pd_out_length = other.pd_out_length;
+            iq_behavior = other.iq_behavior;
+        }
     }
 }

@@ -68,6 +68,25 @@ namespace SolvoTra.SerialInterfaceWrapper
         /// <summary>
         /// Array of values per port what is supported by the port
         /// </summary>
-        public E_PORT_TYPE_t[] PortTypes; 
+        public E_PORT_TYPE_t[] PortTypes;
+
+        public Master_info() { }
+
+        public Master_info(Master_info other)
+        {
+            num_of_ports = other.num_of_ports;
+            vendor_name = other.vendor_name;
+            product_name = other.product_name;
+            product_id = other.product_id;
+            serial_number = other.serial_number;
+            sw_revision = other.sw_revision;
+            hw_revision = other.hw_revision;
+            description = other.description;
+            VendorId = other.VendorId;
+            MasterId = other.MasterId;
+            STIRevision = other.STIRevision;
+            MasterType = other.MasterType;
+            PortTypes = other.PortTypes;
+        }
     }
 }

@@ -1011,7 +1011,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                 iol_event.e_mode = (IOL_enumerations.E_EVENT_MODE)mode;
                 iol_event.e_type = (IOL_enumerations.E_EVENT_TYPE)type;
                 iol_event.e_origin = (IOL_enumerations.E_EVENT_ORIGIN)origin;
-                iol_event.event_code = (UInt32)eventcode;
+                iol_event.event_code = (UInt16)eventcode;
                 _iol_events[port].Add(iol_event);
                 _b_event_read_in_progress[port] = false;
                 if (was_empty != 0 && _event_occured_callback != null)
@@ -1390,7 +1390,7 @@ namespace SolvoTra.SerialInterfaceWrapper
         /// <param name="port">The port number that the operating mode will be set for.</param>
         /// <param name="portStatus">The structure is filled with all the critical port status parameters</param>
         /// <returns>Returns the result of PortStatus_get function</returns>
-        public E_SIW_RET PortStatus_get(ushort port, ref SolvoTra.SerialInterface.PortStatus_t portStatus)
+        public E_SIW_RET PortStatus_get(ushort port, ref SolvoTra.SerialInterfaceWrapper.PortStatus_t portStatus)
         {
             if (SerialInterface.IsConnected && !SerialInterface.Is_ConnectionDisconnected())
             {
@@ -1934,7 +1934,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             complete_device_info.revisionID = (byte)(read_buffer[4]);
                             complete_device_info.processDataIn = (byte)(read_buffer[5]);
                             complete_device_info.processDataOut = (byte)(read_buffer[6]);
-                            complete_device_info.functionID = (ulong)(read_buffer[12] << 8 | read_buffer[13]);
+                            complete_device_info.functionID = (ushort)(read_buffer[12] << 8 | read_buffer[13]);
                             if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x13, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 complete_device_info.productID = Encoding.UTF8.GetString(read_buffer);
                             else complete_device_info.productID = "-";

@@ -213,7 +213,8 @@ namespace SolvoTra.SerialInterfaceWrapper
         {
             DISABLE = 0,
             BACKUP_RESTORE = 1,
-            RESTORE = 2
+            RESTORE = 2,
+            NO_BACKUP_RESTORE = DISABLE
         }
 
         public enum E_PDLOOPBACK_MODE
@@ -226,7 +227,8 @@ namespace SolvoTra.SerialInterfaceWrapper
         {
             SCAN = 0x00,
             FIXED_TYPE_COMP = 0x01,
-            FIXED_IDENTICAL = 0x02
+            FIXED_IDENTICAL = 0x02,
+            COMP = SCAN
         }
     }
 }

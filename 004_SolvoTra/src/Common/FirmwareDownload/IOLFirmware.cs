@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using SolvoTra.Common.FirmwareDownload.Mapping;
 using SolvoTra.Common.Zip;
 
 namespace SolvoTra.Common.FirmwareDownload

@@ -102,7 +102,7 @@ namespace SolvoTra.SerialInterface.Modules
             return (true);
         }
 
-        public Object PMB_OK
+        public dynamic PMB_OK
         {
             get => _pmb_ok;
         }
@@ -138,7 +138,7 @@ namespace SolvoTra.SerialInterface.Modules
             }
         }
 
-        public Object PMB_STATUS
+        public dynamic PMB_STATUS
         {
             get
             {
