@@ -11,7 +11,9 @@ using SolvoTra.CommunicationInterfaceWrapper;
 using SolvoTra.SerialInterface;
 using SolvoTra.SerialInterfaceWrapper;
 using SolvoTra.STIWrapper.Models;
-using Event = SolvoTra.CommunicationInterfaceWrapper.Event;
+using Event = SolvoTra.SerialInterfaceWrapper.Event;
+using Event_t = SolvoTra.ControlTool.SDK.Types.Event_t;
+using PortStatus_t = SolvoTra.ControlTool.SDK.Types.PortStatus_t;
 using Index = SolvoTra.ControlTool.SDK.Types.Index_t;
 
 namespace SolvoTra.STIWrapper

@@ -1,5 +1,5 @@
 using SolvoTra.CommunicationInterfaceWrapper;
-using SolvoTra.CommunicationInterfaceWrapper.CIW;
+using static SolvoTra.CommunicationInterfaceWrapper.CIW;
 
 using sdks = SolvoTra.ControlTool.SDK;
 using sdkt = SolvoTra.ControlTool.SDK.Types;
@@ -28,7 +28,7 @@ namespace SolvoTra.STIWrapper.Models
         /// Several interface codes share one tool result, so the mapping cannot be reversed to
         /// recover the original code.
         /// </summary>
-        public static sdkt.Result_t Map(E_CIW_RET result)
+        public static sdkt.Result_t Map(this E_CIW_RET result)
         {
             switch (result)
             {

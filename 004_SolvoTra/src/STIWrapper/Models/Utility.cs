@@ -57,7 +57,7 @@ namespace SolvoTra.STIWrapper.Models
         /// Bit 7 selects the size encoding and bits 0..4 hold the size; bits 5 and 6 are ignored.
         /// For example, 0x07 gives 1 byte (8 bits), and 0x87 gives 8 bytes.
         /// </summary>
-        public static ushort CalculateProcessDataLength(byte pd)
+        public static ushort CalculateProcessDataLength(this byte pd)
         {
             byte sioMode = (byte)(pd >> 7);
             byte sizeInformation = (byte)(pd & 31);
@@ -82,7 +82,7 @@ namespace SolvoTra.STIWrapper.Models
         /// Bits 6..7 select the time base and bits 0..5 the count. 0x0A gives 1000, 0x4A gives 6400
         /// + 4000 = 10400, and 0x8A gives 32000 + 16000 = 48000.
         /// </summary>
-        public static uint CalculateCycleTime(byte ct)
+        public static uint CalculateCycleTime(this byte ct)
         {
             uint calculatedCycleTime = (uint)ct;
 

@@ -54,7 +54,7 @@ namespace SolvoTra.STIWrapper.Views
         /// </summary>
         private void GetInterfaces()
         {
-            CIW.E_CIW_CONNECTION_TYPE[] interfaces = CIW.GetSupportedInterfaces();
+            var interfaces = CIW.GetSupportedInterfaces();
             foreach(var i in interfaces)
             { }
         }

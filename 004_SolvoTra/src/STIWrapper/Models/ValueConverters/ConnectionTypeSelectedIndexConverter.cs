@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
-using SolvoTra.CommunicationInterfaceWrapper.CIW;
+using static SolvoTra.CommunicationInterfaceWrapper.CIW;
 
 namespace SolvoTra.STIWrapper.Models.ValueConverters
 {
