@@ -658,7 +658,13 @@ namespace SolvoTra.STIWrapper
         /// <returns>Indicates the result of the action.</returns>
         public Result_t GetEvents(byte port, out List<Event_t> events)
         {
-            events = new List<Event_t>();
+            // Hands over the events the status polls stored since the last call, so each event
+            // reaches the caller once.
+            lock (_lock)
+            {
+                events = new List<Event_t>(_portEvents[port - 1]);
+                _portEvents[port - 1].Clear();
+            }
 
             return Result_t.SuccessResult;
         }
