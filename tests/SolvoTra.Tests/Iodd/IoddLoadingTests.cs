@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using SolvoTra.IOLink.IODD.Datatypes;
+using SolvoTra.IOLink.IODD.Types;
+using Xunit;
+
+namespace SolvoTra.Tests.Iodd
+{
+    /// <summary>
+    /// Loading the test sensor's IODD with the shipped standard definitions, and what the
+    /// device information, process data, parameter and event jobs read from it.
+    /// </summary>
+    public class IoddLoadingTests
+    {
+        internal static string Standards(string file) => Path.Combine(AppContext.BaseDirectory, "Standards", file);
+
+        internal static IOLinkDeviceDescriptionBase_t LoadTestSensor() => IOLinkDeviceDescriptionBase_t.Load(
+            Path.Combine(AppContext.BaseDirectory, "Iodd", "Data", "TestSensor-IODD1.1.xml"),
+            Standards("IODD-StandardDefinitions1.1.xml"), Standards("IODD-StandardDefinitions1.0.1.xml"),
+            Standards("IODD-StandardUnitDefinitions1.1.xml"));
+
+        [Fact]
+        public void IdentityFeaturesAndCommProfileAreRead()
+        {
+            var iodd = LoadTestSensor();
+
+            Assert.Equal(888, iodd.DeviceIdentity.VendorId);
+            Assert.Equal(0x1234u, iodd.DeviceBasicInfo.DeviceId);
+            Assert.Equal(new[] { "TS-100", "TS-200" }, iodd.DeviceIdentity.DeviceVariants.ConvertAll(v => v.ProductId));
+            Assert.Equal("TS-200 distance sensor", iodd.DeviceIdentity.DeviceVariants[1].Name.Value);
+            Assert.Equal("2024-03-15", iodd.DocumentInfo.ReleaseDateToString());
+            Assert.Equal(new ushort[] { 1, 48 }, iodd.Features.ProfileCharacteristic);
+            Assert.True(iodd.Features.SupportedAccessLocks.LocalParametrization);
+            Assert.False(iodd.Features.SupportedAccessLocks.Parameter);
+
+            var basic = Assert.IsType<DeviceBasicInfo_t>(iodd.DeviceBasicInfo);
+            Assert.Equal(IODDVersion.Version_1_1, basic.IoddVersion);
+            Assert.True(basic.IsduSupported && basic.SioSupported && basic.BlockParameter && basic.DataStorageSupported);
+            Assert.Equal(4, basic.ProcessDataInLength);
+            Assert.Equal(2300u, basic.MinCycleTime);
+
+            var profile = Assert.IsType<CommNetworkProfile_t>(iodd.GenericCommNetworkProfile);
+            Assert.Equal(Bitrate.COM2, profile.TransportLayers.PhysicalLayer.Bitrate);
+            Assert.True(profile.CompatibleWith);
+            var connection = Assert.Single(profile.TransportLayers.PhysicalLayer.Connections);
+            Assert.Equal(ConnectionTypes.M12_4pin, connection.ConnectionType);
+            Assert.Equal(WireColor.BK, connection.Wires[3].Color);
+
+            // Standard variables come from the standard definitions, narrowed by the reference.
+            var systemCommand = (UInteger_t)iodd.VariableCollection.GetVariable(2).Datatype;
+            Assert.Equal(new[] { "128", "130" }, systemCommand.SingleValues.ConvertAll(sv => sv.Value));
+            Assert.Equal("Test Vendor", iodd.VariableCollection.GetVariable(16).Datatype.GetFormattedValue());
+        }
+
+        [Fact]
+        public void ProcessDataInputIsDecodedByTheLayoutInForce()
+        {
+            var iodd = LoadTestSensor();
+            var raised = 0;
+            iodd.ConditionalVariableChanged += (s, e) => raised++;
+
+            // V_Mode defaults to 0: the 16-bit distance layout decodes the leading octets.
+            iodd.SetProcessDataInData(new byte[] { 0x01, 0x2C, 0xFF, 0xFF });
+            Assert.Equal("300", iodd.ProcessDataCollection[0].ProcessDataIn.Datatype.GetFormattedValue());
+
+            iodd.SetIsduAnswer(64, 0, IsduResponse.Read, new byte[] { 1 }, 0, 0);
+            Assert.Equal(1, raised);
+            Assert.Same(iodd.ProcessDataCollection[1], iodd.GetActiveProcessData());
+
+            iodd.SetProcessDataInData(new byte[] { 0x03, 0xE8, 0x55, 0x01 });
+            var record = (Record_t)iodd.ProcessDataCollection[1].ProcessDataIn.Datatype;
+            Assert.Equal(new object[] { 1000UL, 0x55UL, true }, record.RecordItems.ConvertAll(i => i.SimpleDatatype.Value));
+        }
+
+        [Fact]
+        public void ReadAnswerIsStoredAndWriteDataEncoded()
+        {
+            var iodd = LoadTestSensor();
+            var config = iodd.VariableCollection.GetVariable(66);
+
+            iodd.SetIsduAnswer(66, 0, IsduResponse.Read, new byte[] { 0x07, 0x01, 0xFE }, 0, 0);
+            Assert.Equal("Filter: 7; Invert: true; Offset: -2", config.Datatype.GetFormattedValue());
+
+            // One item answered by subindex, then the record encoded back for a write.
+            iodd.SetIsduAnswer(66, 3, IsduResponse.Read, new byte[] { 0x05 }, 0, 0);
+            string error = null;
+            Assert.True(((Record_t)config.Datatype).GetRecordItem(2).SetValue("false", ref error));
+            Assert.Equal(new byte[] { 0x07, 0x00, 0x05 }, config.GetRawData());
+
+            // An error answer keeps the value and records the codes.
+            iodd.SetIsduAnswer(66, 0, IsduResponse.ReadError, null, 0x80, 0x11);
+            Assert.Equal(0x11, config.AdditionalCode);
+            Assert.Throws<InvalidDataException>(() => iodd.SetIsduAnswer(66, 0, IsduResponse.Read, new byte[4], 0, 0));
+        }
+
+        [Fact]
+        public void StandardAndDeviceEventsAndErrorsAreNamed()
+        {
+            var iodd = LoadTestSensor();
+
+            Assert.Equal("Device temperature over-run", iodd.GetEvent(0x4210).Name.Value);
+            Assert.Equal("Lens dirty", iodd.GetEvent(36000).Name.Value);
+            Assert.Equal("Clean the lens", iodd.GetEvent(36000).Description.Value);
+            Assert.Equal(2, iodd.EventCollection.Events.Count);
+            Assert.Null(iodd.GetEvent(0x1234));
+            Assert.Equal("Inconsistent parameter set", iodd.GetError(0x80, 0x41).Name.Value);
+        }
+
+        [Fact]
+        public void FileThatIsNotAnIoddIsRefused()
+        {
+            var notIodd = Standards("IOLinkProfiles.xml");
+            var notXml = Path.Combine(AppContext.BaseDirectory, "SolvoTra.Tests.dll");
+
+            Assert.Throws<InvalidDataException>(() => IOLinkDeviceDescriptionBase_t.Load(notIodd, null, null, null));
+            Assert.Throws<InvalidDataException>(() => IOLinkDeviceDescriptionBase_t.Load(notXml, null, null, null));
+        }
+    }
+}
