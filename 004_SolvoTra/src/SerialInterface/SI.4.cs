@@ -43,7 +43,7 @@ namespace SolvoTra.SerialInterface
             {
                 _setPDLength(port, pdinlength, pdoutlength);
             }
-            _portSetting[port].e_operatingmode = _portSetting[port].e_operatingmode;
+            _portSetting[port].e_operatingmode = e_operatingmode;
             _portSetting[port].e_portcycle = e_portcycle;
             _portSetting[port].e_inspectionlevel = e_inspectionlevel;
             _portSetting[port].e_dsactivationstate = e_dsactivationstate;
@@ -542,6 +542,7 @@ namespace SolvoTra.SerialInterface
 
             // Requires a successful send, more than 16 received bytes and status byte 3 equal to
             // zero. Otherwise portStatus is left untouched.
+            _pauseTelegramSendingThread();
             if ((_sendTelegramSynchron(buffer, length, _InitializationTimeout_ms, false, false, 6) == true) && (_commBuffer.numOfBytes > 16) && (_commBuffer.answerBuffer[3] == 0))
             {
                 // Byte 4 holds flags: bit 0 is a connection error and bit 1 is 24 V supply
@@ -559,11 +560,13 @@ namespace SolvoTra.SerialInterface
                 UInt16 vendorID = (UInt16)(_commBuffer.answerBuffer[10] << 8 | _commBuffer.answerBuffer[11]);
                 UInt32 deviceID = (UInt32)(_commBuffer.answerBuffer[12] << 16 | _commBuffer.answerBuffer[13] << 8 | _commBuffer.answerBuffer[14]);
                 Boolean serialNumberAvailable = _commBuffer.answerBuffer[15] == 1 ? true : false;
-                portStatus = new SolvoTra.SerialInterfaceWrapper.PortStatus_t(connectionError, supplyVoltage24V, revisionID, comspeed, cycletime, pd_in_length, pd_out_length, vendorID, deviceID, serialNumberAvailable, read_pd_in_flag);
+                portStatus = new SolvoTra.SerialInterfaceWrapper.PortStatus_t(!connectionError && !read_pd_in_flag, !connectionError, revisionID, comspeed, cycletime, pd_in_length, pd_out_length, vendorID, deviceID, supplyVoltage24V, false);
+                _continueTelegramSendingThread();
                 return true;
             }
             else
             {
+                _continueTelegramSendingThread();
                 return false;
             }
         }

@@ -659,8 +659,7 @@ namespace SolvoTra.SerialInterface
                     ushort p = (ushort)_commBuffer.answerBuffer[2];
                     E_OPERATINGMODE_t operatingmode = (E_OPERATINGMODE_t)_commBuffer.answerBuffer[3];
                     E_PORTCYCLE_t portCycle = (E_PORTCYCLE_t)_commBuffer.answerBuffer[4];
-                    // Cycle time is read big-endian and stored raw, without the ×100 scaling used
-                    // when sending.
+                    // Cycle time is read big-endian in units of 100, as it is sent.
                     ushort ct = _commBuffer.answerBuffer[5];
 
                     ct <<= 8;
@@ -697,7 +696,7 @@ namespace SolvoTra.SerialInterface
 
                     _portSetting[p].e_operatingmode = operatingmode;
                     _portSetting[p].e_portcycle = portCycle;
-                    _portSetting[p].cycletime = ct;
+                    _portSetting[p].cycletime = ct * 100u;
                     _portSetting[p].vendorID = vid;
                     _portSetting[p].deviceID = did;
                     _portSetting[p].serialnumber = sn;
