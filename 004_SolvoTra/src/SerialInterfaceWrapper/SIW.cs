@@ -1074,11 +1074,11 @@ namespace SolvoTra.SerialInterfaceWrapper
                         e_isduDirection = E_ISDUDIRECTION_t.WRITE;
 
                     E_SIW_RET ret_val;
+                    // The event is reset before the request is queued, so an answer that arrives
+                    // at once is not lost.
+                    _isdu_events[port].Reset();
                     if (SerialInterface.ISDU_Request(port, e_isduDirection, index, sub_index, data))
                     {
-                        // The event is reset after the request is issued. This relies on the
-                        // status callback not having signalled the answer before the reset.
-                        _isdu_events[port].Reset();
                         if (_isdu_events[port].WaitOne(ISDU_EXCHANGE_TIMEOUT_MS))
                         {
                             if (_ISDU_answers[port] != null)
