@@ -36,7 +36,6 @@ namespace IO_Link_Control_Tool
             // The logger is written from worker threads too; WPF reads it under the same lock.
             BindingOperations.EnableCollectionSynchronization(MessageLogger.Instance.Messages, MessageLogger.Instance.Messages);
             _viewModel.ApplicationEvents = MessageLogger.Instance.Messages;
-            _viewModel.SelectedUserRole = ApplicationSettings_t.Instance.UserRole;
             _viewModel.PropertyChanged += ViewModel_PropertyChanged;
             DataContext = _viewModel;
         }
@@ -46,8 +45,11 @@ namespace IO_Link_Control_Tool
         private static string StandardFile(string path) =>
             File.Exists(path) ? path : Path.Combine(AppContext.BaseDirectory, "Standards", Path.GetFileName(path));
 
+        // App.Main creates this window before App.OnStartup loads the settings, so what comes
+        // from them is taken here.
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            _viewModel.SelectedUserRole = ApplicationSettings_t.Instance.UserRole;
             try
             {
                 var masterEvents = StandardMasterEventCollection_t.Instance;
@@ -81,9 +83,6 @@ namespace IO_Link_Control_Tool
 
             foreach (var master in _viewModel.PC.Masters) master.GoOffline();
         }
-
-        // The catalog window is only hidden between uses, so the program ends with this window.
-        private void Window_Closed(object sender, EventArgs e) => Application.Current.Shutdown();
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
