@@ -401,12 +401,13 @@ namespace SolvoTra.Simulation
             return image;
         }
 
-        /// <summary>SIO status bits: a value 0..2 of a field must have its option bit set; 3 is "not applicable".</summary>
+        /// <summary>SIO status bits: a value 0..2 of a field must have its option bit set; 3 is "not applicable".
+        /// SI reads the input mode and current strength bits in reverse (bit 0 push-pull = 2, bit 3 2 mA = 2).</summary>
         static int SioCheck(byte v, byte options, bool input)
         {
             int mode = v & 3, second = (v >> 4) & 3, threshold = (v >> 6) & 3, status = 0;
-            if (mode != 3 && (options & 1 << mode) == 0) status |= input ? 0x01 : 0x10;
-            if (second != 3 && (options & 1 << (3 + second)) == 0) status |= input ? 0x02 : 0x20;
+            if (mode != 3 && (options & 1 << (input ? 2 - mode : mode)) == 0) status |= input ? 0x01 : 0x10;
+            if (second != 3 && (options & 1 << (3 + (input ? 2 - second : second))) == 0) status |= input ? 0x02 : 0x20;
             if (input && threshold != 3 && (options & 1 << (6 + threshold)) == 0) status |= 0x04;
             return status;
         }

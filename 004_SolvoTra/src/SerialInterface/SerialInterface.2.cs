@@ -46,6 +46,7 @@ namespace SolvoTra.SerialInterface
     public enum E_SIO_CONFIGURATION_STATUS_t : byte
     {
         NONE = 0x00,
+        CLEARED = NONE,
         DI_MODE_INVALID = 0x01,
         DI_CURRENT_STRENGTH_INVALID = 0x02, 
         DI_THRESHOLD_INVALID = 0x04,

@@ -112,6 +112,11 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
                 this.Port7SIOConfiguratorControl,
                 this.Port8SIOConfiguratorControl
             };
+            // Each port control addresses its tab's port (0 based, as the SIO telegrams count).
+            for (int i = 0; i < this._portControls.Length; i++)
+            {
+                this._portControls[i].Port = (ushort)i;
+            }
         }
 
         #endregion

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using SolvoTra.Common.FirmwareDownload;
+using SolvoTra.ControlTool.SDK.Communication;
+using SolvoTra.ControlTool.SDK.Types;
+using SolvoTra.Plugins.MasterFrimwareUpdate.Models;
+using SolvoTra.Simulation;
+using SolvoTra.STIWrapper;
+using Xunit;
+
+namespace SolvoTra.Tests.Plugins
+{
+    /// <summary>
+    /// The firmware update plugin's calls, in the order FirmwareUpdateControl makes them (open:
+    /// parse in checking mode; update: only a valid image, packed behind FF FF 00 00, one
+    /// TransferData), against the simulated master.
+    /// </summary>
+    public class MasterFirmwareUpdateTests : IDisposable
+    {
+        readonly SimulatedMaster _master = new SimulatedMaster(0);
+        readonly IUnifiedCommunication _sti;
+
+        public MasterFirmwareUpdateTests()
+        {
+            _master.Start();
+            _sti = (IUnifiedCommunication)Activator.CreateInstance(typeof(SerialTestInterface_t));
+            _sti.ConnectionConfiguration.Deserialize($"TCPIP;127.0.0.1:{_master.Port}");
+            Assert.Equal(Result_t.SuccessResult, _sti.Connect(out _));
+        }
+
+        public void Dispose()
+        {
+            if (_sti.IsConnected) _sti.Disconnect();
+            _master.Stop();
+        }
+
+        /// <summary>Returns null where the control refuses the image before sending.</summary>
+        Result_t Update(string hex, out HexParser image)
+        {
+            image = new HexParser();
+            try { image.ParseHexFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(hex))), false); }
+            catch (ArgumentException) { image = null; }
+            if (image == null || !image.Valid) return null;
+
+            var firmwareData = HexImageConverter.Convert(image);
+            var binaryData = new byte[firmwareData.Length + 4];
+            binaryData[0] = 0xFF; binaryData[1] = 0xFF;
+            Array.Copy(firmwareData, 0, binaryData, 4, firmwareData.Length);
+            return _sti.TransferData(binaryData, out _);
+        }
+
+        [Fact]
+        public void UpdateSendsTheImageAndTheMasterRestarts()
+        {
+            Assert.Equal(Result_t.SuccessResult, Update(TestHex.MasterImage(), out var image));
+            Assert.Equal(image.DataRows.SelectMany(r => r.Databytes).ToArray(), _master.FirmwareImage);
+            Assert.Equal(1, _master.Restarts);
+            Assert.False(_sti.IsConnected);
+        }
+
+        [Fact]
+        public void ImageWithoutStartAddressIsRefusedBeforeSending()
+        {
+            // parses without error, but lacks its start linear address record: not valid
+            var hex = string.Join(Environment.NewLine, TestHex.MasterImage().Split(Environment.NewLine).Where(l => !l.StartsWith(":04000005")));
+            Assert.Null(Update(hex, out _));
+            Assert.Null(_master.FirmwareImage);
+            Assert.True(_sti.IsConnected);
+        }
+    }
+}
