@@ -357,7 +357,9 @@ namespace SolvoTra.Simulation
             // Short ISDU answer: answer kind, then data or error and additional code.
             p.IsduAnswer = err != 0 ? Bytes(b[1] == 1 ? 4 : 2, err >> 8, err) : b[1] == 1 ? new byte[] { 3 }.Concat(data).ToArray() : Bytes(1);
             p.IsduState = 2;
-            if (err == 0 && b[1] == 0 && p.Device.IsStored(index) && p.Config[34] == 1 && p.Config[36] == 1) Upload(p);
+            // A stored parameter written, or the ParamDownloadStore system command (0x05), asks for an upload.
+            bool store = p.Device.IsStored(index) || (index == SimulatedDevice_t.SystemCommandIndex && b.Length > 5 && b[5] == 0x05);
+            if (err == 0 && b[1] == 0 && store && p.Config[34] == 1 && p.Config[36] == 1) Upload(p);
         }
 
         byte[] DataStorageShort(Port_t p, byte[] b)

@@ -553,9 +553,10 @@ namespace SolvoTra.STIWrapper
                 }
                 else
                 {
+                    // This flag is the master's ready-to-operate bit: the device is starting up.
                     if (inactive == true)
                     {
-                        portStatus.PortStatus = StatusInfo.PortInDeactivatedMode;
+                        portStatus.PortStatus = StatusInfo.STATUS_PREOPERATE;
                     }
                     else
                     {
@@ -634,6 +635,10 @@ namespace SolvoTra.STIWrapper
                             else if (mode == IOL_enumerations.E_OPERATING_MODE.DO)
                             {
                                 portStatus.PortStatus = StatusInfo.PortInDo;
+                            }
+                            else if (mode == IOL_enumerations.E_OPERATING_MODE.INACTIVE)
+                            {
+                                portStatus.PortStatus = StatusInfo.PortInDeactivatedMode;
                             }
                             else
                             {
@@ -988,7 +993,14 @@ namespace SolvoTra.STIWrapper
         public Result_t GetPowerState(byte port, out bool isPowerOn)
         {
             isPowerOn = default(bool);
-            return new Result_t(ServiceResult.ServiceNotSupported);
+            // The supported services name this one, and the master's port status holds the power.
+            var status = new SolvoTra.SerialInterfaceWrapper.PortStatus_t();
+            var ret = _communicationInterface.PortStatus_get((ushort)(port - 1), ref status);
+            if (ret == CIW.E_CIW_RET.OK)
+            {
+                isPowerOn = status.PowerOn;
+            }
+            return ret.Map();
         }
 
         /// <summary>

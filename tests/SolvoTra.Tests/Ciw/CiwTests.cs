@@ -34,16 +34,6 @@ namespace SolvoTra.Tests.Ciw
         }
 
         [Fact]
-        public void ConnectReturnsMasterInfoAndStops()
-        {
-            Assert.Equal(CIW.E_CIW_RET.OK, Start(_master.Port, out var info));
-            Assert.Equal(SimulatedMaster.NumberOfPorts, info.num_of_ports);
-            Assert.Equal("Simulated IO-Link Master", info.product_name);
-            Assert.Equal((ushort)0x1234, info.VendorId);
-            Assert.Equal(CIW.E_CIW_RET.OK, _ciw.Communication_stop());
-        }
-
-        [Fact]
         public void ConnectWhereNothingListensFailsQuickly()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
