@@ -12,9 +12,9 @@ namespace SolvoTra.ControlTool.Shared.Classes
     {
         public BlobHandler_t(IIsduHandler isduHandler)
         {
-            IsduHandler = isduHandler ?? throw new ArgumentNullException(nameof(isduHandler));
+            _isduHandler = isduHandler ?? throw new ArgumentNullException(nameof(isduHandler));
         }
 
-        public IIsduHandler IsduHandler { get; }
+        private readonly IIsduHandler _isduHandler;
     }
 }

@@ -96,12 +96,12 @@ namespace SolvoTra.ControlTool.Shared.Classes
         public SystemCommandWriteRequest_t(StandardSystemCommands command)
             : base(SystemCommandIndex, 0, new[] { (byte)command })
         {
-            Command = command;
+            _command = command;
         }
 
-        public StandardSystemCommands Command { get; }
+        private readonly StandardSystemCommands _command;
 
-        public override string ToString() => $"System command {Command} (0x{(byte)Command:X2})";
+        public override string ToString() => $"System command {_command} (0x{(byte)_command:X2})";
     }
 
     /// <summary>

@@ -66,18 +66,14 @@ namespace SolvoTra.ControlTool.Shared.ViewModels
     /// </summary>
     public sealed class SingleValueViewModel_t : ViewModelBase_t
     {
+        private readonly SingleValueModel_t _singleValue;
+
         public SingleValueViewModel_t(SingleValueModel_t singleValue)
         {
-            SingleValue = singleValue ?? throw new ArgumentNullException(nameof(singleValue));
+            _singleValue = singleValue ?? throw new ArgumentNullException(nameof(singleValue));
         }
 
-        public SingleValueModel_t SingleValue { get; }
-
-        public string Name => SingleValue.Name;
-
-        public string Value => SingleValue.Value;
-
-        public override string ToString() => SingleValue.ToString();
+        public override string ToString() => _singleValue.ToString();
     }
 
     /// <summary>
@@ -85,20 +81,14 @@ namespace SolvoTra.ControlTool.Shared.ViewModels
     /// </summary>
     public sealed class ValueRangeViewModel_t : ViewModelBase_t
     {
+        private readonly ValueRangeModel_t _valueRange;
+
         public ValueRangeViewModel_t(ValueRangeModel_t valueRange)
         {
-            ValueRange = valueRange ?? throw new ArgumentNullException(nameof(valueRange));
+            _valueRange = valueRange ?? throw new ArgumentNullException(nameof(valueRange));
         }
 
-        public ValueRangeModel_t ValueRange { get; }
-
-        public string Name => ValueRange.Name;
-
-        public string LowerValue => ValueRange.LowerValue;
-
-        public string UpperValue => ValueRange.UpperValue;
-
-        public override string ToString() => ValueRange.ToString();
+        public override string ToString() => _valueRange.ToString();
     }
 
     /// <summary>
