@@ -174,6 +174,16 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             _masterControlViewModel = masterConnection;
             DataContext = ViewModel;
 
+            // The IODD chosen in the catalog reaches the port tabs; each tab takes only its own port's.
+            foreach (TabItem tabItem in masterConnection.TabItemPortList)
+            {
+                if (tabItem.Content is MasterPortUserControl portControl)
+                {
+                    OnIoddChanged += portControl.DeviceControlUserControl_OnIoddChanged;
+                    OnIoddRemoved += portControl.DeviceControlUserControl_OnIoddRemoved;
+                }
+            }
+
             if (masterConnection is MasterConnection_t connection)
             {
                 modbusControl.Master = connection;

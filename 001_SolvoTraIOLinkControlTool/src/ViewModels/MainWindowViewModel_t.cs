@@ -329,7 +329,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                                     // The specified number of port is incorrect.
                                     MessageLogger.Instance.LogError($"Can't initialize the communication with the master: {masterConnection.Name} with connection settings: {masterDescriptor.ConnectionString}, the specified number of port: {masterDescriptor.NumberOfPorts.ToString()} is incorrect, the actual number of port is: {masterConnection.MasterInfo.NumberOfPorts.ToString()}.");
                                 }
-                                if (result.ServiceResult != ServiceResult_t.Success)
+                                if (result.ServiceResult != ControlTool.SDK.Enumerations.ServiceResult.Success)
                                 {
                                     MessageLogger.Instance.LogError($"Can't connect to the master ({masterConnection.Name}), the error message is: {result.ErrorMessage}.");
                                 }

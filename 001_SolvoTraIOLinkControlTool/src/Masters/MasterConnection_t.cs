@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using SolvoTra.ControlTool.SDK.Communication;
+using SolvoTra.ControlTool.SDK.Enumerations;
+using SolvoTra.ControlTool.SDK.Types;
+using SolvoTra.IO_Link_Control_Tool.Classes;
+
+namespace SolvoTra.IO_Link_Control_Tool.Masters
+{
+    /// <summary>
+    /// A master with wired ports (Port_t): besides process data and events its cycle brings each
+    /// port its status.
+    /// </summary>
+    public class MasterConnection_t : MasterConnectionBase_t
+    {
+        public MasterConnection_t(string communicationModuleName, ushort numberOfPorts, IWiredCommunication communicationInterface)
+            : base(communicationModuleName, numberOfPorts, communicationInterface)
+        {
+        }
+
+        public IWiredCommunication WiredCommunicationInterface => (IWiredCommunication)CommunicationInterface;
+
+        /// <summary>
+        /// The serial port the master is connected through, if its connection names one (the
+        /// Modbus gateway settings use the same line while the master is offline).
+        /// </summary>
+        public string ComPorts =>
+            CommunicationInterface.ConnectionConfiguration?.Serialize()?.Split(';')
+                .FirstOrDefault(part => part.StartsWith("COM", StringComparison.OrdinalIgnoreCase)) ?? string.Empty;
+
+        protected override PortBase_t CreatePort(byte portNumber) => new Port_t(portNumber, this);
+
+        protected override void ReadPortConfiguration(PortBase_t port)
+        {
+            if (port is Port_t wiredPort && Services[Service.GetPortConfiguration]
+                && WiredCommunicationInterface.GetPortConfiguration(port.PortNumber, out var configuration) == Result_t.SuccessResult)
+            {
+                Post(() => wiredPort.SetConfiguration(configuration));
+            }
+        }
+
+        protected override void UpdatePort(PortBase_t port)
+        {
+            if (port is Port_t wiredPort && Services[Service.GetPortStatus]
+                && WiredCommunicationInterface.GetPortStatus(port.PortNumber, out var status, out var diagEntries) == Result_t.SuccessResult)
+            {
+                Post(() => wiredPort.SetStatus(status, diagEntries));
+            }
+
+            base.UpdatePort(port);
+        }
+    }
+}
