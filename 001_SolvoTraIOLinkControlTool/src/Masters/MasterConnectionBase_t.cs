@@ -177,7 +177,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
                 foreach (var port in Ports) ReadPortConfiguration(port);
 
                 ConnectionState = ConnectionState.Online;
-                Post(() => { foreach (var port in Ports) port.SetConnectionState(true); });
+                Post(() => { foreach (var port in Ports) SetConnectionState(port, true); });
                 StartCycle();
                 return Result_t.SuccessResult;
             }
@@ -204,10 +204,18 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
             {
                 foreach (var port in Ports)
                 {
-                    port.SetConnectionState(false);
+                    SetConnectionState(port, false);
                     port.ResetStatus();
                 }
             });
+        }
+
+        /// <summary>
+        /// A port passes the connection state on to its plugins; without plugins it has nothing to do.
+        /// </summary>
+        private static void SetConnectionState(PortBase_t port, bool isConnected)
+        {
+            if (port.Plugins.Count > 0 || port.StandardPlugins.Count > 0) port.SetConnectionState(isConnected);
         }
 
         private void UpdateServices()
@@ -267,8 +275,9 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
         /// </summary>
         protected virtual void UpdatePort(PortBase_t port)
         {
+            // A module may fail the call on the output and still give the input it read.
             if (Services[Service.GetProcessData]
-                && CommunicationInterface.GetProcessData(port.PortNumber, out var input, out _) == Result_t.SuccessResult)
+                && (CommunicationInterface.GetProcessData(port.PortNumber, out var input, out _) == Result_t.SuccessResult || input != null))
             {
                 var data = input?.Data;
                 var current = port.ProcessDataInput;
