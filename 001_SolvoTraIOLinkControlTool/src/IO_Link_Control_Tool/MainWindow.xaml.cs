@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using Newtonsoft.Json;
+using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.IODDCatalogWpf;
 using SolvoTra.IOLink.IODD.Helper;
 using SolvoTra.IO_Link_Control_Tool.Classes;
@@ -103,6 +105,46 @@ namespace IO_Link_Control_Tool
         {
             var window = new ConnectionSetupWindow { Owner = this };
             if (window.ShowDialog() == true) _viewModel.AddMaster(window.MasterConnection);
+        }
+
+        // The master tree's context menu: online and offline, edit (name, or the connection of
+        // an offline master, which then replaces it) and remove.
+        private static MasterConnectionBase_t MasterOf(object sender) => (sender as FrameworkElement)?.DataContext as MasterConnectionBase_t;
+
+        private async void MenuItemGoOnline_Click(object sender, RoutedEventArgs e)
+        {
+            var master = MasterOf(sender);
+            if (master == null) return;
+            var result = await Task.Run(() => master.GoOnline());
+            if (result.ServiceResult == ServiceResult.Success) master.UpdatePlugins();
+            else MessageBox.Show($"Can't connect to the master ({master.Name}), the error message is: {result.ErrorMessage}.", "Error");
+        }
+
+        private async void MenuItemGoOffline_Click(object sender, RoutedEventArgs e)
+        {
+            var master = MasterOf(sender);
+            if (master != null) await Task.Run(() => master.GoOffline());
+        }
+
+        private void MenuItemEditMaster_Click(object sender, RoutedEventArgs e)
+        {
+            if (!(MasterOf(sender) is MasterConnection_t master)) return;
+            var window = new ConnectionSetupWindow(master) { Owner = this };
+            if (window.ShowDialog() == true && window.MasterConnection != master)
+            {
+                _masterControls.Remove(master);
+                _viewModel.ReconfigureMasterPorts(master, window.MasterConnection);
+            }
+        }
+
+        private void MenuItemRemoveMaster_Click(object sender, RoutedEventArgs e)
+        {
+            var master = MasterOf(sender);
+            if (master == null) return;
+            master.GoOffline();
+            _masterControls.Remove(master);
+            _viewModel.RemoveMaster(master);
+            if (!_viewModel.HasAvailableMaster) MasterControlHost.Content = null;
         }
 
         private void MenuItemSettings_Click(object sender, RoutedEventArgs e) => new SettingsWindow { Owner = this }.ShowDialog();
