@@ -20,7 +20,7 @@ namespace SolvoTra.Tests.Shared
     /// <summary>
     /// Parameters of the test sensor's description as the parameter view reads and writes them:
     /// elements, requests and IsduHandler_t over the app's PortHandler_t, to the simulated
-    /// master's device on port 1. Left out of the build until PortHandler_t joins the app's.
+    /// master's device on port 1.
     /// </summary>
     public class IsduTests : IDisposable
     {
