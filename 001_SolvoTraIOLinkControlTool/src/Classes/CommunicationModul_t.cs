@@ -12,17 +12,14 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         private readonly Type _connectionPropertiesType;
         private IConnectionPropertiesUserControl _connectionPropertiesUserControl;
 
-        public CommunicationModul_t(string name, string path, Type communicationInterfaceType, Type connectionPropertiesType)
+        public CommunicationModul_t(string name, Type communicationInterfaceType, Type connectionPropertiesType)
         {
             Name = name;
-            Path = path;
             CommunicationInterfaceType = communicationInterfaceType;
             _connectionPropertiesType = connectionPropertiesType;
         }
 
         public string Name { get; }
-
-        public string Path { get; }
 
         /// <summary>
         /// The type a master's communication interface is created from (it has a public

@@ -66,7 +66,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
                     return;
                 }
 
-                Modules.Add(new CommunicationModul_t(name, path, communicationType, propertiesType));
+                Modules.Add(new CommunicationModul_t(name, communicationType, propertiesType));
             }
             catch (Exception ex)
             {

@@ -4,7 +4,7 @@ using System.Linq;
 namespace SolvoTra.IO_Link_Control_Tool.Classes
 {
     /// <summary>
-    /// The part of PluginManager_t that reads and writes ApplicationSettings_t.
+    /// The part of PluginManager_t that reads ApplicationSettings_t.
     /// </summary>
     public partial class PluginManager_t
     {
@@ -21,13 +21,6 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
                 paths.AddRange(Directory.GetFiles(settings.PluginsDirectory, "*.dll"));
             }
             LoadPlugins(paths);
-        }
-
-        partial void SavePlugin(Plugin_t plugin, bool imported)
-        {
-            var descriptors = ApplicationSettings_t.Instance.Plugins;
-            descriptors.RemoveAll(descriptor => descriptor.Path == plugin.LibraryPath);
-            if (imported) descriptors.Add(new ModuleDescriptor_t(plugin.LibraryName, plugin.LibraryPath, plugin.IsMasterPlugin));
         }
     }
 }

@@ -46,11 +46,6 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         partial void LoadConfiguredPlugins();
 
         /// <summary>
-        /// Records an imported or removed library in the settings' plugin list.
-        /// </summary>
-        partial void SavePlugin(Plugin_t plugin, bool imported);
-
-        /// <summary>
         /// Loads the plugin of each library; a library that holds none is passed over (the plugins
         /// directory holds the assemblies the plugins reference too), one that fails is logged.
         /// A library whose file name is known already is passed over as well.
@@ -80,20 +75,18 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
             return Plugins.Concat(MasterPlugins).Any(plugin => string.Equals(plugin.LibraryName, libraryName, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <param name="save">true to record the library in the settings' plugin list as well;
-        /// a library imported into the plugins directory is found there at the next start.</param>
+        /// <param name="save">Not used: every caller passes false, as a library imported into the
+        /// plugins directory is found there at the next start.</param>
         public void ImportPlugin(Plugin_t plugin, bool save)
         {
             (plugin.IsMasterPlugin ? MasterPlugins : Plugins).Add(plugin);
-            if (save) SavePlugin(plugin, true);
         }
 
-        /// <param name="save">true to drop the library from the settings' plugin list as well.</param>
+        /// <param name="save">Not used: every caller passes false.</param>
         public void RemovePlugin(Plugin_t plugin, bool save)
         {
             Plugins.Remove(plugin);
             MasterPlugins.Remove(plugin);
-            if (save) SavePlugin(plugin, false);
         }
 
         /// <summary>
