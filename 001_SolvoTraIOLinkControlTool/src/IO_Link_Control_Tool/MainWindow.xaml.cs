@@ -144,7 +144,8 @@ namespace IO_Link_Control_Tool
             master.GoOffline();
             _masterControls.Remove(master);
             _viewModel.RemoveMaster(master);
-            if (!_viewModel.HasAvailableMaster) MasterControlHost.Content = null;
+            // RemoveMaster leaves the last master active: its control and port tabs go with it.
+            if (!_viewModel.HasAvailableMaster) _viewModel.ActiveMaster = null;
         }
 
         private void MenuItemSettings_Click(object sender, RoutedEventArgs e) => new SettingsWindow { Owner = this }.ShowDialog();
