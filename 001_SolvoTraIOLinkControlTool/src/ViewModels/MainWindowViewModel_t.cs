@@ -341,6 +341,10 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                 // BackgroundProcessing stays true until every connection task has finished,
                 // whether it succeeded or not.
                 await Task.WhenAll(connectionTasks);
+
+                // The masters that went online are offered their plugins, as a master set up in
+                // ConnectionSetupWindow is.
+                PC.Masters.ForAll(master => { if (master.ConnectionState == SolvoTra.ControlTool.Shared.Classes.ConnectionState.Online) master.UpdatePlugins(); });
             }
             catch
             {
