@@ -3,11 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using SolvoTra.Common.FirmwareDownload;
-using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.Plugins.MasterFrimwareUpdate.Models;
-using SolvoTra.Simulation;
-using SolvoTra.STIWrapper;
 using Xunit;
 
 namespace SolvoTra.Tests.Plugins
@@ -17,24 +14,9 @@ namespace SolvoTra.Tests.Plugins
     /// parse in checking mode; update: only a valid image, packed behind FF FF 00 00, one
     /// TransferData), against the simulated master.
     /// </summary>
-    public class MasterFirmwareUpdateTests : IDisposable
+    public class MasterFirmwareUpdateTests : SimulatedMasterTest
     {
-        readonly SimulatedMaster _master = new SimulatedMaster(0);
-        readonly IUnifiedCommunication _sti;
-
-        public MasterFirmwareUpdateTests()
-        {
-            _master.Start();
-            _sti = (IUnifiedCommunication)Activator.CreateInstance(typeof(SerialTestInterface_t));
-            _sti.ConnectionConfiguration.Deserialize($"TCPIP;127.0.0.1:{_master.Port}");
-            Assert.Equal(Result_t.SuccessResult, _sti.Connect(out _));
-        }
-
-        public void Dispose()
-        {
-            if (_sti.IsConnected) _sti.Disconnect();
-            _master.Stop();
-        }
+        public MasterFirmwareUpdateTests() => Connect();
 
         /// <summary>Returns null where the control refuses the image before sending.</summary>
         Result_t Update(string hex, out HexParser image)

@@ -1,11 +1,7 @@
-using System;
-using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.Plugins.SIOConfiguration.Models;
 using SolvoTra.SerialInterface;
 using SolvoTra.SerialInterfaceWrapper;
-using SolvoTra.Simulation;
-using SolvoTra.STIWrapper;
 using Xunit;
 
 namespace SolvoTra.Tests.Plugins
@@ -14,24 +10,9 @@ namespace SolvoTra.Tests.Plugins
     /// The SIO plugin's telegrams (Converter) sent with TransferData as its port controls send
     /// them, against the simulated master (C/Q and I/Q options 5F 0F, 4B 09).
     /// </summary>
-    public class SIOConfigurationTests : IDisposable
+    public class SIOConfigurationTests : SimulatedMasterTest
     {
-        readonly SimulatedMaster _master = new SimulatedMaster(0);
-        readonly IUnifiedCommunication _sti;
-
-        public SIOConfigurationTests()
-        {
-            _master.Start();
-            _sti = (IUnifiedCommunication)Activator.CreateInstance(typeof(SerialTestInterface_t));
-            _sti.ConnectionConfiguration.Deserialize($"TCPIP;127.0.0.1:{_master.Port}");
-            Assert.Equal(Result_t.SuccessResult, _sti.Connect(out _));
-        }
-
-        public void Dispose()
-        {
-            if (_sti.IsConnected) _sti.Disconnect();
-            _master.Stop();
-        }
+        public SIOConfigurationTests() => Connect();
 
         byte[] Transfer(byte[] telegram)
         {

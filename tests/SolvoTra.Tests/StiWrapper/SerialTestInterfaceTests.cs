@@ -19,32 +19,8 @@ namespace SolvoTra.Tests.StiWrapper
     /// The communication module as the app drives it, against the simulated master. Ports are one
     /// based here and zero based in the master's test hooks.
     /// </summary>
-    public class SerialTestInterfaceTests : IDisposable
+    public class SerialTestInterfaceTests : SimulatedMasterTest
     {
-        readonly SimulatedMaster _master = new SimulatedMaster(0);
-        readonly IWiredCommunication _sti;
-
-        public SerialTestInterfaceTests()
-        {
-            _master.Start();
-            // As the app restores a saved master: the module's type created by Activator, its
-            // connection configuration read from the saved string.
-            _sti = (IWiredCommunication)Activator.CreateInstance(typeof(SerialTestInterface_t));
-            _sti.ConnectionConfiguration.Deserialize($"TCPIP;127.0.0.1:{_master.Port}");
-        }
-
-        public void Dispose()
-        {
-            if (_sti.IsConnected) _sti.Disconnect();
-            _master.Stop();
-        }
-
-        MasterIdentification_t Connect()
-        {
-            Assert.Equal(Result_t.SuccessResult, _sti.Connect(out var identification));
-            return identification;
-        }
-
         static void Until(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
