@@ -32,15 +32,13 @@ namespace SolvoTra.ControlTool.SDK.Plugin
     }
 
     /// <summary>
-    /// A plugin shown on a port; the app tells it whether the master is connected.
+    /// A plugin listed on a port; the app tells it whether the master is connected.
     /// </summary>
     public interface IPortPlugin
     {
         string Name { get; }
 
         string Description { get; }
-
-        UserControl View { get; }
 
         bool IsConnected { get; set; }
     }
