@@ -120,10 +120,6 @@ namespace SolvoTra.Simulation
         public byte IqOut(int port) { lock (_sync) return _ports[port].IqOut; }
         public bool IsOperating(int port) { lock (_sync) return _ports[port].Operating; }
         public bool PortPower(int port) { lock (_sync) return _ports[port].Power; }
-        public byte PortFault(int port) { lock (_sync) return _ports[port].Fault; }
-        public byte[] SioConfiguration(int port) { lock (_sync) return (byte[])_ports[port].Sio.Clone(); }
-        public byte[] DataStorage(int port) { lock (_sync) return (byte[])_ports[port].Ds?.Clone(); }
-        public void SetDataStorage(int port, byte[] content) { lock (_sync) { _ports[port].Ds = content; _ports[port].DsChanged = true; } }
         public SimulatedDevice_t Device(int port) => _ports[port].Device;
         public byte[] FirmwareImage { get; private set; }
         public int Restarts { get; private set; }
