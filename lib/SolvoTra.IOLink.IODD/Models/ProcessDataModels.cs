@@ -39,11 +39,9 @@ namespace SolvoTra.IOLink.IODD.Models
             : base(iodd, null, DisplayOf(iodd, processData, 0), isInput ? Access.ReadOnly : Access.ReadWrite)
         {
             ProcessData = processData;
-            IsInput = isInput;
         }
 
         public ProcessDataItem_t ProcessData { get; }
-        public bool IsInput { get; }
 
         public override Datatype_t GetDatatype() => ProcessData.Datatype;
         public override Access GetAccessRights() => AccessRestriction.Value;

@@ -30,11 +30,9 @@ namespace SolvoTra.IOLink.IODD.Types
         public ushort VendorId { get; internal set; }
         public string VendorName { get; internal set; } = string.Empty;
         public uint DeviceId { get; internal set; }
-        public TextRef_t VendorText { get; internal set; }
         public TextRef_t VendorUrl { get; internal set; }
         public string VendorLogo { get; internal set; }
         public TextRef_t DeviceName { get; internal set; }
-        public TextRef_t DeviceFamily { get; internal set; }
         public List<DeviceVariant_t> DeviceVariants { get; } = new List<DeviceVariant_t>();
     }
 

@@ -116,7 +116,6 @@ namespace SolvoTra.IOLink.IODD.Types
 
         void Read(XmlElement root, XmlElement body, XmlElement function, XmlElement profile, IODDVersion version)
         {
-            var texts = TextCollection;
             var info = root.Child("DocumentInfo");
             if (info != null)
             {
@@ -168,11 +167,9 @@ namespace SolvoTra.IOLink.IODD.Types
             DeviceIdentity.VendorId = (ushort)identity.AttrLong("vendorId");
             DeviceIdentity.VendorName = identity.Attr("vendorName") ?? string.Empty;
             DeviceIdentity.DeviceId = (uint)identity.AttrLong("deviceId");
-            DeviceIdentity.VendorText = TextRef_t.FromChild(identity, "VendorText", texts);
             DeviceIdentity.VendorUrl = TextRef_t.FromChild(identity, "VendorUrl", texts);
             DeviceIdentity.VendorLogo = identity.Child("VendorLogo")?.Attr("name");
             DeviceIdentity.DeviceName = TextRef_t.FromChild(identity, "DeviceName", texts);
-            DeviceIdentity.DeviceFamily = TextRef_t.FromChild(identity, "DeviceFamily", texts);
             foreach (var node in identity.Child("DeviceVariantCollection").Children("DeviceVariant"))
             {
                 DeviceIdentity.DeviceVariants.Add(new DeviceVariant_t
@@ -224,7 +221,6 @@ namespace SolvoTra.IOLink.IODD.Types
                         if (listed.Count > 0) simple.SingleValues.RemoveAll(sv => !listed.Contains(sv.Value));
                         DatatypeFactory.AddValues(simple, node, texts);
                     }
-                    variable.ExcludedFromDataStorage = node.AttrBool("excludedFromDataStorage", variable.ExcludedFromDataStorage);
                 }
                 else if (node.LocalName == "Variable")
                 {
@@ -234,7 +230,6 @@ namespace SolvoTra.IOLink.IODD.Types
                         Index = (ushort)node.AttrLong("index"),
                         AccessRights = DatatypeFactory.ParseAccess(node.Attr("accessRights")) ?? Access.ReadWrite,
                         Dynamic = node.AttrBool("dynamic"),
-                        ExcludedFromDataStorage = node.AttrBool("excludedFromDataStorage"),
                         Datatype = DatatypeFactory.FromParent(node, texts, ResolveDatatype),
                         Name = TextRef_t.FromChild(node, "Name", texts),
                         Description = TextRef_t.FromChild(node, "Description", texts)
@@ -270,7 +265,6 @@ namespace SolvoTra.IOLink.IODD.Types
 
         void ReadProcessData(XmlElement collection)
         {
-            int inBits = 0, outBits = 0;
             foreach (var node in collection.Children("ProcessData"))
             {
                 var processData = new ProcessData_t
@@ -282,15 +276,9 @@ namespace SolvoTra.IOLink.IODD.Types
                 };
                 if (processData.Condition != null && VariableCollection.ProcessDataCondition == null)
                     VariableCollection.ProcessDataCondition = processData.Condition.Variable;
-                inBits = Math.Max(inBits, processData.ProcessDataIn?.BitLength ?? 0);
-                outBits = Math.Max(outBits, processData.ProcessDataOut?.BitLength ?? 0);
                 ProcessDataCollection.Add(processData);
             }
-            _processDataInLength = (ushort)BitHelper.ByteLength(inBits);
-            _processDataOutLength = (ushort)BitHelper.ByteLength(outBits);
         }
-
-        ushort _processDataInLength, _processDataOutLength;
 
         ProcessDataItem_t ReadProcessDataItem(XmlElement node)
         {
@@ -433,8 +421,8 @@ namespace SolvoTra.IOLink.IODD.Types
             basic.VendorId = DeviceIdentity.VendorId;
             basic.DeviceId = DeviceIdentity.DeviceId;
             basic.MinCycleTime = physical == null ? 0 : (uint)physical.AttrLong("minCycleTime");
-            basic.ProcessDataInLength = _processDataInLength;
-            basic.ProcessDataOutLength = _processDataOutLength;
+            basic.ProcessDataInLength = (ushort)BitHelper.ByteLength(ProcessDataCollection.Max(pd => pd.ProcessDataIn?.BitLength) ?? 0);
+            basic.ProcessDataOutLength = (ushort)BitHelper.ByteLength(ProcessDataCollection.Max(pd => pd.ProcessDataOut?.BitLength) ?? 0);
             basic.DataStorageSupported = Features.DataStorage;
             basic.BlockParameter = Features.BlockParameter;
         }

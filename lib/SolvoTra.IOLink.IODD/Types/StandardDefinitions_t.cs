@@ -58,7 +58,6 @@ namespace SolvoTra.IOLink.IODD.Types
                     Index = (ushort)node.AttrLong("index"),
                     AccessRights = DatatypeFactory.ParseAccess(node.Attr("accessRights")) ?? Access.ReadWrite,
                     Dynamic = node.AttrBool("dynamic"),
-                    ExcludedFromDataStorage = node.AttrBool("excludedFromDataStorage"),
                     Datatype = DatatypeFactory.FromParent(node, Texts, GetDatatype),
                     Name = TextRef_t.FromChild(node, "Name", Texts),
                     Description = TextRef_t.FromChild(node, "Description", Texts)

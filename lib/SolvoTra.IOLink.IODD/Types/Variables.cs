@@ -18,11 +18,9 @@ namespace SolvoTra.IOLink.IODD.Types
         public ushort Index { get; internal set; }
         public Datatype_t Datatype { get; internal set; }
         public Access AccessRights { get; internal set; } = Access.ReadWrite;
-        public string DefaultValue { get; internal set; }
         public TextRef_t Name { get; internal set; }
         public TextRef_t Description { get; internal set; }
         public bool Dynamic { get; internal set; }
-        public bool ExcludedFromDataStorage { get; internal set; }
 
         /// <summary>
         /// ISDU error code and additional code of the last failed access, 0 after a success.
@@ -69,8 +67,8 @@ namespace SolvoTra.IOLink.IODD.Types
         internal void ApplyDefaults(XmlNode node)
         {
             string error = null;
-            DefaultValue = node.Attr("defaultValue") ?? DefaultValue;
-            if (DefaultValue != null && Datatype is SimpleDatatype_t simple) simple.TrySetValue(DefaultValue, ref error);
+            var defaultValue = node.Attr("defaultValue");
+            if (defaultValue != null && Datatype is SimpleDatatype_t simple) simple.TrySetValue(defaultValue, ref error);
             foreach (var info in node.Children())
             {
                 if (info.LocalName != "RecordItemInfo" && info.LocalName != "StdRecordItemRef") continue;
