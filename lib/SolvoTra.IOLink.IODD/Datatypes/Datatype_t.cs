@@ -138,6 +138,17 @@ namespace SolvoTra.IOLink.IODD.Datatypes
             return clone;
         }
 
+        /// <summary>
+        /// The value's octets padded with zeros to the fixed length of a string type.
+        /// </summary>
+        protected byte[] PaddedRawData(int length)
+        {
+            var field = new byte[length];
+            var raw = GetRawData();
+            if (raw != null) Array.Copy(raw, field, raw.Length);
+            return field;
+        }
+
         internal static byte[] ToBigEndian(ulong value, int byteLength)
         {
             var bytes = new byte[byteLength];

@@ -193,13 +193,7 @@ namespace SolvoTra.IOLink.IODD.Datatypes
             return TextEncoding.GetString(data, 0, end < 0 ? data.Length : end);
         }
 
-        internal override byte[] GetFieldData()
-        {
-            var field = new byte[FixedLength];
-            var raw = GetRawData();
-            if (raw != null) Array.Copy(raw, field, raw.Length);
-            return field;
-        }
+        internal override byte[] GetFieldData() => PaddedRawData(FixedLength);
     }
 
     /// <summary>
@@ -244,13 +238,7 @@ namespace SolvoTra.IOLink.IODD.Datatypes
         internal override byte[] Encode(object value) => (byte[])((byte[])value).Clone();
         internal override object Decode(byte[] data) => data.Length > FixedLength ? null : data.Clone();
 
-        internal override byte[] GetFieldData()
-        {
-            var field = new byte[FixedLength];
-            var raw = GetRawData();
-            if (raw != null) Array.Copy(raw, field, raw.Length);
-            return field;
-        }
+        internal override byte[] GetFieldData() => PaddedRawData(FixedLength);
     }
 
     /// <summary>
