@@ -14,7 +14,6 @@ namespace SolvoTra.IODDCatalogWpf
     public partial class DevicesUserControl : UserControl
     {
         CatalogDevice_t _selected;
-        IoddCatalog_t _catalog;
 
         public IOLinkDeviceDescriptionBase_t SelectedIodd => _selected?.Iodd;
         public DeviceVariant_t DeviceVariant => _selected?.Variant;
@@ -33,7 +32,6 @@ namespace SolvoTra.IODDCatalogWpf
         /// </summary>
         public void ShowCatalog(IoddCatalog_t catalog)
         {
-            _catalog = catalog;
             var selected = _selected;
             DeviceGrid.ItemsSource = null;
             DeviceGrid.ItemsSource = catalog.Devices;
