@@ -72,7 +72,7 @@ namespace SolvoTra.IOLink.IODD.Types
 
             var version = ReadVersion(document);
             var standards = StandardDefinitions_t.Load(version == IODDVersion.IODD_V11 ? standardDefinitionV11Path : standardDefinitionV101Path, standardUnitDefinitionV11Path);
-            var iodd = Load(document, standards);
+            var iodd = Load(document, version, standards);
             iodd.FileName = ioddPath;
             return iodd;
         }
@@ -81,9 +81,8 @@ namespace SolvoTra.IOLink.IODD.Types
         /// Builds the description from a loaded document; wireless devices give an
         /// IOLinkDeviceDescriptionWireless_t.
         /// </summary>
-        public static IOLinkDeviceDescriptionBase_t Load(XmlDocument document, StandardDefinitions_t standards)
+        static IOLinkDeviceDescriptionBase_t Load(XmlDocument document, IODDVersion version, StandardDefinitions_t standards)
         {
-            var version = ReadVersion(document);
             var root = document.DocumentElement;
             var profile = root.Child("CommNetworkProfile");
             var body = root.Child("ProfileBody");
@@ -92,7 +91,7 @@ namespace SolvoTra.IOLink.IODD.Types
                 throw new InvalidDataException("The document is not an IODD: DeviceIdentity, DeviceFunction or CommNetworkProfile is missing.");
 
             var iodd = (profile.XsiType() ?? string.Empty).Contains("Wireless") ? new IOLinkDeviceDescriptionWireless_t() : new IOLinkDeviceDescriptionBase_t();
-            iodd.StandardDefinitions = standards ?? new StandardDefinitions_t();
+            iodd.StandardDefinitions = standards;
             iodd.TextCollection = new ExternalTextCollection_t(root.Child("ExternalTextCollection"), Languages.en);
             try
             {
