@@ -75,7 +75,7 @@ namespace SolvoTra.ControlTool.Shared.Classes
         private static byte[] ElementData(ElementBase_t element)
         {
             if (element is ParameterElement_t parameter && parameter.SubindexAccessDenied)
-                return parameter.Root?.GetData() ?? parameter.ParameterBase?.Variable?.GetRawData();
+                return parameter.ParameterBase?.Variable?.GetRawData();
             return element.GetData();
         }
 
