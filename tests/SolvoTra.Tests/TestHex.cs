@@ -21,11 +21,11 @@ namespace SolvoTra.Tests
         }
 
         /// <summary>Four 16-byte rows at 0x00..0x30: header, image bounds, revision text "V1.0".</summary>
-        public static string MasterImage(byte firmwareType = 3)
+        public static string MasterImage()
         {
             var rows = new List<byte[]> { new byte[16], new byte[16], new byte[16], new byte[16] };
             rows[0][0] = (byte)'1'; rows[0][1] = (byte)'2'; rows[0][2] = (byte)'3';
-            rows[0][4] = firmwareType;
+            rows[0][4] = 3; // firmware type E_IOL4PMASTER
             rows[0][8] = 0xEF; rows[0][9] = 0xBE; rows[0][10] = 0xAD; rows[0][11] = 0xDE;
             BitConverter.GetBytes(0u).CopyTo(rows[1], 0);
             BitConverter.GetBytes(0x3Cu).CopyTo(rows[1], 4);

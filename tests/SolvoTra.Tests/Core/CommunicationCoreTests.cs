@@ -20,7 +20,7 @@ namespace SolvoTra.Tests.Core
         [Fact]
         public void HexParserReadsAMasterImage()
         {
-            var image = Parse(TestHex.MasterImage(3));
+            var image = Parse(TestHex.MasterImage());
             Assert.True(image.Valid);
             Assert.Equal(HexParser.E_FIRMWARETYPE_t.E_IOL4PMASTER, image.FirmwareType);
             Assert.Equal(123, image.FirmwareRevision);
