@@ -10,8 +10,6 @@ namespace SolvoTra.Peak.Can.Basic
   public enum TPCANMessageType : byte
   {
     PCAN_MESSAGE_STANDARD = 0x00,
-    PCAN_MESSAGE_RTR = 0x01,
-    PCAN_MESSAGE_EXTENDED = 0x02,
   }
 
   /// <summary>
@@ -21,15 +19,7 @@ namespace SolvoTra.Peak.Can.Basic
   public enum TPCANStatus : uint
   {
     PCAN_ERROR_OK = 0x00000,
-    PCAN_ERROR_XMTFULL = 0x00001,
-    PCAN_ERROR_OVERRUN = 0x00002,
-    PCAN_ERROR_BUSLIGHT = 0x00004,
-    PCAN_ERROR_BUSHEAVY = 0x00008,
-    PCAN_ERROR_BUSOFF = 0x00010,
     PCAN_ERROR_QRCVEMPTY = 0x00020,
-    PCAN_ERROR_QOVERRUN = 0x00040,
-    PCAN_ERROR_QXMTFULL = 0x00080,
-    PCAN_ERROR_INITIALIZE = 0x04000,
   }
 
   /// <summary>
