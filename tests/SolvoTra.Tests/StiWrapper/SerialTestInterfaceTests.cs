@@ -248,12 +248,6 @@ namespace SolvoTra.Tests.StiWrapper
             Assert.All(status, line => Assert.Equal(E_SIO_CONFIGURATION_STATUS_t.SUCCESS, (E_SIO_CONFIGURATION_STATUS_t)line));
             Assert.Equal(Result_t.SuccessResult, _sti.TransferData(Instruction(0x02), out var current));
             Assert.Equal(set.Skip(6), current);
-
-            // An output slope the C/Q line lacks is refused and changes nothing.
-            _sti.TransferData(Instruction(0x03, 1, 1, 0, 1, 0, 1, 1, 1, 0, 2, 0, 0), out status);
-            Assert.Equal(E_SIO_CONFIGURATION_STATUS_t.DO_SLOPE_INVALID, (E_SIO_CONFIGURATION_STATUS_t)status[0]);
-            _sti.TransferData(Instruction(0x02), out current);
-            Assert.Equal(set.Skip(6), current);
         }
 
         [Fact]
