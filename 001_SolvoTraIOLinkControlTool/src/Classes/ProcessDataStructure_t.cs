@@ -48,8 +48,9 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 		public byte[] Data { get; private set; }
 
 		/// <summary>
-		/// Reading Name has a side effect. When a condition exists, it writes the condition value
-		/// into the record item or variable and stores the resulting raw bytes in Data. Data stays
+		/// Reading Name has a side effect. When a condition exists, it stores the raw bytes of the
+		/// condition value in Data, taken from a copy of the record item's or variable's datatype
+		/// so the value the program holds (and with it the layout in force) stays. Data stays
 		/// unset until Name has been read.
 		/// </summary>
 		public string Name
@@ -67,6 +68,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
 						else
 							simpleDatatype = ProcessData.Condition.Variable.Datatype as SimpleDatatype_t;
+						simpleDatatype = simpleDatatype?.Clone() as SimpleDatatype_t;
 						if (simpleDatatype != null)
 						{
 							SingleValue_t singleValue = null;
@@ -101,16 +103,8 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 							string error = "";
 							if (singleValue != null)
 							{
-								if (ProcessData.Condition.RecordItem != null)
-								{
-									ProcessData.Condition.RecordItem.SetValue(singleValue.Value, ref error);
-									Data = ProcessData.Condition.RecordItem.GetRawData();
-								}
-								else
-								{
-									(ProcessData.Condition.Variable.Datatype as SimpleDatatype_t).TrySetValue(singleValue.Value, ref error);
-									Data = ProcessData.Condition.Variable.GetRawData();
-								}
+								simpleDatatype.TrySetValue(singleValue.Value, ref error);
+								Data = simpleDatatype.GetRawData();
 
 								// A matched single value without a defined name falls through to
 								// the Id or direction names below.
@@ -123,16 +117,8 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 							{
 								// When no single value matches, the raw condition text is written
 								// instead.
-								if (ProcessData.Condition.RecordItem != null)
-								{
-									ProcessData.Condition.RecordItem.SetValue(ProcessData.Condition.Value, ref error);
-									Data = ProcessData.Condition.RecordItem.GetRawData();
-								}
-								else
-								{
-									(ProcessData.Condition.Variable.Datatype as SimpleDatatype_t).TrySetValue(ProcessData.Condition.Value, ref error);
-									Data = ProcessData.Condition.Variable.GetRawData();
-								}
+								simpleDatatype.TrySetValue(ProcessData.Condition.Value, ref error);
+								Data = simpleDatatype.GetRawData();
 							}
 
 						}

@@ -122,6 +122,8 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             {
                 MenuStructureUserControl.SetIodd(PortViewModel.IoddModel);
 
+                ProcessDataControl.ProcessDataViewModel.SetIodd();
+
                 DeviceInfoUserControl.SetDeviceInfo(PortViewModel.IoddInfo);
 
                 // The Features tab is shown when the device description declares profile

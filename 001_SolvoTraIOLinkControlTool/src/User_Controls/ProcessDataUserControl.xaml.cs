@@ -169,10 +169,10 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             {
               if (requestResult.IsSuccess)
               {
-                // On success the answer is recorded in the IODD model as a positive response with
-                // a null payload, so the model follows the new layout without a read-back.
+                // On success the written data is recorded in the IODD model as a positive response,
+                // so the model follows the new layout without a read-back.
                 PortControl.IoddModel.SetIsduAnswer(requestResult.IsduRequest.Index, (ushort)requestResult.IsduRequest.Subindex,
-                  IOLink.IODD.Types.IsduResponse.PositiveResponse, null,
+                  IOLink.IODD.Types.IsduResponse.PositiveResponse, selectedProcessDataStructure.Data,
                   (ushort)requestResult.ErrorCode, (ushort)requestResult.AdditionalErrorCode);
               }
               else

@@ -716,11 +716,12 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         /// <summary>
         /// Chooses the editor from the formatted single values and ranges: both present gives a
         /// ranges editor, only single values a fixed choice list, only ranges a free editor. With
-        /// neither, Boolean gets a false/true choice and integers get a full-type range. Returns
-        /// null for a parameter that is none of the three model types, and for a subclass of
-        /// VariableModel_t, because that check compares the exact type.
+        /// neither, Boolean gets a false/true choice and integers get a full-type range. Process
+        /// data models take the variable's way. Returns null for a parameter that is none of these
+        /// model types, and for a subclass of VariableModel_t, because that check compares the
+        /// exact type. Static so the process data view builds its output elements through it.
         /// </summary>
-        private ParameterElement_t CreateParameterViewModel(AbstractParameterBase_t parameterBase, ComplexElement_t root = null)
+        internal static ParameterElement_t CreateParameterViewModel(AbstractParameterBase_t parameterBase, ComplexElement_t root = null)
         {
             ParameterElement_t viewModel = null;
 
@@ -871,10 +872,10 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                     }
                 }
             }
-            else if (parameterBase.GetType() == typeof(VariableModel_t))
+            else if (parameterBase.GetType() == typeof(VariableModel_t) || parameterBase is ProcessDataModel_t || parameterBase is ProcessRecordItemDataModel_t || parameterBase is ProcessArrayItemDataModel_t)
             {
-                List<SingleValueModel_t> svm = ((VariableModel_t)parameterBase).GetFormattedSingleValues();
-                List<ValueRangeModel_t> vrm = ((VariableModel_t)parameterBase).GetFormattedValueRanges();
+                List<SingleValueModel_t> svm = parameterBase.GetFormattedSingleValues();
+                List<ValueRangeModel_t> vrm = parameterBase.GetFormattedValueRanges();
 
                 if (svm.Count > 0 && vrm.Count > 0)
                 {
@@ -899,21 +900,21 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                     {
                         bool_.SingleValues.Add(new SingleValue_t("false", new TextRef_t("0")));
                         bool_.SingleValues.Add(new SingleValue_t("true", new TextRef_t("1")));
-                        svm = ((VariableModel_t)parameterBase).GetFormattedSingleValues();
+                        svm = parameterBase.GetFormattedSingleValues();
                         viewModel = new FixedParameterElement_t() {Root = root };
                         viewModel.Initialize(parameterBase, svm, vrm);
                     }
                     else if (datatype as Integer_t is Integer_t int_)
                     {
                         int_.ValueRanges.Add(new ValueRange_t(int_.MinValue.ToString(), int_.MaxValue.ToString(), null));
-                        vrm = ((VariableModel_t)parameterBase).GetFormattedValueRanges();
+                        vrm = parameterBase.GetFormattedValueRanges();
                         viewModel = new EditableParameterElement_t() {Root = root };
                         viewModel.Initialize(parameterBase, svm, vrm);
                     }
                     else if (datatype as UInteger_t is UInteger_t uint_)
                     {
                         uint_.ValueRanges.Add(new ValueRange_t(uint_.MinValue.ToString(), uint_.MaxValue.ToString(), null));
-                        vrm = ((VariableModel_t)parameterBase).GetFormattedValueRanges();
+                        vrm = parameterBase.GetFormattedValueRanges();
                         viewModel = new EditableParameterElement_t() {Root = root };
                         viewModel.Initialize(parameterBase, svm, vrm);
 
