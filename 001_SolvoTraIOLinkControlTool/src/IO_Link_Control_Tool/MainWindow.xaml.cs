@@ -92,7 +92,11 @@ namespace IO_Link_Control_Tool
 
             var master = _viewModel.ActiveMaster;
             if (master != null && !_masterControls.ContainsKey(master))
+            {
                 _masterControls[master] = new MasterControlUserControl(master);
+                // A master's port tabs are made with it; they take the role chosen before.
+                foreach (var tabItem in master.TabItemPortList) (tabItem.Content as MasterPortUserControl)?.ChangeUserRole(_viewModel.SelectedUserRole);
+            }
             MasterControlHost.Content = master == null ? null : _masterControls[master];
         }
 

@@ -514,18 +514,18 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         public List<ElementBase_t> GetSelectedElements(ParameterRestrictions parameterRestriction = ParameterRestrictions.None)
         {
             List<ElementBase_t> selectedElements = new List<ElementBase_t>();
-            // Only the collection of the current view is searched. IsSelected is not checked here,
-            // so with no restriction every parameter and complex element is returned.
+            // Only the collection of the current view is searched, for the elements whose box is
+            // checked.
             ObservableCollection<ElementBase_t> elements = (ParameterViewState == ParameterViewStates.MenuStructure) ? MenuElements : AllParameters;
             foreach (var element in elements)
             {
-                if (element is ParameterElement_t)
+                if (element is ParameterElement_t parameterElement && parameterElement.IsSelected)
                 {
                     if (parameterRestriction == ParameterRestrictions.None) selectedElements.Add(element);
                     else if (parameterRestriction == ParameterRestrictions.ReadableOnly && element.IsReadable) selectedElements.Add(element);
                     else if (parameterRestriction == ParameterRestrictions.WritableOnly && element.IsWriteable) selectedElements.Add(element);
                 }
-                else if (element is ComplexElement_t cplxElement)
+                else if (element is ComplexElement_t cplxElement && cplxElement.IsSelected)
                 {
                     if (parameterRestriction == ParameterRestrictions.None) selectedElements.Add(cplxElement);
                     else if (parameterRestriction == ParameterRestrictions.ReadableOnly && cplxElement.IsReadable) selectedElements.Add(cplxElement);

@@ -122,10 +122,10 @@ namespace SolvoTra.ControlTool.Shared.ViewModels
                 return false;
             }
             // A text in the formatter's form is stored as its octets, if the parameter may be written.
-            if (ValueFormatter != null && ParameterBase.CanWrite() && ValueFormatter.TryParse(text, out var data)
+            if (ValueFormatter != null && IsWriteable && ValueFormatter.TryParse(text, out var data)
                 && ParameterBase.Variable != null && ParameterBase.Variable.SetRawData(ParameterBase.Subindex, data))
                 return true;
-            if (ParameterBase.TrySetFormattedValue(text, out errorMessage)) return true;
+            if (ParameterBase.TrySetFormattedValue(text, out errorMessage, IsWriteable)) return true;
             var allowed = Values.Concat(_valueRanges.Select(range => range.ToString())).ToList();
             if (allowed.Count > 0) errorMessage += $" Allowed: {string.Join(", ", allowed)}.";
             return false;

@@ -124,9 +124,10 @@ namespace SolvoTra.IOLink.IODD.Models
         /// <summary>
         /// Takes a single value's name or a value in the display format. A read-only parameter,
         /// text that does not parse, or a value outside the single values and ranges is refused
-        /// with the reason in errorMessage and the value kept.
+        /// with the reason in errorMessage and the value kept. Where writeable is given it stands
+        /// for the access rights: an item of a record written only as a whole is writeable with it.
         /// </summary>
-        public bool TrySetFormattedValue(string text, out string errorMessage)
+        public bool TrySetFormattedValue(string text, out string errorMessage, bool? writeable = null)
         {
             errorMessage = null;
             if (!(GetDatatype() is SimpleDatatype_t simple))
@@ -134,7 +135,7 @@ namespace SolvoTra.IOLink.IODD.Models
                 errorMessage = $"{GetName()} is not a single value and cannot be set from a text.";
                 return false;
             }
-            if (!CanWrite())
+            if (!(writeable ?? CanWrite()))
             {
                 errorMessage = $"{GetName()} is read-only.";
                 return false;

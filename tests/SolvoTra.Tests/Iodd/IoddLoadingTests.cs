@@ -14,8 +14,10 @@ namespace SolvoTra.Tests.Iodd
     {
         internal static string Standards(string file) => Path.Combine(AppContext.BaseDirectory, "Standards", file);
 
-        internal static IOLinkDeviceDescriptionBase_t LoadTestSensor() => IOLinkDeviceDescriptionBase_t.Load(
-            Path.Combine(AppContext.BaseDirectory, "Iodd", "Data", "TestSensor-IODD1.1.xml"),
+        internal static readonly string TestSensorPath = Path.Combine(AppContext.BaseDirectory, "Iodd", "Data", "TestSensor-IODD1.1.xml");
+
+        internal static IOLinkDeviceDescriptionBase_t LoadTestSensor(string path = null) => IOLinkDeviceDescriptionBase_t.Load(
+            path ?? TestSensorPath,
             Standards("IODD-StandardDefinitions1.1.xml"), Standards("IODD-StandardDefinitions1.0.1.xml"),
             Standards("IODD-StandardUnitDefinitions1.1.xml"));
 
