@@ -45,6 +45,11 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
                 && WiredCommunicationInterface.GetPortStatus(port.PortNumber, out var status, out var diagEntries) == Result_t.SuccessResult)
             {
                 Post(() => wiredPort.SetStatus(status, diagEntries));
+                // A digital input or output port shows the state of its C/Q line.
+                if (status.PortStatus == StatusInfo.PortInDi && WiredCommunicationInterface.GetCQInput(port.PortNumber, out var input) == Result_t.SuccessResult)
+                    Post(() => wiredPort.DigitalInputState = input);
+                else if (status.PortStatus == StatusInfo.PortInDo && WiredCommunicationInterface.GetCQOutput(port.PortNumber, out var output) == Result_t.SuccessResult)
+                    Post(() => wiredPort.DigitalOutputState = output);
             }
 
             base.UpdatePort(port);

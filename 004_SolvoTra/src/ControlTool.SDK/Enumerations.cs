@@ -43,9 +43,12 @@ namespace SolvoTra.ControlTool.SDK.Enumerations
         PortWithDevice = STATUS_OPERATE,
         STATUS_DIGITAL_INPUT = 5,
         PortInDi = STATUS_DIGITAL_INPUT,
-        PortDI = STATUS_DIGITAL_INPUT,
         STATUS_DIGITAL_OUTPUT = 6,
         PortInDo = STATUS_DIGITAL_OUTPUT,
+        /// <summary>
+        /// The status in which the C/Q output is switched (DIDOUserControl).
+        /// </summary>
+        PortDI = STATUS_DIGITAL_OUTPUT,
         STATUS_PORT_POWER_OFF = 0xFE,
         STATUS_NOT_AVAILABLE = 0xFF
     }

@@ -112,6 +112,25 @@ namespace SolvoTra.Tests.Glue
         }
 
         [Fact]
+        public void DigitalPortsShowTheirCQLineAndTheOutputIsSwitchedInItsStatus()
+        {
+            var master = Master();
+            Assert.Equal(Result_t.SuccessResult, master.GoOnline());
+            var input = (Port_t)master.Ports[1];
+            var output = (Port_t)master.Ports[2];
+            _master.SetPdIn(1, new byte[] { 1 });
+
+            Assert.Equal(Result_t.SuccessResult, input.ServiceHandler.SetPortConfiguration(new DigitalInputPortConfiguration_t()));
+            Assert.Equal(Result_t.SuccessResult, output.ServiceHandler.SetPortConfiguration(new DigitalOutputPortConfiguration_t()));
+            Until(() => input.DigitalInputState && output.StatusInfo == StatusInfo.PortInDo);
+
+            // The C/Q buttons switch the output in the status PortDI.
+            Assert.Equal(StatusInfo.PortDI, output.StatusInfo);
+            Assert.Equal(Result_t.SuccessResult, output.ServiceHandler.SetCQOutput(true));
+            Until(() => output.DigitalOutputState);
+        }
+
+        [Fact]
         public void PortDiagnosisFromTheMasterIsListedWithStandardEventNames()
         {
             var master = Master();
