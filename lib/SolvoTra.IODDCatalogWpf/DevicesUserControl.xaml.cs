@@ -14,8 +14,14 @@ namespace SolvoTra.IODDCatalogWpf
     public partial class DevicesUserControl : UserControl
     {
         CatalogDevice_t _selected;
+        IoddCatalog_t _catalog;
+        IOLinkDeviceDescriptionBase_t _iodd;
 
-        public IOLinkDeviceDescriptionBase_t SelectedIodd => _selected?.Iodd;
+        /// <summary>
+        /// The selected device's IODD, read anew for each showing of the window: a port keeps the
+        /// values read from its device in it, so no two ports share one.
+        /// </summary>
+        public IOLinkDeviceDescriptionBase_t SelectedIodd => _iodd ??= _selected == null ? null : _catalog.LoadIodd(_selected.Iodd.FileName);
         public DeviceVariant_t DeviceVariant => _selected?.Variant;
         public Connection_t Connection => _selected?.Connection;
         public Bitmap VendorLogo { get; private set; }
@@ -32,6 +38,7 @@ namespace SolvoTra.IODDCatalogWpf
         /// </summary>
         public void ShowCatalog(IoddCatalog_t catalog)
         {
+            _catalog = catalog;
             var selected = _selected;
             DeviceGrid.ItemsSource = null;
             DeviceGrid.ItemsSource = catalog.Devices;
@@ -51,11 +58,14 @@ namespace SolvoTra.IODDCatalogWpf
         {
             if (device == _selected && device != null) return;
             _selected = device;
+            Renew();
             // New bitmaps each time: the ones handed out stay with the port that took them.
             VendorLogo = LoadImage(device?.VendorLogoPath);
             DeviceSymbol = LoadImage(device?.DeviceSymbolPath);
             ConnectionSymbol = LoadImage(device?.ConnectionSymbolPath);
         }
+
+        internal void Renew() => _iodd = null;
 
         /// <summary>
         /// A copy of the image, so that the file stays free; null for no file or no image.

@@ -21,6 +21,7 @@ namespace SolvoTra.IODDCatalogWpf
             InitializeComponent();
             _catalog.Load();
             ShowCatalog();
+            IsVisibleChanged += (s, e) => { if (IsVisible) DevicesUserControl.Renew(); };
 
             // The one window is shown again for every port, so closing only hides it. It closes
             // for good with the main window, or it would keep the application running.

@@ -1036,6 +1036,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             // model must be assigned first. A null argument clears everything, including
             // HasConnection through the Connection setter.
             IoddModel = selectedIoddEventArgs?.SelectedIodd;
+            FileName = IoddModel?.FileName;
             DeviceVariant = selectedIoddEventArgs?.SelectedVariant;
             DeviceImage = selectedIoddEventArgs?.DeviceSymbol;
             VendorImage = selectedIoddEventArgs?.VendorLogo;

@@ -141,7 +141,7 @@ namespace SolvoTra.IODDCatalogWpf.Models
                 .FirstOrDefault();
         }
 
-        IOLinkDeviceDescriptionBase_t LoadIodd(string file) => IOLinkDeviceDescriptionBase_t.Load(file,
+        internal IOLinkDeviceDescriptionBase_t LoadIodd(string file) => IOLinkDeviceDescriptionBase_t.Load(file,
             Path.Combine(StandardsDirectory, "IODD-StandardDefinitions1.1.xml"),
             Path.Combine(StandardsDirectory, "IODD-StandardDefinitions1.0.1.xml"),
             Path.Combine(StandardsDirectory, "IODD-StandardUnitDefinitions1.1.xml"));
