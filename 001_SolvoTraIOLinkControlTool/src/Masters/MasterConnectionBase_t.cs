@@ -56,12 +56,15 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
 
         #region Properties
 
+        /// <summary>
+        /// The name in the master tree; an empty name keeps the one it has (at first the module's).
+        /// </summary>
         public string Name
         {
             get => _name;
             set
             {
-                if (_name == value) return;
+                if (string.IsNullOrEmpty(value) || _name == value) return;
                 _name = value;
                 OnPropertyChanged(nameof(Name));
             }

@@ -71,9 +71,9 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                         // The old file and its entries are removed before the copy; if deletion
                         // throws, the import stops and nothing is copied.
                         File.Delete(destinationPath);
-                        // Only port plugin entries are dropped here; master plugins from the same
-                        // library are left in MasterPlugins.
+                        // The library's port and master plugin entries are dropped.
                         PluginManager_t.Instance.Plugins.RemoveAll(x => x.LibraryName.Equals(fileName));
+                        PluginManager_t.Instance.MasterPlugins.RemoveAll(x => x.LibraryName.Equals(fileName));
                     }
                 }
                 catch (Exception ex)
@@ -84,7 +84,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
 
                 // Copying with overwrite set lets the import go on even when the file was not
                 // reported as existing but is already in the directory.
-                try { File.Copy(openFile.FileName, destinationPath, true); }
+                try { Directory.CreateDirectory(ApplicationSettings_t.Instance.PluginsDirectory); File.Copy(openFile.FileName, destinationPath, true); }
                 catch (Exception ex)
                 {
                     MessageBox.Show("Could not copy the selected library to the directory: " + ApplicationSettings_t.Instance.PluginsDirectory + "." + Environment.NewLine + $"Error message: {ex}.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
