@@ -16,7 +16,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
             Name = $"Port {portNumber}";
             ServiceHandler = new PortHandler_t(this, masterConnection?.CommunicationInterface);
             IsduHandler = new IsduHandler_t(ServiceHandler);
-            BlobHandler = new BlobHandler_t(IsduHandler);
+            BlobHandler = new BlobHandler_t();
         }
 
         public override bool IsOperating => MasterConnection?.ConnectionState == ConnectionState.Online;
@@ -26,15 +26,15 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         /// </summary>
         public override IoddChangedEventArgs IoddInfo
         {
-            get => _ioddInfo;
+            get => this._ioddInfo;
             set
             {
-                _ioddInfo = value;
-                DeviceVariant = value?.SelectedVariant;
-                DeviceName = value?.SelectedVariant?.Name?.Value ?? value?.SelectedIodd?.DeviceIdentity.DeviceName?.Value;
-                OnPropertyChanged(nameof(IoddInfo));
-                OnPropertyChanged(nameof(DeviceName));
-                NotifyIoddChanged();
+                this._ioddInfo = value;
+                this.DeviceVariant = value?.SelectedVariant;
+                this.DeviceName = value?.SelectedVariant?.Name?.Value ?? value?.SelectedIodd?.DeviceIdentity.DeviceName?.Value;
+                this.OnPropertyChanged(nameof(IoddInfo));
+                this.OnPropertyChanged(nameof(DeviceName));
+                this.NotifyIoddChanged();
             }
         }
     }

@@ -1,13 +1,6 @@
 // Namespaces of the SDK that some files import (ApplicationSettings, MasterPortUserControl,
 // SIOConfigurationControl) but take no type from. A namespace exists for a referencing assembly
 // only while it holds a type, so each holds an empty internal one.
-namespace SolvoTra.ControlTool.SDK
-{
-    internal static class SdkNamespace
-    {
-    }
-}
-
 namespace SolvoTra.ControlTool.SDK.Classes
 {
     internal static class ClassesNamespace
