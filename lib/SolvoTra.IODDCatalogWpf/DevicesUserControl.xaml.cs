@@ -65,7 +65,10 @@ namespace SolvoTra.IODDCatalogWpf
             ConnectionSymbol = LoadImage(device?.ConnectionSymbolPath);
         }
 
-        internal void Renew() => _iodd = null;
+        /// <summary>
+        /// The next SelectedIodd is read anew.
+        /// </summary>
+        public void Renew() => _iodd = null;
 
         /// <summary>
         /// A copy of the image, so that the file stays free; null for no file or no image.

@@ -13,12 +13,16 @@ namespace SolvoTra.IODDCatalogWpf
     /// </summary>
     public partial class IODDCatalogWindow : Window
     {
-        readonly IoddCatalog_t _catalog = new IoddCatalog_t(IoddCatalog_t.DefaultDirectory, IoddCatalog_t.DefaultStandardsDirectory);
+        readonly IoddCatalog_t _catalog;
         bool _closeForGood;
 
-        public IODDCatalogWindow()
+        /// <summary>
+        /// The catalog of the default folder, whose IODDs are read with these standard definitions.
+        /// </summary>
+        public IODDCatalogWindow(string standardDefinitionV11Path, string standardDefinitionV101Path, string standardUnitDefinitionV11Path)
         {
             InitializeComponent();
+            _catalog = new IoddCatalog_t(IoddCatalog_t.DefaultDirectory, standardDefinitionV11Path, standardDefinitionV101Path, standardUnitDefinitionV11Path);
             _catalog.Load();
             ShowCatalog();
             IsVisibleChanged += (s, e) => { if (IsVisible) DevicesUserControl.Renew(); };
@@ -32,6 +36,8 @@ namespace SolvoTra.IODDCatalogWpf
                     main.Closed += (s, e) => { _closeForGood = true; Close(); };
             }));
         }
+
+        public IoddCatalog_t Catalog => _catalog;
 
         /// <summary>
         /// Preselects the device of these ids found on the port; none when the catalog has no IODD

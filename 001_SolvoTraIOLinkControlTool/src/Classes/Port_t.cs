@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolvoTra.ControlTool.SDK.Communication;
@@ -5,6 +6,7 @@ using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.ControlTool.Shared.Classes;
 using SolvoTra.ControlTool.Shared.ViewModels;
+using SolvoTra.IODDCatalogWpf.Models;
 using SolvoTra.IO_Link_Control_Tool.Masters;
 using SolvoTra.IOLink.IODD.Types;
 using Event_t = SolvoTra.ControlTool.SDK.Types.Event_t;
@@ -28,13 +30,14 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         private ushort _userConfiguredCycleTime;
         private IOLinkRevision _userConfiguredRevision = IOLinkRevision.IOLinkRevision_1_1;
         private IoddChangedEventArgs _ioddInfo;
+        private bool _iqInputState;
 
         public Port_t(byte portNumber, MasterConnectionBase_t masterConnection) : base(portNumber, masterConnection)
         {
             Name = $"Port {portNumber}";
             ServiceHandler = new PortHandler_t(this, masterConnection?.CommunicationInterface);
             IsduHandler = new IsduHandler_t(ServiceHandler);
-            BlobHandler = new BlobHandler_t(IsduHandler);
+            BlobHandler = new BlobHandler_t();
         }
 
         public IWiredCommunication CommunicationInterface => (MasterConnection as MasterConnection_t)?.WiredCommunicationInterface;
@@ -45,32 +48,57 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
         public PortMode PortMode
         {
-            get => _portMode;
-            set { if (_portMode != value) { _portMode = value; OnPropertyChanged(nameof(PortMode)); } }
+            get => this._portMode;
+            set
+            {
+                if (this._portMode == value) return;
+                this._portMode = value;
+                this.OnPropertyChanged(nameof(PortMode));
+            }
         }
 
         public DataStorageMode DataStorageMode
         {
-            get => _dataStorageMode;
-            set { if (_dataStorageMode != value) { _dataStorageMode = value; OnPropertyChanged(nameof(DataStorageMode)); } }
+            get => this._dataStorageMode;
+            set
+            {
+                if (this._dataStorageMode == value) return;
+                this._dataStorageMode = value;
+                this.OnPropertyChanged(nameof(DataStorageMode));
+            }
         }
 
         public Pin2Configuration Pin2Configuration
         {
-            get => _pin2Configuration;
-            set { if (_pin2Configuration != value) { _pin2Configuration = value; OnPropertyChanged(nameof(Pin2Configuration)); } }
+            get => this._pin2Configuration;
+            set
+            {
+                if (this._pin2Configuration == value) return;
+                this._pin2Configuration = value;
+                this.OnPropertyChanged(nameof(Pin2Configuration));
+            }
         }
 
         public ushort UserConfiguredVendorId
         {
-            get => _userConfiguredVendorId;
-            set { if (_userConfiguredVendorId != value) { _userConfiguredVendorId = value; OnPropertyChanged(nameof(UserConfiguredVendorId)); } }
+            get => this._userConfiguredVendorId;
+            set
+            {
+                if (this._userConfiguredVendorId == value) return;
+                this._userConfiguredVendorId = value;
+                this.OnPropertyChanged(nameof(UserConfiguredVendorId));
+            }
         }
 
         public uint UserConfiguredDeviceId
         {
-            get => _userConfiguredDeviceId;
-            set { if (_userConfiguredDeviceId != value) { _userConfiguredDeviceId = value; OnPropertyChanged(nameof(UserConfiguredDeviceId)); } }
+            get => this._userConfiguredDeviceId;
+            set
+            {
+                if (this._userConfiguredDeviceId == value) return;
+                this._userConfiguredDeviceId = value;
+                this.OnPropertyChanged(nameof(UserConfiguredDeviceId));
+            }
         }
 
         /// <summary>
@@ -78,14 +106,24 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         /// </summary>
         public ushort UserConfiguredCycleTime
         {
-            get => _userConfiguredCycleTime;
-            set { if (_userConfiguredCycleTime != value) { _userConfiguredCycleTime = value; OnPropertyChanged(nameof(UserConfiguredCycleTime)); } }
+            get => this._userConfiguredCycleTime;
+            set
+            {
+                if (this._userConfiguredCycleTime == value) return;
+                this._userConfiguredCycleTime = value;
+                this.OnPropertyChanged(nameof(UserConfiguredCycleTime));
+            }
         }
 
         public IOLinkRevision UserConfiguredRevision
         {
-            get => _userConfiguredRevision;
-            set { if (_userConfiguredRevision != value) { _userConfiguredRevision = value; OnPropertyChanged(nameof(UserConfiguredRevision)); } }
+            get => this._userConfiguredRevision;
+            set
+            {
+                if (this._userConfiguredRevision == value) return;
+                this._userConfiguredRevision = value;
+                this.OnPropertyChanged(nameof(UserConfiguredRevision));
+            }
         }
 
         /// <summary>
@@ -112,13 +150,13 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
         public StatusInfo StatusInfo
         {
-            get => _statusInfo;
+            get => this._statusInfo;
             private set
             {
-                if (_statusInfo == value) return;
-                _statusInfo = value;
-                OnPropertyChanged(nameof(StatusInfo));
-                OnPropertyChanged(nameof(IsOperating));
+                if (this._statusInfo == value) return;
+                this._statusInfo = value;
+                this.OnPropertyChanged(nameof(StatusInfo));
+                this.OnPropertyChanged(nameof(IsOperating));
             }
         }
 
@@ -129,8 +167,13 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         /// </summary>
         public IOLinkRevision Revision
         {
-            get => _revision;
-            private set { if (_revision != value) { _revision = value; OnPropertyChanged(nameof(Revision)); } }
+            get => this._revision;
+            private set
+            {
+                if (this._revision == value) return;
+                this._revision = value;
+                this.OnPropertyChanged(nameof(Revision));
+            }
         }
 
         /// <summary>
@@ -142,6 +185,35 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         /// The identity of the device last found operating on the port.
         /// </summary>
         public StoredDeviceInfo_t StoredDeviceInfo { get; } = new StoredDeviceInfo_t();
+
+        /// <summary>
+        /// The state of pin 2 where it is a digital input.
+        /// </summary>
+        public bool IQInputState
+        {
+            get => this._iqInputState;
+            set
+            {
+                if (this._iqInputState == value) return;
+                this._iqInputState = value;
+                this.OnPropertyChanged(nameof(IQInputState));
+            }
+        }
+
+        /// <summary>
+        /// Raised when a device starts operating on the port, once the master's cycle has read its
+        /// product id.
+        /// </summary>
+        public event Action DeviceOperating;
+
+        /// <summary>
+        /// Takes the product id of the device that starts operating; null where it could not be read.
+        /// </summary>
+        internal void SetDeviceOperating(string productId)
+        {
+            this.StoredDeviceInfo.ProductId = productId;
+            this.DeviceOperating?.Invoke();
+        }
 
         /// <summary>
         /// Takes the status the master's cycle read, with the diagnosis entries as pending events.
@@ -198,18 +270,31 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
         /// </summary>
         public override IoddChangedEventArgs IoddInfo
         {
-            get => _ioddInfo;
+            get => this._ioddInfo;
             set
             {
-                _ioddInfo = value;
-                DeviceVariant = value?.SelectedVariant;
-                DeviceName = value?.SelectedVariant?.Name?.Value ?? value?.SelectedIodd?.DeviceIdentity.DeviceName?.Value;
-                OnPropertyChanged(nameof(IoddInfo));
-                OnPropertyChanged(nameof(DeviceName));
-                OnPropertyChanged(nameof(IoddModel));
-                OnPropertyChanged(nameof(IoddModelSelected));
-                NotifyIoddChanged();
+                this._ioddInfo = value;
+                this.DeviceVariant = value?.SelectedVariant;
+                this.DeviceName = value?.SelectedVariant?.Name?.Value ?? value?.SelectedIodd?.DeviceIdentity.DeviceName?.Value;
+                this.OnPropertyChanged(nameof(IoddInfo));
+                this.OnPropertyChanged(nameof(DeviceName));
+                this.OnPropertyChanged(nameof(IoddModel));
+                this.OnPropertyChanged(nameof(IoddModelSelected));
+                this.NotifyIoddChanged();
             }
+        }
+
+        /// <summary>
+        /// The catalog's device for the device found operating on the port, while the settings load
+        /// IODDs automatically and the port has no IODD of this device; else null.
+        /// </summary>
+        public CatalogDevice_t FindIodd(IoddCatalog_t catalog)
+        {
+            if (!ApplicationSettings_t.Instance.LoadIoddAutomatically
+                || (this.IoddModel?.DeviceIdentity.VendorId == this.StoredDeviceInfo.VendorId && this.IoddModel?.DeviceIdentity.DeviceId == this.StoredDeviceInfo.DeviceId))
+                return null;
+            return catalog.Find(this.StoredDeviceInfo.VendorId, this.StoredDeviceInfo.DeviceId, this.StoredDeviceInfo.ProductId,
+                this.StoredDeviceInfo.Revision == IOLinkRevision.IOLinkRevision_1_1 ? IODDVersion.Version_1_1 : IODDVersion.Version_1_0);
         }
 
         #endregion

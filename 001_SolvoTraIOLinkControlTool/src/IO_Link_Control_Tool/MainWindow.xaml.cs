@@ -27,10 +27,17 @@ namespace IO_Link_Control_Tool
         private readonly MainWindowViewModel_t _viewModel = new MainWindowViewModel_t();
         private readonly Dictionary<MasterConnectionBase_t, MasterControlUserControl> _masterControls = new Dictionary<MasterConnectionBase_t, MasterControlUserControl>();
 
+        private static IODDCatalogWindow _ioddCatalog;
+
         /// <summary>
         /// The IODD catalog through which a port gets its IODD (MasterControlUserControl.SelectIodd).
+        /// Made when first asked for, once the settings are loaded, with the standard definitions
+        /// they name.
         /// </summary>
-        public static IODDCatalogWindow IODDCatalog { get; } = new IODDCatalogWindow();
+        public static IODDCatalogWindow IODDCatalog => _ioddCatalog ??= new IODDCatalogWindow(
+            StandardFile(ApplicationSettings_t.Instance.Standards.StandardDefinitionV11Path),
+            StandardFile(ApplicationSettings_t.Instance.Standards.StandardDefinitionV101Path),
+            StandardFile(ApplicationSettings_t.Instance.Standards.StandardUnitDefinitionV11Path));
 
         public MainWindow()
         {

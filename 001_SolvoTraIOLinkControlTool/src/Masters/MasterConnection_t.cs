@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Types;
@@ -13,6 +14,9 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
     /// </summary>
     public class MasterConnection_t : MasterConnectionBase_t
     {
+        // The device's Product ID parameter.
+        private const ushort ProductIdIndex = 19;
+
         public MasterConnection_t(string communicationModuleName, ushort numberOfPorts, IWiredCommunication communicationInterface)
             : base(communicationModuleName, numberOfPorts, communicationInterface)
         {
@@ -44,12 +48,24 @@ namespace SolvoTra.IO_Link_Control_Tool.Masters
             if (port is Port_t wiredPort && Services[Service.GetPortStatus]
                 && WiredCommunicationInterface.GetPortStatus(port.PortNumber, out var status, out var diagEntries) == Result_t.SuccessResult)
             {
+                var startsOperating = status.PortStatus == StatusInfo.STATUS_OPERATE && wiredPort.CurrentStatus?.PortStatus != StatusInfo.STATUS_OPERATE;
                 Post(() => wiredPort.SetStatus(status, diagEntries));
+                // A device that starts operating is asked for its product id here, off the UI thread.
+                if (startsOperating)
+                {
+                    var productId = wiredPort.ServiceHandler.ReadParameter(ProductIdIndex, 0, out var text, out _) == Result_t.SuccessResult && text != null
+                        ? Encoding.UTF8.GetString(text).TrimEnd('\0') : null;
+                    Post(() => wiredPort.SetDeviceOperating(productId));
+                }
+
                 // A digital input or output port shows the state of its C/Q line.
                 if (status.PortStatus == StatusInfo.PortInDi && WiredCommunicationInterface.GetCQInput(port.PortNumber, out var input) == Result_t.SuccessResult)
                     Post(() => wiredPort.DigitalInputState = input);
                 else if (status.PortStatus == StatusInfo.PortInDo && WiredCommunicationInterface.GetCQOutput(port.PortNumber, out var output) == Result_t.SuccessResult)
                     Post(() => wiredPort.DigitalOutputState = output);
+                // So does a pin 2 that is a digital input with its I/Q line.
+                if (wiredPort.Pin2Configuration == Pin2Configuration.DigitalInput && WiredCommunicationInterface.GetIQInput(port.PortNumber, out var iqInput) == Result_t.SuccessResult)
+                    Post(() => wiredPort.IQInputState = iqInput?.FirstOrDefault() > 0);
             }
 
             base.UpdatePort(port);

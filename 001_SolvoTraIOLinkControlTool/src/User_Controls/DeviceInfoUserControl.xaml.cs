@@ -33,7 +33,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             {
                 // The URI is handed to the shell, which opens it with the system's default
                 // handler.
-                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                 // Handled is set only after a successful launch, and a launch failure is shown
                 // rather than rethrown.
                 e.Handled = true;

@@ -1,6 +1,7 @@
 #pragma warning disable RECS0165
 using System;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -65,30 +66,52 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             MainWindow.IODDCatalog.ShowDialog();
             if (MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd != null)
             {
-                portModel.UserConfiguredVendorId = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.VendorId;
-                portModel.UserConfiguredDeviceId = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.DeviceId;
-
-                // The cast truncates MinCycleTime to 16 bits. A value above 65535 would wrap
-                // instead of failing.
-                portModel.UserConfiguredCycleTime = (ushort)MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.MinCycleTime;
-                portModel.UserConfiguredRevision = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.IoddVersion == IODDVersion.Version_1_1 ? IOLinkRevision.IOLinkRevision_1_1 : IOLinkRevision.IOLinkRevision_1_0;
-
-                IoddChangedEventArgs ioddChangedEventArgs = new IoddChangedEventArgs(
-                   MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd,
-                   MainWindow.IODDCatalog.DevicesUserControl.DeviceVariant,
-                   MainWindow.IODDCatalog.DevicesUserControl.Connection,
-                   MainWindow.IODDCatalog.DevicesUserControl.VendorLogo,
-                   MainWindow.IODDCatalog.DevicesUserControl.DeviceSymbol,
-                   MainWindow.IODDCatalog.DevicesUserControl.ConnectionSymbol,
-                   MainWindow.IODDCatalog.DevicesUserControl.DeviceSymbol);
-
-                // The DeviceSymbol property is passed in two argument positions.
-                OnIoddChanged?.Invoke(portModel.PortNumber, ioddChangedEventArgs);
+                AssignSelectedIodd(portModel);
             }
             else
             {
                 OnIoddRemoved?.Invoke(portModel.PortNumber);
             }
+        }
+
+        /// <summary>
+        /// Gives a port whose device starts operating the catalog's IODD for it, as choosing it in
+        /// the catalog does; Port_t.FindIodd tells whether and which.
+        /// </summary>
+        void LoadIoddAutomatically(Port_t portModel)
+        {
+            var device = portModel.FindIodd(MainWindow.IODDCatalog.Catalog);
+            if (device == null) return;
+            MainWindow.IODDCatalog.DevicesUserControl.Select(device);
+            MainWindow.IODDCatalog.DevicesUserControl.Renew();
+            AssignSelectedIodd(portModel);
+        }
+
+        /// <summary>
+        /// Copies the device chosen in the catalog into the port's user configuration and hands its
+        /// IODD to the port's tab.
+        /// </summary>
+        void AssignSelectedIodd(Port_t portModel)
+        {
+            portModel.UserConfiguredVendorId = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.VendorId;
+            portModel.UserConfiguredDeviceId = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.DeviceId;
+
+            // The cast truncates MinCycleTime to 16 bits. A value above 65535 would wrap
+            // instead of failing.
+            portModel.UserConfiguredCycleTime = (ushort)MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.MinCycleTime;
+            portModel.UserConfiguredRevision = MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd.DeviceBasicInfo.IoddVersion == IODDVersion.Version_1_1 ? IOLinkRevision.IOLinkRevision_1_1 : IOLinkRevision.IOLinkRevision_1_0;
+
+            IoddChangedEventArgs ioddChangedEventArgs = new IoddChangedEventArgs(
+               MainWindow.IODDCatalog.DevicesUserControl.SelectedIodd,
+               MainWindow.IODDCatalog.DevicesUserControl.DeviceVariant,
+               MainWindow.IODDCatalog.DevicesUserControl.Connection,
+               MainWindow.IODDCatalog.DevicesUserControl.VendorLogo,
+               MainWindow.IODDCatalog.DevicesUserControl.DeviceSymbol,
+               MainWindow.IODDCatalog.DevicesUserControl.ConnectionSymbol,
+               MainWindow.IODDCatalog.DevicesUserControl.DeviceSymbol);
+
+            // The DeviceSymbol property is passed in two argument positions.
+            OnIoddChanged?.Invoke(portModel.PortNumber, ioddChangedEventArgs);
         }
 
         /// <summary>
@@ -182,6 +205,13 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                     OnIoddChanged += portControl.DeviceControlUserControl_OnIoddChanged;
                     OnIoddRemoved += portControl.DeviceControlUserControl_OnIoddRemoved;
                 }
+            }
+
+            // A device that starts operating, or operates already, may get its IODD from the catalog.
+            foreach (var port in masterConnection.Ports.OfType<Port_t>())
+            {
+                port.DeviceOperating += () => LoadIoddAutomatically(port);
+                if (port.IsOperating) LoadIoddAutomatically(port);
             }
 
             if (masterConnection is MasterConnection_t connection)

@@ -1045,7 +1045,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         }
 
         /// <summary>
-        /// FileName and IsPortWorking are not cleared here.
+        /// IsPortWorking is not cleared here.
         /// </summary>
         public override void Reset()
         {
@@ -1056,6 +1056,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             Connection = null;
             ConnectionSymbol = null;
             HasConnection = false;
+            FileName = null;
         }
 
         #endregion METHODS

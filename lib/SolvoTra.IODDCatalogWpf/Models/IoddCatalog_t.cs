@@ -46,14 +46,12 @@ namespace SolvoTra.IODDCatalogWpf.Models
         /// </summary>
         public static string DefaultDirectory => Path.Combine(CommonFolder, "IODD");
 
-        /// <summary>
-        /// The standard definitions where installed, else the copies beside the program.
-        /// </summary>
-        public static string DefaultStandardsDirectory =>
-            File.Exists(Path.Combine(CommonFolder, "Standards", "IODD-StandardDefinitions1.1.xml")) ? Path.Combine(CommonFolder, "Standards") : Path.Combine(AppContext.BaseDirectory, "Standards");
-
         public string CatalogDirectory { get; }
-        public string StandardsDirectory { get; }
+
+        /// <summary>
+        /// The standard definitions the IODDs are read with: 1.1, 1.0.1 and the 1.1 units.
+        /// </summary>
+        public string[] StandardFiles { get; }
         public List<CatalogDevice_t> Devices { get; } = new List<CatalogDevice_t>();
 
         /// <summary>
@@ -61,10 +59,10 @@ namespace SolvoTra.IODDCatalogWpf.Models
         /// </summary>
         public List<string> Problems { get; } = new List<string>();
 
-        public IoddCatalog_t(string directory, string standardsDirectory)
+        public IoddCatalog_t(string directory, string standardDefinitionV11Path, string standardDefinitionV101Path, string standardUnitDefinitionV11Path)
         {
             CatalogDirectory = directory;
-            StandardsDirectory = standardsDirectory;
+            StandardFiles = new[] { standardDefinitionV11Path, standardDefinitionV101Path, standardUnitDefinitionV11Path };
         }
 
         /// <summary>
@@ -141,10 +139,7 @@ namespace SolvoTra.IODDCatalogWpf.Models
                 .FirstOrDefault();
         }
 
-        internal IOLinkDeviceDescriptionBase_t LoadIodd(string file) => IOLinkDeviceDescriptionBase_t.Load(file,
-            Path.Combine(StandardsDirectory, "IODD-StandardDefinitions1.1.xml"),
-            Path.Combine(StandardsDirectory, "IODD-StandardDefinitions1.0.1.xml"),
-            Path.Combine(StandardsDirectory, "IODD-StandardUnitDefinitions1.1.xml"));
+        internal IOLinkDeviceDescriptionBase_t LoadIodd(string file) => IOLinkDeviceDescriptionBase_t.Load(file, StandardFiles[0], StandardFiles[1], StandardFiles[2]);
 
         IEnumerable<CatalogDevice_t> DevicesOf(IOLinkDeviceDescriptionBase_t iodd)
         {

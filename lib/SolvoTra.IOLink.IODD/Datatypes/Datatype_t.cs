@@ -69,9 +69,10 @@ namespace SolvoTra.IOLink.IODD.Datatypes
 
         /// <summary>
         /// Parses and stores the text. A value outside the type, or outside the single values
-        /// and value ranges when the type has any, is refused with a message in error.
+        /// and value ranges when the type has any, is refused with a message in error, which
+        /// names the value as typed where that was another text.
         /// </summary>
-        public bool TrySetValue(string text, ref string error)
+        public bool TrySetValue(string text, ref string error, string typed = null)
         {
             if (!TryParse(text, out var value, out var parseError))
             {
@@ -80,7 +81,7 @@ namespace SolvoTra.IOLink.IODD.Datatypes
             }
             if (!IsAllowed(value))
             {
-                error = $"The value {text} is not one of the allowed values or ranges.";
+                error = $"The value {typed ?? text} is not one of the allowed values or ranges.";
                 return false;
             }
             _value = value;

@@ -148,7 +148,7 @@ namespace SolvoTra.IOLink.IODD.Models
                 errorMessage = $"'{text}' is not a value of {GetName()}.";
                 return false;
             }
-            return simple.TrySetValue(raw, ref errorMessage);
+            return simple.TrySetValue(raw, ref errorMessage, text);
         }
 
         public List<SingleValueModel_t> GetFormattedSingleValues()

@@ -16,7 +16,10 @@ namespace SolvoTra.Tests.Catalog
         readonly string _root = Path.Combine(Path.GetTempPath(), "CatalogTests-" + Guid.NewGuid().ToString("N"));
         readonly string _sensor = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Iodd", "Data", "TestSensor-IODD1.1.xml"));
 
-        IoddCatalog_t NewCatalog() => new IoddCatalog_t(Path.Combine(_root, "IODD"), Path.Combine(AppContext.BaseDirectory, "Standards"));
+        static string Standard(string name) => Path.Combine(AppContext.BaseDirectory, "Standards", name);
+
+        IoddCatalog_t NewCatalog() => new IoddCatalog_t(Path.Combine(_root, "IODD"), Standard("IODD-StandardDefinitions1.1.xml"),
+            Standard("IODD-StandardDefinitions1.0.1.xml"), Standard("IODD-StandardUnitDefinitions1.1.xml"));
 
         string Source(string name, string text)
         {

@@ -9,10 +9,12 @@ using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.ControlTool.Shared.Classes;
+using SolvoTra.IODDCatalogWpf.Models;
 using SolvoTra.IO_Link_Control_Tool.Classes;
 using SolvoTra.IO_Link_Control_Tool.Masters;
 using SolvoTra.IO_Link_Control_Tool.ViewModels;
 using SolvoTra.Simulation;
+using SolvoTra.Tests.Iodd;
 using Xunit;
 
 namespace SolvoTra.Tests.Glue
@@ -112,7 +114,7 @@ namespace SolvoTra.Tests.Glue
         }
 
         [Fact]
-        public void DigitalPortsShowTheirCQLineAndTheOutputIsSwitchedInItsStatus()
+        public void DigitalPortsShowTheirCQLineAndTheOutputReachesTheMaster()
         {
             var master = Master();
             Assert.Equal(Result_t.SuccessResult, master.GoOnline());
@@ -123,11 +125,59 @@ namespace SolvoTra.Tests.Glue
             Assert.Equal(Result_t.SuccessResult, input.ServiceHandler.SetPortConfiguration(new DigitalInputPortConfiguration_t()));
             Assert.Equal(Result_t.SuccessResult, output.ServiceHandler.SetPortConfiguration(new DigitalOutputPortConfiguration_t()));
             Until(() => input.DigitalInputState && output.StatusInfo == StatusInfo.PortInDo);
+            _master.SetPdIn(1, new byte[] { 0 });
+            Until(() => !input.DigitalInputState);
 
-            // The C/Q buttons switch the output in the status PortDI.
-            Assert.Equal(StatusInfo.PortDI, output.StatusInfo);
             Assert.Equal(Result_t.SuccessResult, output.ServiceHandler.SetCQOutput(true));
-            Until(() => output.DigitalOutputState);
+            Until(() => _master.PdOut(2).FirstOrDefault() == 1 && output.DigitalOutputState);
+
+            // Pin 2 as the master holds it when the program goes online: as a digital input it
+            // shows its I/Q line.
+            Assert.Equal(Result_t.SuccessResult, input.ServiceHandler.SetPortConfiguration(new AutostartPortConfiguration_t { Pin2Configuration = Pin2Configuration.DigitalInput }));
+            master.GoOffline();
+            Assert.Equal(Result_t.SuccessResult, master.GoOnline());
+            _master.SetIqIn(1, 1);
+            Until(() => input.IQInputState);
+        }
+
+        [Fact]
+        public void ADeviceThatStartsOperatingIsIdentifiedAndItsIoddFoundInTheCatalog()
+        {
+            var device = _master.Device(2);
+            var directory = Path.Combine(Path.GetTempPath(), "GlueCatalog-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            File.WriteAllText(Path.Combine(directory, "Simulated-IODD1.1.xml"), File.ReadAllText(IoddLoadingTests.TestSensorPath)
+                .Replace("deviceId=\"4660\"", $"deviceId=\"{device.DeviceId}\"").Replace("vendorId=\"888\"", $"vendorId=\"{device.VendorId}\"").Replace("TS-200", "SIM-S2"));
+            var standards = Path.Combine(AppContext.BaseDirectory, "Standards");
+            var catalog = new IoddCatalog_t(directory, Path.Combine(standards, "IODD-StandardDefinitions1.1.xml"),
+                Path.Combine(standards, "IODD-StandardDefinitions1.0.1.xml"), Path.Combine(standards, "IODD-StandardUnitDefinitions1.1.xml"));
+            catalog.Load();
+            Directory.Delete(directory, true);
+
+            var master = Master();
+            Assert.Equal(Result_t.SuccessResult, master.GoOnline());
+            var port = (Port_t)master.Ports[2];
+            var started = 0;
+            port.DeviceOperating += () => started++;
+            Assert.Equal(Result_t.SuccessResult, port.ServiceHandler.SetPortConfiguration(new AutostartPortConfiguration_t()));
+            Until(() => started == 1);
+
+            Assert.Equal("SIM-S2", port.StoredDeviceInfo.ProductId);
+            var found = port.FindIodd(catalog);
+            Assert.Equal("SIM-S2", found.ProductId);
+            // A port that has the device's IODD, or settings that don't load IODDs automatically, take none.
+            port.IoddInfo = new IoddChangedEventArgs(found.Iodd, found.Variant, null, null, null, null, null);
+            Assert.Null(port.FindIodd(catalog));
+            port.IoddInfo = null;
+            ApplicationSettings_t.Instance.LoadIoddAutomatically = false;
+            try
+            {
+                Assert.Null(port.FindIodd(catalog));
+            }
+            finally
+            {
+                ApplicationSettings_t.Instance.LoadIoddAutomatically = true;
+            }
         }
 
         [Fact]
