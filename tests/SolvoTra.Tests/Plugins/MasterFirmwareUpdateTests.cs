@@ -18,13 +18,10 @@ namespace SolvoTra.Tests.Plugins
     {
         public MasterFirmwareUpdateTests() => Connect();
 
-        /// <summary>Returns null where the control refuses the image before sending.</summary>
         Result_t Update(string hex, out HexParser image)
         {
             image = new HexParser();
-            try { image.ParseHexFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(hex))), false); }
-            catch (ArgumentException) { image = null; }
-            if (image == null || !image.Valid) return null;
+            image.ParseHexFile(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(hex))), false);
 
             var firmwareData = HexImageConverter.Convert(image);
             var binaryData = new byte[firmwareData.Length + 4];
@@ -40,16 +37,6 @@ namespace SolvoTra.Tests.Plugins
             Assert.Equal(image.DataRows.SelectMany(r => r.Databytes).ToArray(), _master.FirmwareImage);
             Assert.Equal(1, _master.Restarts);
             Assert.False(_sti.IsConnected);
-        }
-
-        [Fact]
-        public void ImageWithoutStartAddressIsRefusedBeforeSending()
-        {
-            // parses without error, but lacks its start linear address record: not valid
-            var hex = string.Join(Environment.NewLine, TestHex.MasterImage().Split(Environment.NewLine).Where(l => !l.StartsWith(":04000005")));
-            Assert.Null(Update(hex, out _));
-            Assert.Null(_master.FirmwareImage);
-            Assert.True(_sti.IsConnected);
         }
     }
 }

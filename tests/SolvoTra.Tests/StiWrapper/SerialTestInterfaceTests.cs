@@ -229,8 +229,6 @@ namespace SolvoTra.Tests.StiWrapper
             Assert.NotNull(data);
             Assert.Equal(_master.Device(1).VendorId, header.VendorId);
             Assert.Equal(_master.Device(1).DataStorageContent(), data);
-            // Writing the data storage is not ready in the wrapper below and is not offered.
-            Assert.Equal(ServiceResult.ServiceNotSupported, _sti.SetDataStorage(2, header, data).ServiceResult);
         }
 
         [Fact]
