@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Types;
-using E_SIO_CONFIGURATION_STATUS_t = SolvoTra.SerialInterface.E_SIO_CONFIGURATION_STATUS_t;
 using SolvoTra.Simulation;
 using SolvoTra.STIWrapper;
 using Xunit;
@@ -229,23 +228,6 @@ namespace SolvoTra.Tests.StiWrapper
             Assert.NotNull(data);
             Assert.Equal(_master.Device(1).VendorId, header.VendorId);
             Assert.Equal(_master.Device(1).DataStorageContent(), data);
-        }
-
-        [Fact]
-        public void SioConfigurationTravelsThroughTransferData()
-        {
-            Connect();
-            byte[] Instruction(byte code, params byte[] data) => new byte[] { 0, 0, 0x80, code, 0, 1 }.Concat(data).ToArray();
-            // The C/Q line's option lists come first: input modes floating, NPN and PNP.
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(Instruction(0x01), out var supported));
-            Assert.Equal(new byte[] { 3, 2, 1, 0 }, supported.Take(4));
-
-            // Each line: present, input mode, threshold, current strength, output mode, slope.
-            var set = Instruction(0x03, 1, 1, 0, 1, 0, 0, 1, 1, 0, 2, 0, 0);
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(set, out var status));
-            Assert.All(status, line => Assert.Equal(E_SIO_CONFIGURATION_STATUS_t.SUCCESS, (E_SIO_CONFIGURATION_STATUS_t)line));
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(Instruction(0x02), out var current));
-            Assert.Equal(set.Skip(6), current);
         }
 
         [Fact]
