@@ -8,7 +8,7 @@ namespace SolvoTra.Tests.Iodd
 {
     /// <summary>
     /// Loading the test sensor's IODD with the shipped standard definitions, and what the
-    /// device information, process data, parameter and event jobs read from it.
+    /// device information, parameter and event jobs read from it.
     /// </summary>
     public class IoddLoadingTests
     {
@@ -52,26 +52,6 @@ namespace SolvoTra.Tests.Iodd
             var systemCommand = (UInteger_t)iodd.VariableCollection.GetVariable(2).Datatype;
             Assert.Equal(new[] { "128", "130" }, systemCommand.SingleValues.ConvertAll(sv => sv.Value));
             Assert.Equal("Test Vendor", iodd.VariableCollection.GetVariable(16).Datatype.GetFormattedValue());
-        }
-
-        [Fact]
-        public void ProcessDataInputIsDecodedByTheLayoutInForce()
-        {
-            var iodd = LoadTestSensor();
-            var raised = 0;
-            iodd.ConditionalVariableChanged += (s, e) => raised++;
-
-            // V_Mode defaults to 0: the 16-bit distance layout decodes the leading octets.
-            iodd.SetProcessDataInData(new byte[] { 0x01, 0x2C, 0xFF, 0xFF });
-            Assert.Equal("300", iodd.ProcessDataCollection[0].ProcessDataIn.Datatype.GetFormattedValue());
-
-            iodd.SetIsduAnswer(64, 0, IsduResponse.Read, new byte[] { 1 }, 0, 0);
-            Assert.Equal(1, raised);
-            Assert.Same(iodd.ProcessDataCollection[1], iodd.GetActiveProcessData());
-
-            iodd.SetProcessDataInData(new byte[] { 0x03, 0xE8, 0x55, 0x01 });
-            var record = (Record_t)iodd.ProcessDataCollection[1].ProcessDataIn.Datatype;
-            Assert.Equal(new object[] { 1000UL, 0x55UL, true }, record.RecordItems.ConvertAll(i => i.SimpleDatatype.Value));
         }
 
         [Fact]

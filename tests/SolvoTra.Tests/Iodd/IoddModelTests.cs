@@ -6,8 +6,7 @@ using Xunit;
 namespace SolvoTra.Tests.Iodd
 {
     /// <summary>
-    /// The menu trees and parameter models the parameter and process data screens build from
-    /// the test sensor's IODD.
+    /// The menu trees and parameter models the parameter screens build from the test sensor's IODD.
     /// </summary>
     public class IoddModelTests
     {
@@ -60,13 +59,6 @@ namespace SolvoTra.Tests.Iodd
             Assert.True(threshold.TrySetFormattedValue("-5", out _));
             Assert.Equal(new byte[] { 0xFF, 0xFB }, threshold.GetRawData());
             Assert.False(models.Single(m => m.Index == 16).TrySetFormattedValue("x", out _));
-
-            // Mode 1 now holds: the record layout's distance shows with gradient 0.1 in mm.
-            var layout = iodd.BuildProcessDataLayouts()[1];
-            iodd.SetProcessDataInData(new byte[] { 0x03, 0xE8, 0x55, 0x01 });
-            var distance = (ProcessRecordItemDataModel_t)layout.ProcessDataInModel.Childs()[0];
-            Assert.Equal("100.0", distance.GetFormattedValue());
-            Assert.Equal("mm", distance.GetUnit());
         }
     }
 }

@@ -22,12 +22,15 @@ namespace SolvoTra.Tests.ProcessData
 
             // The structure combo box reads every layout's name; mode 0 and its layout stay in force.
             Assert.Equal(new[] { "Distance", "Distance and quality" }, port.ProcessDataStructures.Select(s => s.Name));
+            string Shown() => string.Join(";", port.ProcessDataInElements.Select(e => $"{e.Name}: {e.Value}"));
             port.ProcessDataInput = new byte[] { 0x01, 0x2C, 0xFF, 0xFF };
-            Assert.Equal("Distance: 300", string.Join(";", port.ProcessDataInElements.Select(e => $"{e.Name}: {e.Value}")));
+            Assert.Equal("Distance: 300", Shown());
 
-            // The device reports mode 1: the record's items.
+            // The device reports mode 1: the record's items, the distance in its display format.
             iodd.SetIsduAnswer(64, 0, IsduResponse.Read, new byte[] { 1 }, 0, 0);
-            Assert.Equal(new[] { "Distance", "Quality", "Switching signal" }, port.ProcessDataInElements.Select(e => e.Name));
+            port.ProcessDataInput = new byte[] { 0x03, 0xE8, 0x55, 0x01 };
+            Assert.Equal("Distance: 100.0;Quality: 85;Switching signal: true", Shown());
+            Assert.Equal("mm", port.ProcessDataInElements[0].ParameterBase.GetUnit());
         }
     }
 }
