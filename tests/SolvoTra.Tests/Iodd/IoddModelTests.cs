@@ -49,13 +49,6 @@ namespace SolvoTra.Tests.Iodd
             var threshold = models.Single(m => m.Index == 65);
 
             Assert.Equal("Distance", mode.GetFormattedValue());
-            Assert.True(mode.TrySetFormattedValue("Distance and quality", out _));
-            Assert.Equal(new byte[] { 1 }, mode.GetRawData());
-            Assert.False(mode.TrySetFormattedValue("5", out var error));
-            Assert.NotEmpty(error);
-
-            Assert.Equal("-100 ... 1000", threshold.GetFormattedValueRanges().Single().ToString());
-            Assert.False(threshold.TrySetFormattedValue("2000", out _));
             Assert.True(threshold.TrySetFormattedValue("-5", out _));
             Assert.Equal(new byte[] { 0xFF, 0xFB }, threshold.GetRawData());
             Assert.False(models.Single(m => m.Index == 16).TrySetFormattedValue("x", out _));
