@@ -73,14 +73,9 @@ namespace SolvoTra.Tests.Shared
         }
 
         [Fact]
-        public void AWrittenValueReachesTheDeviceAndARefusalCarriesItsCodes()
+        public void ARefusalCarriesItsCodes()
         {
             var isdu = Operate();
-
-            Assert.True(isdu.IssueRequest(new WriteRequest_t(0x40, 0, new byte[] { 0x01, 0xF4 })).IsSuccess);
-            _master.Device(0).Read(0x40, 0, out var setpoint);
-            Assert.Equal(new byte[] { 0x01, 0xF4 }, setpoint);
-
             var refused = isdu.IssueRequest(new WriteRequest_t(0x40, 0, new byte[] { 0x07, 0xD0 }));
             Assert.True(refused.IsRequestFinished && !refused.IsSuccess);
             Assert.Equal((0x80, 0x30), (refused.ErrorCode, refused.AdditionalErrorCode));

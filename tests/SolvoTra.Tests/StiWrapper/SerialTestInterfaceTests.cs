@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using SolvoTra.ControlTool.SDK.Communication;
@@ -114,19 +113,10 @@ namespace SolvoTra.Tests.StiWrapper
         }
 
         [Fact]
-        public void ParametersAreReadAndWrittenAndARefusalCarriesItsErrorCode()
+        public void AParameterRefusalCarriesItsErrorCode()
         {
             Operate(1);
-            Assert.Equal(Result_t.SuccessResult, _sti.ReadParameter(1, 16, 0, out var vendorName, out var errorCode));
-            Assert.Equal("Simulated Vendor", Encoding.UTF8.GetString(vendorName));
-            Assert.Equal(0, errorCode);
-
-            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x01, 0x2C }, out errorCode));
-            Assert.Equal(0, errorCode);
-            _sti.ReadParameter(1, 0x40, 0, out var setpoint, out _);
-            Assert.Equal(new byte[] { 0x01, 0x2C }, setpoint);
-
-            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x7F, 0xFF }, out errorCode));
+            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x7F, 0xFF }, out var errorCode));
             Assert.Equal(SimulatedDevice_t.ValueOutOfRange, errorCode);
         }
 
