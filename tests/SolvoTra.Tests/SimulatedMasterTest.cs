@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.Simulation;
@@ -34,6 +36,16 @@ namespace SolvoTra.Tests
         {
             Assert.Equal(Result_t.SuccessResult, _sti.Connect(out var identification));
             return identification;
+        }
+
+        internal static void Until(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
+                Thread.Sleep(20);
+            }
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
@@ -14,6 +12,7 @@ using SolvoTra.IO_Link_Control_Tool.Masters;
 using SolvoTra.IO_Link_Control_Tool.ViewModels;
 using SolvoTra.Simulation;
 using Xunit;
+using static SolvoTra.Tests.SimulatedMasterTest;
 
 namespace SolvoTra.Tests.Glue
 {
@@ -51,16 +50,6 @@ namespace SolvoTra.Tests.Glue
             var master = new MasterConnection_t(Module, SimulatedMaster.NumberOfPorts, sti) { Name = "Line 1", CycleTime = 20 };
             _connections.Add(master);
             return master;
-        }
-
-        static void Until(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         [Fact]

@@ -1,8 +1,4 @@
-using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
-using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Types;
 using SolvoTra.ControlTool.Shared.Classes;
 using SolvoTra.ControlTool.Shared.ValueConverters;
@@ -10,8 +6,6 @@ using SolvoTra.ControlTool.Shared.ViewModels;
 using SolvoTra.IO_Link_Control_Tool.Classes;
 using SolvoTra.IOLink.IODD.Models;
 using SolvoTra.IOLink.IODD.Types;
-using SolvoTra.Simulation;
-using SolvoTra.STIWrapper;
 using SolvoTra.Tests.Iodd;
 using Xunit;
 
@@ -22,35 +16,18 @@ namespace SolvoTra.Tests.Shared
     /// elements, requests and IsduHandler_t over the app's PortHandler_t, to the simulated
     /// master's device on port 1.
     /// </summary>
-    public class IsduTests : IDisposable
+    public class IsduTests : SimulatedMasterTest
     {
-        readonly SimulatedMaster _master = new SimulatedMaster(0);
         readonly IOLinkDeviceDescriptionBase_t _iodd = IoddLoadingTests.LoadTestSensor();
-        IWiredCommunication _sti;
-
-        public IsduTests() => _master.Start();
-
-        public void Dispose()
-        {
-            if (_sti?.IsConnected == true) _sti.Disconnect();
-            _master.Stop();
-        }
 
         /// <summary>
         /// Connects as the app does and brings port 1 to operate; the handler of port 1.
         /// </summary>
         IsduHandler_t Operate()
         {
-            _sti = (IWiredCommunication)Activator.CreateInstance(typeof(SerialTestInterface_t));
-            _sti.ConnectionConfiguration.Deserialize($"TCPIP;127.0.0.1:{_master.Port}");
-            Assert.Equal(Result_t.SuccessResult, _sti.Connect(out _));
+            Connect();
             Assert.Equal(Result_t.SuccessResult, _sti.SetPortConfiguration(1, new AutostartPortConfiguration_t()));
-            var watch = Stopwatch.StartNew();
-            while (!_master.IsOperating(0))
-            {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-                Thread.Sleep(20);
-            }
+            Until(() => _master.IsOperating(0));
             return new IsduHandler_t(new PortHandler_t(new PortBase_t(1, null), _sti));
         }
 

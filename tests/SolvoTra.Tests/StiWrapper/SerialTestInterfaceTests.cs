@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
@@ -19,16 +17,6 @@ namespace SolvoTra.Tests.StiWrapper
     /// </summary>
     public class SerialTestInterfaceTests : SimulatedMasterTest
     {
-        static void Until(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-                Thread.Sleep(20);
-            }
-        }
-
         PortStatus_t Status(byte port)
         {
             Assert.Equal(Result_t.SuccessResult, _sti.GetPortStatus(port, out var status, out _));
