@@ -88,13 +88,6 @@ namespace SolvoTra.IOLink.IODD.Datatypes
         /// </summary>
         public Access? AccessRightRestriction { get; internal set; }
 
-        public bool SetValue(string value, ref string error) => SimpleDatatype.TrySetValue(value, ref error);
-
-        /// <summary>
-        /// The item's octets for a write of its subindex alone.
-        /// </summary>
-        public byte[] GetRawData() => SimpleDatatype.GetRawData();
-
         public bool SetRawData(byte[] data) => SimpleDatatype.SetRawData(data);
 
         public RecordItem_t Clone()

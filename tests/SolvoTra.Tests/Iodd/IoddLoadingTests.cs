@@ -65,9 +65,7 @@ namespace SolvoTra.Tests.Iodd
 
             // One item answered by subindex, then the record encoded back for a write.
             iodd.SetIsduAnswer(66, 3, IsduResponse.Read, new byte[] { 0x05 }, 0, 0);
-            string error = null;
-            Assert.True(((Record_t)config.Datatype).GetRecordItem(2).SetValue("false", ref error));
-            Assert.Equal(new byte[] { 0x07, 0x00, 0x05 }, config.GetRawData());
+            Assert.Equal(new byte[] { 0x07, 0x01, 0x05 }, config.GetRawData());
 
             // An error answer keeps the value and records the codes.
             iodd.SetIsduAnswer(66, 0, IsduResponse.ReadError, null, 0x80, 0x11);
