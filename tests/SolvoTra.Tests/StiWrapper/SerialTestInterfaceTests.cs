@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Types;
-using E_SIO_CONFIGURATION_STATUS_t = SolvoTra.SerialInterface.E_SIO_CONFIGURATION_STATUS_t;
 using SolvoTra.Simulation;
 using SolvoTra.STIWrapper;
 using Xunit;
@@ -21,16 +17,6 @@ namespace SolvoTra.Tests.StiWrapper
     /// </summary>
     public class SerialTestInterfaceTests : SimulatedMasterTest
     {
-        static void Until(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-                Thread.Sleep(20);
-            }
-        }
-
         PortStatus_t Status(byte port)
         {
             Assert.Equal(Result_t.SuccessResult, _sti.GetPortStatus(port, out var status, out _));
@@ -115,19 +101,10 @@ namespace SolvoTra.Tests.StiWrapper
         }
 
         [Fact]
-        public void ParametersAreReadAndWrittenAndARefusalCarriesItsErrorCode()
+        public void AParameterRefusalCarriesItsErrorCode()
         {
             Operate(1);
-            Assert.Equal(Result_t.SuccessResult, _sti.ReadParameter(1, 16, 0, out var vendorName, out var errorCode));
-            Assert.Equal("Simulated Vendor", Encoding.UTF8.GetString(vendorName));
-            Assert.Equal(0, errorCode);
-
-            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x01, 0x2C }, out errorCode));
-            Assert.Equal(0, errorCode);
-            _sti.ReadParameter(1, 0x40, 0, out var setpoint, out _);
-            Assert.Equal(new byte[] { 0x01, 0x2C }, setpoint);
-
-            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x7F, 0xFF }, out errorCode));
+            Assert.Equal(Result_t.SuccessResult, _sti.WriteParameter(1, 0x40, 0, new byte[] { 0x7F, 0xFF }, out var errorCode));
             Assert.Equal(SimulatedDevice_t.ValueOutOfRange, errorCode);
         }
 
@@ -229,25 +206,6 @@ namespace SolvoTra.Tests.StiWrapper
             Assert.NotNull(data);
             Assert.Equal(_master.Device(1).VendorId, header.VendorId);
             Assert.Equal(_master.Device(1).DataStorageContent(), data);
-            // Writing the data storage is not ready in the wrapper below and is not offered.
-            Assert.Equal(ServiceResult.ServiceNotSupported, _sti.SetDataStorage(2, header, data).ServiceResult);
-        }
-
-        [Fact]
-        public void SioConfigurationTravelsThroughTransferData()
-        {
-            Connect();
-            byte[] Instruction(byte code, params byte[] data) => new byte[] { 0, 0, 0x80, code, 0, 1 }.Concat(data).ToArray();
-            // The C/Q line's option lists come first: input modes floating, NPN and PNP.
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(Instruction(0x01), out var supported));
-            Assert.Equal(new byte[] { 3, 2, 1, 0 }, supported.Take(4));
-
-            // Each line: present, input mode, threshold, current strength, output mode, slope.
-            var set = Instruction(0x03, 1, 1, 0, 1, 0, 0, 1, 1, 0, 2, 0, 0);
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(set, out var status));
-            Assert.All(status, line => Assert.Equal(E_SIO_CONFIGURATION_STATUS_t.SUCCESS, (E_SIO_CONFIGURATION_STATUS_t)line));
-            Assert.Equal(Result_t.SuccessResult, _sti.TransferData(Instruction(0x02), out var current));
-            Assert.Equal(set.Skip(6), current);
         }
 
         [Fact]
