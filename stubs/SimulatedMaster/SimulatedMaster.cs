@@ -35,7 +35,7 @@ namespace SolvoTra.Simulation
         class Port_t
         {
             public byte[] Config = new byte[39]; // bytes 2..40 of the configuration telegram (4), as sent
-            public bool Power = true, Ready, Operating, OperateWanted, PdRunning, PdOutValid, Loopback, DsChanged;
+            public bool Power = true, Ready, Operating, OperateWanted, PdRunning, PdOutValid, Loopback, DsChanged, Restart;
             public byte Fault, IsduState, IqIn, IqOut;
             public byte[] IsduAnswer, PdInPinned, PdOut = new byte[0], Ds, Sio = new byte[4];
             public uint Counter;
@@ -209,9 +209,11 @@ namespace SolvoTra.Simulation
                     return Frame(f, new byte[0]);
                 case 2: return Frame(f, Bytes(NumberOfPorts, _pdOutStream >> 8, _pdOutStream, _pdInStream >> 8, _pdInStream));
                 case 3: return Frame(f, Cycle(b));
-                case 4:
+                case 4: // an operating port given another configuration restarts; a new place of its PD in the streams (bytes 5..10) does not restart it
+                    p.Restart |= p.Operating && b.Where((v, k) => (k < 5 || k > 10) && k < p.Config.Length && v != p.Config[k]).Any();
                     Array.Copy(b, p.Config, Math.Min(b.Length, p.Config.Length));
-                    Apply(p);
+                    if (p.Restart) p.Ready = p.Operating = false;
+                    else Apply(p);
                     return Frame(f, Bytes(b[0]));
                 case 5: return Frame(f, p.Config);
                 case 7: return Frame(f, Bytes(b[0]));
@@ -312,6 +314,7 @@ namespace SolvoTra.Simulation
                 answer[2 * i] = (byte)((p.Ready && !p.Operating ? 0x80 : 0) | (p.Operating ? 0x40 : 0) | (p.Events.Any(x => !x.Read) ? 0x20 : 0)
                     | (pdValid ? 0 : 0x10) | (p.DsChanged ? 0x01 : 0));
                 answer[2 * i + 1] = (byte)(p.Fault << 4 | p.IsduState);
+                if (p.Restart) { p.Restart = false; Apply(p); } // a restarted port is not operating for one status read
             }
             return answer;
         }

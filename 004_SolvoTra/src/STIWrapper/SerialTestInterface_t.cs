@@ -451,9 +451,9 @@ namespace SolvoTra.STIWrapper
                     if (_dsWaitHandles[port - 1].WaitOne(30000))
                     {
                         // This dereferences the cached device info, which is filled only by
-                        // GetPortStatus and cleared by SetPortConfiguration, so at least one
-                        // status poll with a connected device must come after configuring the
-                        // port.
+                        // GetPortStatus and cleared by SetPortConfiguration and while the port
+                        // does not operate, so at least one status poll with the device operating
+                        // must come after configuring the port.
                         dataStorageHeader = new DataStorageHeader_t(_completeDeviceInfos[port - 1].vendorID,
                             _completeDeviceInfos[port - 1].deviceID,
                             _completeDeviceInfos[port - 1].functionID, 0);
@@ -492,6 +492,14 @@ namespace SolvoTra.STIWrapper
             if (ret == CIW.E_CIW_RET.OK)
             {
                 portStatus = new PortStatus_t();
+                // communicationLost holds the operating bit (see below). The cached device info
+                // is dropped while the port does not operate, so a port the master restarts with
+                // a new configuration is read again once it is back.
+                if (!communicationLost)
+                {
+                    _completeDeviceInfos[port - 1] = null;
+                }
+
                 if (eventsCount > 0)
                 {
                     // Events are fetched, stored and acknowledged as a side effect of a status
@@ -565,9 +573,9 @@ namespace SolvoTra.STIWrapper
                         if (communicationLost == true)
                         {
                             portStatus.PortStatus = StatusInfo.PortWithDevice;
-                            // Device info is read from the master once per configuration and then
-                            // cached. SetPortConfiguration clears the cache so a new device is
-                            // read again.
+                            // Device info is read from the master once the port operates and then
+                            // cached until the next configuration or until the port stops
+                            // operating.
                             if (_completeDeviceInfos[port - 1] is not null)
                             {
                                 portStatus.DeviceId = _completeDeviceInfos[port - 1].deviceID;

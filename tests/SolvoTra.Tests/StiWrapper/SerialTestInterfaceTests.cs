@@ -91,6 +91,8 @@ namespace SolvoTra.Tests.StiWrapper
                     Assert.Equal(device.DeviceId, read.DeviceId);
                     Assert.Equal(5000u, read.CycleTime);
                     Assert.Equal(ValidationAndBackupMode.TypeCompatibleV11WithBackupAndRestore, read.ValidationAndBackup);
+                    // The port operated in autostart: the status reads back the second configuration's cycle time.
+                    Until(() => _sti.GetPortStatus(2, out var status, out _) == Result_t.SuccessResult && status.MasterCycleTime == 5000);
                 }
             }
         }
