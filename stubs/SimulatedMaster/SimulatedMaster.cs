@@ -21,7 +21,7 @@ namespace SolvoTra.Simulation
         public const ushort StiRevision = 2; // from revision 2 on, SI reads answer byte 2 == 0 as success
         public string VendorName = "Simulated Vendor", ProductName = "Simulated IO-Link Master", ProductId = "SIM-M4",
             SerialNumber = "SIMM00000001", SwRevision = "1.0.0", HwRevision = "A", Description = "Simulated 4 port IO-Link master";
-        public ushort VendorId = 0x1234;
+        public ushort VendorId = 0x0286; // the vendor of the masters SerialTestInterface_t drives, so the master plugins are offered
         public uint MasterId = 0x000042;
         public int Port { get; private set; }
 
