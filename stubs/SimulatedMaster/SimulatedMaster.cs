@@ -25,7 +25,7 @@ namespace SolvoTra.Simulation
         public uint MasterId = 0x000042;
         public int Port { get; private set; }
 
-        static readonly byte[] SupportedFunctions = { 0, 1, 2, 3, 4, 5, 7, 9, 10, 11, 12, 13, 14, 16, 17, 18, 19, 25, 26, 32, 33, 34, 43, 44, 45, 97 };
+        static readonly byte[] SupportedFunctions = { 0, 1, 2, 3, 4, 5, 7, 9, 10, 11, 12, 13, 14, 16, 17, 18, 19, 25, 26, 32, 33, 34, 43, 44, 45 };
         // Supported SIO options as SI.SupportedSIOConfigurations_Get decodes them: CQ in, CQ out, IQ in, IQ out.
         static readonly byte[] SioOptions = { 0x5F, 0x0F, 0x4B, 0x09 };
         const byte ErrorFunctionId = 0x7E; // answered to unknown telegrams; SI stops retrying on [0x7E, len, 0x01]
@@ -35,7 +35,7 @@ namespace SolvoTra.Simulation
         class Port_t
         {
             public byte[] Config = new byte[39]; // bytes 2..40 of the configuration telegram (4), as sent
-            public bool Power = true, Ready, Operating, OperateWanted, PdRunning, PdOutValid, Loopback, DsChanged, Restart;
+            public bool Power = true, Ready, Operating, OperateWanted, PdRunning, PdOutValid, DsChanged, Restart;
             public byte Fault, IsduState, IqIn, IqOut;
             public byte[] IsduAnswer, PdInPinned, PdOut = new byte[0], Ds, Sio = new byte[4];
             public uint Counter;
@@ -198,7 +198,7 @@ namespace SolvoTra.Simulation
             byte f = t[0];
             var b = t.Skip(t[1] <= 2 ? 4 : 2).Take(t.Length - (t[1] <= 2 ? 5 : 3)).ToArray(); // payload
             var error = Frame(ErrorFunctionId, Bytes(1));
-            bool portTelegram = f == 4 || f == 5 || f == 7 || f == 9 || (f >= 10 && f <= 14) || f == 25 || f == 26 || f == 32 || (f >= 43 && f <= 45) || f == 97;
+            bool portTelegram = f == 4 || f == 5 || f == 7 || f == 9 || (f >= 10 && f <= 14) || f == 25 || f == 26 || f == 32 || (f >= 43 && f <= 45);
             if (portTelegram && (b.Length == 0 || b[0] >= NumberOfPorts)) return error;
             var p = portTelegram ? _ports[b[0]] : null;
             switch (f)
@@ -265,7 +265,6 @@ namespace SolvoTra.Simulation
                     return Frame(f, Bytes(b[0], 0, cq, iq));
                 case 44: return Frame(f, new byte[] { b[0], 0 }.Concat(p.Sio));
                 case 45: return Frame(f, new byte[] { b[0], 0 }.Concat(SioOptions));
-                case 97: p.Loopback = b[1] != 0; return Frame(f, Bytes(b[0]));
                 default: return error;
             }
         }
@@ -302,10 +301,10 @@ namespace SolvoTra.Simulation
                 if (p.Config[10] > 0 && outPos + outLen < b.Length) p.IqOut = b[outPos + outLen];
                 if (p.Operating && p.PdRunning) p.Counter++;
 
-                byte[] pdIn = p.Loopback ? p.PdOut : p.PdInPinned ?? (p.Operating ? BitConverter.GetBytes(p.Counter).Reverse().ToArray() : new byte[0]);
+                byte[] pdIn = p.PdInPinned ?? (p.Operating ? BitConverter.GetBytes(p.Counter).Reverse().ToArray() : new byte[0]);
                 int inPos = 2 * NumberOfPorts + p.Config[6], inLen = p.Config[5];
                 var slot = new byte[inLen];
-                if (p.PdInPinned != null || p.Loopback) Array.Copy(pdIn, slot, Math.Min(inLen, pdIn.Length));
+                if (p.PdInPinned != null) Array.Copy(pdIn, slot, Math.Min(inLen, pdIn.Length));
                 else for (int k = 0; k < Math.Min(inLen, pdIn.Length); k++) slot[inLen - 1 - k] = pdIn[pdIn.Length - 1 - k];
                 for (int k = 0; k < inLen && inPos + k < answer.Length; k++) answer[inPos + k] = slot[k];
                 if (p.Config[7] > 0 && inPos + inLen < answer.Length) answer[inPos + inLen] = p.IqIn;
