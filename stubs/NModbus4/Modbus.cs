@@ -101,8 +101,6 @@ namespace Modbus.Device
 
         public void WriteMultipleRegisters(byte slaveAddress, ushort startAddress, ushort[] data)
         {
-            if (data == null || data.Length == 0 || data.Length > 123) throw new ArgumentException("1 to 123 registers can be written at once.", nameof(data));
-
             var request = new byte[5 + data.Length * 2];
             WriteUInt16(request, 0, startAddress);
             WriteUInt16(request, 2, (ushort)data.Length);
@@ -117,8 +115,6 @@ namespace Modbus.Device
 
         private ushort[] ReadRegisters(byte slaveAddress, byte functionCode, ushort startAddress, ushort numberOfPoints)
         {
-            if (numberOfPoints == 0 || numberOfPoints > 125) throw new ArgumentException("1 to 125 registers can be read at once.", nameof(numberOfPoints));
-
             var request = new byte[4];
             WriteUInt16(request, 0, startAddress);
             WriteUInt16(request, 2, numberOfPoints);
