@@ -34,6 +34,7 @@ namespace SolvoTra.Simulation
         // Supported SIO options as SI.SupportedSIOConfigurations_Get decodes them: CQ in, CQ out, IQ in, IQ out.
         static readonly byte[] SioOptions = { 0x5F, 0x0F, 0x4B, 0x09 };
         const byte ErrorFunctionId = 0x7E; // answered to unknown telegrams; SI stops retrying on [0x7E, len, 0x01]
+        static readonly TimeSpan StartupTime = TimeSpan.FromMilliseconds(200); // a restarted port's startup
 
         class Event_t
         {
@@ -56,6 +57,7 @@ namespace SolvoTra.Simulation
             public bool PdOutValid;
             public bool DataStorageChanged;
             public bool Restart;
+            public DateTime RestartEnds;
             public byte Fault;
             public byte IsduState;
             public byte IqIn;
@@ -369,6 +371,7 @@ namespace SolvoTra.Simulation
                     Array.Copy(payload, port.Config, Math.Min(payload.Length, port.Config.Length));
                     if (port.Restart)
                     {
+                        port.RestartEnds = DateTime.UtcNow + StartupTime;
                         port.Ready = false;
                         port.Operating = false;
                     }
@@ -546,7 +549,7 @@ namespace SolvoTra.Simulation
                 answer[2 * portIndex] = (byte)((port.Ready && !port.Operating ? 0x80 : 0) | (port.Operating ? 0x40 : 0)
                     | (port.Events.Any(x => !x.Read) ? 0x20 : 0) | (pdValid ? 0 : 0x10) | (port.DataStorageChanged ? 0x01 : 0));
                 answer[2 * portIndex + 1] = (byte)(port.Fault << 4 | port.IsduState);
-                if (port.Restart) // a restarted port is not operating for one status read
+                if (port.Restart && DateTime.UtcNow >= port.RestartEnds) // a restarted port is back after its startup
                 {
                     port.Restart = false;
                     Apply(port);
