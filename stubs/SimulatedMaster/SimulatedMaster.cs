@@ -364,10 +364,12 @@ namespace SolvoTra.Simulation
                 case 3:
                     return Frame(functionId, Cycle(payload));
                 case 4:
-                    // An operating port given another configuration restarts; a new place of its PD
-                    // in the streams (bytes 5..10) does not restart it.
+                    // An operating port given another configuration restarts. These bytes do not restart it:
+                    // a new place of its PD in the streams (5..10); the serial number (17..32), which SI
+                    // pads one way when it sets the configuration and another way when it sends it again;
+                    // pin 2's I/Q behaviour (38), as pin 2 is not the IO-Link line.
                     port.Restart |= port.Operating
-                        && payload.Where((value, index) => (index < 5 || index > 10) && index < port.Config.Length && value != port.Config[index]).Any();
+                        && payload.Where((value, index) => (index < 5 || index > 10) && (index < 17 || index > 32) && index < 38 && value != port.Config[index]).Any();
                     Array.Copy(payload, port.Config, Math.Min(payload.Length, port.Config.Length));
                     if (port.Restart)
                     {
