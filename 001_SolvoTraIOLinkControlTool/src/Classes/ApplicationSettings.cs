@@ -184,8 +184,10 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
       Theme = AppTheme.Light;
       Standards = new StandardDocumentSettings_t();
 
-      // Plugins and masters are emptied before the bundled plugins are added again below.
+      // Plugins, modules and masters are emptied before the bundled ones are added again below.
       Plugins.Clear();
+
+      Modules.Clear();
 
       Masters.Clear();
       
