@@ -149,7 +149,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
                 // double.ToString drops trailing zeros, so 100 gives "1" and 120 gives "1.2", not
                 // "1.00" or "1.20".
-                return v.ToString() + "." + val2.ToString();
+                return v.ToString(CultureInfo.InvariantCulture) + "." + val2.ToString();
             }
             catch
             {
@@ -167,7 +167,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
                 // Only the first number is written back: "1.23" becomes 123. A string like
                 // "1.23.4" does not parse as a double, so ConvertBack returns UnsetValue.
-                double dVal = System.Convert.ToDouble(strVal) * 100.0;
+                double dVal = System.Convert.ToDouble(strVal, CultureInfo.InvariantCulture) * 100.0;
 
                 // Convert.ToUInt16 rounds the product, so 1.235 becomes 124; values above 655.35
                 // overflow and land in the catch.
