@@ -35,9 +35,9 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
         private async void ButtonSetHigh_Click(object sender, RoutedEventArgs e)
         {
             // The null check must stay first: && short-circuits, so MasterConnection is never read
-            // on a null port. A false on any of the three tests lands in the "not supported"
+            // on a null port. A false on any of the tests lands in the "not supported"
             // branch.
-            if ((this.PortControl != null) && this.PortControl.MasterConnection.Services[ControlTool.SDK.Enumerations.Service.SetCQOutput] && (this.PortControl.MasterConnection is Masters.MasterConnection_t))
+            if ((this.PortControl != null) && this.PortControl.MasterConnection.Services[ControlTool.SDK.Enumerations.Service.SetCQOutput] && (this.PortControl.MasterConnection is Masters.MasterConnection_t) && (this.PortControl is Classes.Port_t))
             {
                 Classes.Port_t port = (Classes.Port_t)this.PortControl;
 
