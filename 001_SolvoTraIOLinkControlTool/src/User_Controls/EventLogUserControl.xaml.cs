@@ -61,9 +61,9 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
         {
             try
             {
-                _portViewModel.UIEnabled = false;
                 if (this.Port != null)
                 {
+                    _portViewModel.UIEnabled = false;
                     if (Port.MasterConnection.GetEventsEnabled)
                     {
                         Port.UpdateEventLog();
@@ -84,7 +84,10 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             }
             finally
             {
-                _portViewModel.UIEnabled = true;
+                if (_portViewModel != null)
+                {
+                    _portViewModel.UIEnabled = true;
+                }
             }
         }
 
