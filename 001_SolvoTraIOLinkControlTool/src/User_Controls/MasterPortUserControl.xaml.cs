@@ -197,11 +197,11 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
             DeviceInfoUserControl.SetDeviceInfo(eventArgs);
 
-            // This check omits the BlockParameter condition used in PortViewModel_IoddChanged, so
-            // a device whose only feature is block parameters gets a visible Features tab from one
-            // path and a collapsed one from this path.
+            // This check uses the same conditions as PortViewModel_IoddChanged, so both paths
+            // agree on the visibility of the Features tab.
             if (!eventArgs.SelectedIodd.Features.ProfileCharacteristic.Contains(48)
              && !eventArgs.SelectedIodd.Features.ProfileCharacteristic.Contains(49)
+             && !eventArgs.SelectedIodd.Features.BlockParameter
              && !eventArgs.SelectedIodd.Features.DataStorage)
             {
                 TabItemFeatures.Visibility = Visibility.Collapsed;
