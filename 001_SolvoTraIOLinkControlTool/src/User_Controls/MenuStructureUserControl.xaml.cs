@@ -598,15 +598,20 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                 {
                     var result = IsduHandler.IssueRequestAsync(isduRequest);
 
-                    // Disabled after the request is issued and re-enabled after the reply. An
-                    // exception skips re-enabling, and only the message is shown.
+                    // Disabled after the request is issued and re-enabled after the reply, also
+                    // when an exception occurs.
                     _menuStructureViewModel.ParametrizationEnabled = false;
 
-                    var response = await result;
+                    try
+                    {
+                        var response = await result;
 
-                    DisplayCustomIsduResponse(response, ref flowDocument);
-
-                    _menuStructureViewModel.ParametrizationEnabled = true;
+                        DisplayCustomIsduResponse(response, ref flowDocument);
+                    }
+                    finally
+                    {
+                        _menuStructureViewModel.ParametrizationEnabled = true;
+                    }
                 }
             }
             catch(Exception ex)
@@ -869,10 +874,20 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
             if (IsduHandler != null)
             {
-                var result = IsduHandler.IssueRequestAsync(request);
-                _menuStructureViewModel.ParametrizationEnabled = false;
+                ControlTool.Shared.Classes.IsduResponse_t isduResponse;
+                try
+                {
+                    var result = IsduHandler.IssueRequestAsync(request);
+                    _menuStructureViewModel.ParametrizationEnabled = false;
 
-                var isduResponse = (await result) as ControlTool.Shared.Classes.IsduResponse_t;
+                    isduResponse = (await result) as ControlTool.Shared.Classes.IsduResponse_t;
+                }
+                catch (Exception ex)
+                {
+                    _menuStructureViewModel.ParametrizationEnabled = true;
+                    MessageBox.Show(ex.Message, TextResources.unhandledExeptionString, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
 
                 if (isduResponse.IsSuccess)
                 {
