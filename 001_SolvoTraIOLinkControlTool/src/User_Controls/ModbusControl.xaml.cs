@@ -60,8 +60,8 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
     /// <summary>
     /// Because this is async void, every error must stay inside this method. Errors such as a
-    /// failed port open, a Modbus timeout or a null Master end silently in the catch. All requests
-    /// go to slave id 1.
+    /// failed port open, a Modbus timeout or a null Master end in the catch, which shows the
+    /// error message. All requests go to slave id 1.
     /// </summary>
     private async void CommandWriteMethod(ModbusItem param)
     {
@@ -104,6 +104,11 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
                 //convert to byte arr - most significant 
                 byte[] bytesInput = Encoding.ASCII.GetBytes(param.InputString);
+                if (bytesInput.Length > 2 * count - 1)
+                {
+                  param.InputString = "Syntex Error";
+                  return;
+                }
                 byte[] mostbytes = new byte[count];
                 Array.Clear(mostbytes, 0, mostbytes.Length);
 
@@ -151,8 +156,8 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                 if (bytesInput.Length >= count)
                 {
                   // This copy starts at byte count-1, the first character that did not fit in
-                  // block one. Input longer than 2*count-1 bytes makes it throw after block one
-                  // was already written. The outer catch then swallows that exception.
+                  // block one. Input longer than 2*count-1 bytes was rejected before block one
+                  // was written.
                   Array.Copy(bytesInput, count - 1, leastbytes, 0, bytesInput.Length - count + 1);
                 }              
                 for (int tmp = 0; tmp < count; tmp += 2)
@@ -289,9 +294,10 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
           }
         }
       }
-      catch
+      catch (Exception ex)
       {
         //Port Error
+        MessageBox.Show(ex.Message, TextResources.informationAlarm, MessageBoxButton.OK, MessageBoxImage.Error);
       }
     }
 
@@ -316,17 +322,9 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
           if (param.IsReadAble && param.MemoryType == MemoryType.Register)
           {
-            // In this method writable items are read with the input-register function and
-            // read-only ones with the holding-register function. CommandReadAllMethod uses input
-            // registers for both.
-            if (param.IsWriteAble)
-            {
-              param.Values = master.ReadInputRegisters(1, param.Address, param.AddressSize);
-            }
-            else
-            {
-              param.Values = master.ReadHoldingRegisters(1, param.Address, param.AddressSize);              
-            }
+            // Writable and read-only items are both read with the input-register function, as
+            // CommandReadAllMethod does.
+            param.Values = master.ReadInputRegisters(1, param.Address, param.AddressSize);
           }
           else
           {
@@ -337,6 +335,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
       catch
       {
         //Port Error
+        MessageBox.Show(TextResources.Theinformationcouldnotberead, TextResources.informationAlarm, MessageBoxButton.OK, MessageBoxImage.Information);
       }
     }
 
