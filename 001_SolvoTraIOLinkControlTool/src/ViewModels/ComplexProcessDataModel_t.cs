@@ -27,13 +27,14 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                 {
                     _validity = value;
                     OnPropertyChanged("Validity");
+                    OnPropertyChanged("ProcessDataValidity");
                 }
             }
         }
 
         /// <summary>
-        /// This value is worked out from Validity but has no change notice of its own, so a bound
-        /// view does not see it change when Validity is set.
+        /// This value is worked out from Validity, and its change notice is raised when Validity
+        /// is set.
         /// </summary>
         public string ProcessDataValidity
         {
