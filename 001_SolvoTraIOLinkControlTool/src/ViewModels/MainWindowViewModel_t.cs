@@ -200,9 +200,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             if (master != null)
             {
                 PC.Masters.Add(master);
-                // This cast assumes a wired connection. ComPorts holds the value from the most
-                // recently added master.
-                ComPorts = ((MasterConnection_t)master).ComPorts;
+                // Only wired connections carry COM ports. ComPorts holds the value from the most
+                // recently added wired master.
+                if (master is MasterConnection_t wiredMaster) ComPorts = wiredMaster.ComPorts;
                 // Only the first master added to an empty list is activated automatically. Later
                 // additions leave the current selection alone.
                 if (activateIfFirst && PC.Masters.Count == 1)
