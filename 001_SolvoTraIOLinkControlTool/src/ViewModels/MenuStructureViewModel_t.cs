@@ -570,8 +570,8 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
 
         /// <summary>
         /// Builds the view element for one model node, recursing into expandable variables. Returns
-        /// null for models it does not recognise; SelectedMenuChanged skips those, but
-        /// ListAllParameter adds the null into AllParameters.
+        /// null for models it does not recognise; SelectedMenuChanged and ListAllParameter skip
+        /// those.
         /// </summary>
         private ElementBase_t CreateElementViewModel(AbstractModelBase_t modelObject, bool subindexAccessDenied = false, ComplexElement_t root = null)
         {
@@ -1019,9 +1019,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             AllParameters.Clear();
             foreach (AbstractModelBase_t item in variableModels)
             {
-                // No null check is done here, so an unrecognised or dynamic-type variable leaves a
-                // null entry in AllParameters.
-                AllParameters.Add(CreateElementViewModel(item));
+                // An unrecognised or dynamic-type variable yields no element and is skipped.
+                ElementBase_t element = CreateElementViewModel(item);
+                if (element != null) AllParameters.Add(element);
             }
         }
         #endregion Private methods
