@@ -155,8 +155,18 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                     }
                     // Going online and updating plugins happen before the dialog closes, so the
                     // caller receives a master that is already online.
-                    MasterConnection.GoOnline();
-                    MasterConnection.UpdatePlugins();
+                    try
+                    {
+                        MasterConnection.GoOnline();
+                        MasterConnection.UpdatePlugins();
+                    }
+                    catch (Exception ex)
+                    {
+                        MasterConnection.GoOffline();
+                        MessageBox.Show(string.Format("Unexpected error occurred while establishing the connection.{0}Error message: {1}.", Environment.NewLine, ex), "Error");
+                        cleanUp();
+                        return;
+                    }
                     // Reset before Close, otherwise Window_Closing would cancel the close.
                     _canClose = true;
                     DialogResult = true;
