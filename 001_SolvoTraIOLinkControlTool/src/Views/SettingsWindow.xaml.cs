@@ -145,7 +145,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
             // D:\defs\vendors.xml downloads to D:\defs\VendorTable.xml.
             var directory = Path.GetDirectoryName(ApplicationSettings_t.Instance.Standards.VendorIdTablePath);
             var fileAdress = "https://io-link.com/share/Downloads/Vendor_ID_Table.xml";
-            var filePath = Path.Combine(directory, "VendorTable.xml");
+            var filePath = directory == null ? null : Path.Combine(directory, "VendorTable.xml");
 
 
             if (Directory.Exists(directory))
