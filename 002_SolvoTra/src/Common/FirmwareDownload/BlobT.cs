@@ -119,7 +119,7 @@ namespace SolvoTra.Common.FirmwareDownload
 
       try
       {
-        fs = new FileStream(fileName, FileMode.Open);
+        fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
         // The cast limits file size to int range. A single Read call is assumed to fill the whole
         // buffer.
@@ -195,6 +195,19 @@ namespace SolvoTra.Common.FirmwareDownload
 
       do
       {
+        // After 64 KB the address wraps to zero, so an extended linear address record carries the
+        // upper address bits.
+        if (currentAddress == 0 && currentPosition > 0)
+        {
+          List<byte> upperAddress = new List<byte> { (byte)(currentPosition >> 24), (byte)(currentPosition >> 16) };
+          newFileContent.Append(START_STR);
+          newFileContent.Append("02000004");
+          newFileContent.Append(upperAddress[0].ToString("X2"));
+          newFileContent.Append(upperAddress[1].ToString("X2"));
+          newFileContent.Append(this.Checksum(2, 4, 0, upperAddress).ToString("X2"));
+          newFileContent.AppendLine();
+        }
+
         // Full records of MAX_CHUNK_SIZE bytes while data remains; an empty blob still writes one
         // record with zero data bytes.
         if ((_blobData.Count - currentPosition) >= MAX_CHUNK_SIZE)
