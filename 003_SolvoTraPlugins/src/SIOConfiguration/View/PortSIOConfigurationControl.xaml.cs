@@ -300,6 +300,7 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
             RadioButtonIQVerySmallCurrent.IsEnabled = false;
             RadioButtonIQDOSlowSlope.IsEnabled = false;
             RadioButtonIQDOFastSlope.IsEnabled = false;
+            this._iqSIOSupported = false;
 
             // The reset above runs before the try, so every button stays disabled if the transfer
             // fails or throws. A null CommunicationInterface throws on the call below, which is
@@ -320,6 +321,7 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
                     SupportedSIOOptions_t iqSupportedOptions;
                     Converter.TelegramToSupportedSIOConfigurations(telegram, out cqSupportedOptions, out iqSupportedOptions);
                     
+                    GroupBoxCQSIOConfiguration.IsEnabled = true;
                     // set the CQ supported GUI options
                     foreach (E_DI_MODE_t o in cqSupportedOptions.DigitalInputModeOptions)
                     {
