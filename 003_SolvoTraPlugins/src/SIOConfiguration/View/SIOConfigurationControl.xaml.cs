@@ -237,7 +237,7 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
                                 MessageBox.Show("The C/Q Digital Output slope is invalid.", "Error");
                             }
                         }
-                        else if (_ioStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
+                        if (_ioStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
                         {
                             if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DI_MODE_INVALID)
                             {
