@@ -138,7 +138,7 @@ namespace SolvoTra.Common.FirmwareDownload
 			FileStream fileKTJ = null;
 			try
 			{
-				fileKTJ = new FileStream(filePath, FileMode.Open);
+				fileKTJ = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 				int lengthKTJ = (int)fileKTJ.Length;
 				byte[] dataKTJ = new byte[lengthKTJ];
 				// A single Read call is assumed to fill the whole buffer.
@@ -220,6 +220,17 @@ namespace SolvoTra.Common.FirmwareDownload
 			{
 				length = 0; type = 0;
 
+				if (Address == 0 && dataWritten > 0)
+				{
+					List<byte> upper = new List<byte> { (byte)(dataWritten >> 24), (byte)(dataWritten >> 16) };
+					sback.Append(START_STR);
+					sback.Append("02000004");
+					sback.Append(upper[0].ToString("X2"));
+					sback.Append(upper[1].ToString("X2"));
+					sback.Append(Checksum(2, 4, 0, upper).ToString("X2"));
+					sback.AppendLine();
+				}
+
 				if (this._blobData.Count - dataWritten >= MAX_CHUNK_SIZE)
 				{
 					btemp = this._blobData.GetRange(dataWritten, MAX_CHUNK_SIZE);
@@ -251,8 +262,8 @@ namespace SolvoTra.Common.FirmwareDownload
 				sback.Append(checksum.ToString("X2"));
 
 				sback.AppendLine();
-				// Address is a 16-bit signed value. It wraps after 64 KB, so larger blobs repeat
-				// record addresses.
+				// Address is a 16-bit signed value. It wraps after 64 KB, where an extended linear
+				// address record carries the upper address bits.
 				Address += MAX_CHUNK_SIZE;
 			}
 			File.WriteAllText(saveFilePath, sback.ToString());
