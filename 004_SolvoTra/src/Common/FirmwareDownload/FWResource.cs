@@ -66,9 +66,10 @@ namespace SolvoTra.Common.FirmwareDownload
 			}
 
 			//Desrialize FileName.
-			if (resourceNode.Attributes[prefix + "fileName"] != null)
+			XmlAttribute fileNameAttribute = resourceNode.Attributes[prefix + "fileName"] ?? resourceNode.Attributes[prefix + "filename"];
+			if (fileNameAttribute != null)
 			{
-				this._fileName = resourceNode.Attributes[prefix + "fileName"].Value;
+				this._fileName = fileNameAttribute.Value;
 			}
 
 			else
