@@ -58,7 +58,7 @@ namespace SolvoTra.Common.FirmwareDownload
 		/// <summary>
 		/// Parses one text record of the form ":LLAAAATT&lt;data&gt;CC". Parse failures are written
 		/// to the console and not rethrown, so a bad record yields a partly filled object. Data is
-		/// null if parsing fails before the type is known.
+		/// null if parsing fails before the type is known or if the checksum does not match.
 		/// </summary>
 		public HEXData(string record)
 		{
@@ -105,8 +105,18 @@ namespace SolvoTra.Common.FirmwareDownload
 					this.data = new byte[0];
 				}
 
-				// The checksum is read but never verified.
+				// The checksum is read and verified against the sum of the preceding bytes.
 				this.checkSUM = parsedBytes[4 + this.numberOfBytes];
+				byte sum = this.checkSUM;
+				for (int i = 0; i < 4 + this.numberOfBytes; ++i)
+				{
+					sum = (byte)(sum + parsedBytes[i]);
+				}
+				if (sum != 0)
+				{
+					this.data = null;
+					throw new Exception("Record checksum does not match.");
+				}
 			}
 			catch (Exception eks)
 			{
@@ -129,9 +139,9 @@ namespace SolvoTra.Common.FirmwareDownload
 
 		public override string ToString()
 		{
-			// Only data records are shown. Other types give an empty string, which still adds a
-			// blank line in the blob description.
-			if (this.typeOfRecord != 0)
+			// Only data records are shown. Other types, or a record without data, give an empty
+			// string, which still adds a blank line in the blob description.
+			if (this.typeOfRecord != 0 || this.data == null)
 			{
 				return "";
 			}
