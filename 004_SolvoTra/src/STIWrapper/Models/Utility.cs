@@ -35,9 +35,9 @@ namespace SolvoTra.STIWrapper.Models
                     ++index;
                 }
 
-                // If CQ was flagged but its block was cut short, this index may reach the end of
-                // the array and throw.
-                if (telegram[index] == 1)
+                // If CQ was flagged, this index may reach the end of the array, so the length is
+                // checked before the IQ flag is read.
+                if (telegram.Length > index && telegram[index] == 1)
                 {
                     if (telegram.Length > (index + 5))
                     {
