@@ -33,9 +33,8 @@ namespace SolvoTra.STIWrapper.Views
             StiConnectionConfiguration_t stiConnectionConfiguration = connectionConfiguration as StiConnectionConfiguration_t;
             if (stiConnectionConfiguration != null)
             {
+                // Cycle time is copied into the view model so GetConnectionProperties returns it.
                 ConnectionConfigurationViewModel.CycleTime = stiConnectionConfiguration.CycleTime;
-                // Cycle time is copied into the view model but GetConnectionProperties does not
-                // return it, so the result always carries the default of 50.
                 ConnectionConfigurationViewModel.InitializeView(stiConnectionConfiguration.ConnectionType, stiConnectionConfiguration.ConnectionString);
             }
         }
@@ -48,7 +47,8 @@ namespace SolvoTra.STIWrapper.Views
             return new StiConnectionConfiguration_t()
             {
                 ConnectionType = ConnectionConfigurationViewModel.ConnectionType,
-                ConnectionString = ConnectionConfigurationViewModel.ConnectionString
+                ConnectionString = ConnectionConfigurationViewModel.ConnectionString,
+                CycleTime = ConnectionConfigurationViewModel.CycleTime
             };
         }
 
