@@ -79,8 +79,9 @@ namespace SolvoTra.STIWrapper.Views
                         _ftdiConfigurationControlViewModel.FtdiPorts.Add(new FtdiInterfaceViewModel_t(ftdi));
                     }
                 }
-                // ItemsSource is a plain List, so it is reassigned after each refresh to show the
-                // new entries.
+                // ItemsSource is a plain List, so it is cleared and reassigned after each refresh to
+                // show the new entries.
+                ComboBoxFtdiPorts.ItemsSource = null;
                 ComboBoxFtdiPorts.ItemsSource = _ftdiConfigurationControlViewModel.FtdiPorts;
 
                 if (_ftdiConfigurationControlViewModel.FtdiPorts.Count > 0)
