@@ -290,7 +290,7 @@ namespace SolvoTra.SerialInterface
         /// </summary>
         private void _FTDIUSBSPIReceiveTelegram()
         {
-            byte[] byteArr = new byte[255];
+            byte[] byteArr = new byte[UInt16.MaxValue];
             UInt32 numOfByteRxed = 0;
             UInt32 lengthOfAnswer = 0;
 
