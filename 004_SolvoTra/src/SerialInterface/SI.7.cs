@@ -439,10 +439,16 @@ namespace SolvoTra.SerialInterface
                 try
                 {
                     _statusBytesMutex.WaitOne();
-                    _statusBytes[i][0] = _commBuffer.answerBuffer[offset + 2 + (i * 2)];
-                    _statusBytes[i][1] = _commBuffer.answerBuffer[offset + 3 + (i * 2)];
-                    _b_new_statusBytes[i] = true;
-                    _statusBytesMutex.ReleaseMutex();
+                    try
+                    {
+                        _statusBytes[i][0] = _commBuffer.answerBuffer[offset + 2 + (i * 2)];
+                        _statusBytes[i][1] = _commBuffer.answerBuffer[offset + 3 + (i * 2)];
+                        _b_new_statusBytes[i] = true;
+                    }
+                    finally
+                    {
+                        _statusBytesMutex.ReleaseMutex();
+                    }
                     if (_statusCallback != null)
                     {
                         byte[] receivedStatus = new byte[2];
@@ -513,7 +519,8 @@ namespace SolvoTra.SerialInterface
             _missedTelegrams = 0; 
             while (_telegramSending && _isOperating)
             {
-                communication_request = null;
+                if (_missedTelegrams == 0)
+                    communication_request = null;
                 if(_missedTelegrams>6)
                 {
                     if (_connectionLostCallback != null)
