@@ -719,10 +719,11 @@ public sealed class Request_t
     {
         if (_isAwaited)
         {
-            // Wait clears the handle before waiting, so a Set that came earlier is lost and this
-            // waits the full time. Set must come after Wait starts. Returns false on timeout.
+            // The handle is cleared only after waiting, so a Set that came before Wait started is
+            // kept and seen at once. Returns false on timeout.
+            Boolean signalled = _waitHandle.WaitOne(_waitTime);
             _waitHandle.Reset();
-            return _waitHandle.WaitOne(_waitTime);
+            return signalled;
         }
         return true;
     }

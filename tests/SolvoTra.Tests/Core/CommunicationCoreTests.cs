@@ -69,6 +69,14 @@ namespace SolvoTra.Tests.Core
         }
 
         [Fact]
+        public void AnAnswerThatCameBeforeTheWaitIsNotLost()
+        {
+            var request = new Request_t(new byte[] { 0x0C, 0x04, 0x01, 0x09 }, true, 1000);
+            request.Set();
+            Assert.True(request.Wait());
+        }
+
+        [Fact]
         public void CrcOfDataWithItsCrcAppendedIsConstant()
         {
             uint Residue(byte[] data)
