@@ -64,7 +64,7 @@ namespace SolvoTra.SerialInterface
         {
             _listenerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             IPEndPoint ipEndPoint = new IPEndPoint(listenIpAddress, listenPort);
-            byte[] buffer = new byte[255];
+            byte[] buffer = new byte[65535];
 
             _listenerSocket.Bind(ipEndPoint);
 
