@@ -7,7 +7,7 @@ namespace SolvoTra.VSCom.CanApi
     /// </summary>
     class VSCANException : Exception
     {
-        public VSCANException(string str)
+        public VSCANException(string str) : base(str)
         {
             Console.WriteLine(str);
         }
