@@ -9,7 +9,7 @@ namespace SolvoTra.Tests.Catalog
 {
     /// <summary>
     /// The IODD catalog's folder: importing IODD files and zips, reading the folder, and finding
-    /// the device a port reports (job 6).
+    /// the device a port reports.
     /// </summary>
     public sealed class IoddCatalogTests : IDisposable
     {

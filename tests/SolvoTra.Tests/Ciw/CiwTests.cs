@@ -13,7 +13,7 @@ using Xunit;
 
 namespace SolvoTra.Tests.Ciw
 {
-    /// <summary>The communication core's jobs through CIW against the simulated master, as SerialTestInterface_t drives CIW.</summary>
+    /// <summary>The communication core through CIW against the simulated master, as SerialTestInterface_t drives CIW.</summary>
     public class CiwTests : IDisposable
     {
         readonly SimulatedMaster _master = new SimulatedMaster(0);

@@ -7,8 +7,8 @@ using Xunit;
 namespace SolvoTra.Tests.Iodd
 {
     /// <summary>
-    /// Loading the test sensor's IODD with the shipped standard definitions, and what the
-    /// device information, parameter and event jobs read from it.
+    /// Loading the test sensor's IODD with the shipped standard definitions, and the device
+    /// information, parameters and events read from it.
     /// </summary>
     public class IoddLoadingTests
     {
