@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using SolvoTra.Common.FirmwareDownload;
 
 namespace SolvoTra.Tests
 {
@@ -25,7 +26,7 @@ namespace SolvoTra.Tests
         {
             var rows = new List<byte[]> { new byte[16], new byte[16], new byte[16], new byte[16] };
             rows[0][0] = (byte)'1'; rows[0][1] = (byte)'2'; rows[0][2] = (byte)'3';
-            rows[0][4] = 3; // firmware type E_IOL4PMASTER
+            rows[0][4] = (byte)HexParser.E_FIRMWARETYPE_t.E_IOL4PMASTER;
             rows[0][8] = 0xEF; rows[0][9] = 0xBE; rows[0][10] = 0xAD; rows[0][11] = 0xDE;
             BitConverter.GetBytes(0u).CopyTo(rows[1], 0);
             BitConverter.GetBytes(0x3Cu).CopyTo(rows[1], 4);
