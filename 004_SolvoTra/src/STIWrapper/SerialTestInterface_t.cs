@@ -708,22 +708,22 @@ namespace SolvoTra.STIWrapper
             var configuration = new IOLink_configuration();
 
             // Configure Pin2 first
-            PortSIOConfiguration_t current = null;
-            PortSIOConfiguration_t supported = null;
+            PortSIOConfiguration_t cqConfiguration = null;
+            PortSIOConfiguration_t iqConfiguration = null;
 
             // Pin 2 (I/Q) behaviour is only set when the master reports SIO support. Otherwise it
             // stays at the default of a new configuration object. A requested mode the port lacks
             // ends the call before any operating mode changes.
-            if (_communicationInterface.SIOConfiguration_Get((ushort)(port - 1), ref current, ref supported) == CIW.E_CIW_RET.OK)
+            if (_communicationInterface.SIOConfiguration_Get((ushort)(port - 1), ref cqConfiguration, ref iqConfiguration) == CIW.E_CIW_RET.OK)
             {
-                if (supported != null)
+                if (iqConfiguration != null)
                 {
-                    if (!supported.Equals(PortSIOConfiguration_t.NotApplicable))
+                    if (!iqConfiguration.Equals(PortSIOConfiguration_t.NotApplicable))
                     {
                         switch (portConfiguration.Pin2Configuration)
                         {
                             case Pin2Configuration.DigitalInput:
-                                if (supported.DigitalInputMode == E_DI_MODE_t.NOT_APPLICABLE)
+                                if (iqConfiguration.DigitalInputMode == E_DI_MODE_t.NOT_APPLICABLE)
                                 {
                                     return new Result_t(ServiceResult.OperationInWrongDeviceMode, "The I/Q can not be configured to Digital Input mode.");
                                 }
@@ -733,7 +733,7 @@ namespace SolvoTra.STIWrapper
                                 configuration.iq_behavior = E_IQBEHAVIOR_t.DIGITAL_INPUT;
                                 break;
                             case Pin2Configuration.DigitalOutput:
-                                if (supported.DigitalOutputMode == E_DO_MODE_t.NOT_APPLICABLE)
+                                if (iqConfiguration.DigitalOutputMode == E_DO_MODE_t.NOT_APPLICABLE)
                                 {
                                     return new Result_t(ServiceResult.OperationInWrongDeviceMode, "The I/Q can not be configured to Digital Output mode.");
                                 }
@@ -890,14 +890,14 @@ namespace SolvoTra.STIWrapper
                         // behaviour to the master, preferring digital input over digital output. A
                         // configuration read can therefore change the port.
                         case E_IQBEHAVIOR_t.NOTSUPPORTED:
-                            PortSIOConfiguration_t current = null;
-                            PortSIOConfiguration_t supported = null;
-                            if (_communicationInterface.SIOConfiguration_Get((ushort)(port - 1), ref current, ref supported) == CIW.E_CIW_RET.OK)
+                            PortSIOConfiguration_t cqConfiguration = null;
+                            PortSIOConfiguration_t iqConfiguration = null;
+                            if (_communicationInterface.SIOConfiguration_Get((ushort)(port - 1), ref cqConfiguration, ref iqConfiguration) == CIW.E_CIW_RET.OK)
                             {
-                                if (supported is not null && !supported.Equals(PortSIOConfiguration_t.NotApplicable))
+                                if (iqConfiguration is not null && !iqConfiguration.Equals(PortSIOConfiguration_t.NotApplicable))
                                 {
                                     // Pin2 works as digital input in this state
-                                    if (supported.DigitalInputMode != E_DI_MODE_t.NOT_APPLICABLE)
+                                    if (iqConfiguration.DigitalInputMode != E_DI_MODE_t.NOT_APPLICABLE)
                                     {
                                         // The return value of the write is ignored, so the
                                         // reported pin mode may not match the master if the write
@@ -905,7 +905,7 @@ namespace SolvoTra.STIWrapper
                                         portConfiguration.Pin2Configuration = Pin2Configuration.DigitalInput;
                                         _communicationInterface.IqBehavior_set((ushort)(port - 1), E_IQBEHAVIOR_t.DIGITAL_INPUT);
                                     }
-                                    else if (supported.DigitalOutputMode != E_DO_MODE_t.NOT_APPLICABLE)
+                                    else if (iqConfiguration.DigitalOutputMode != E_DO_MODE_t.NOT_APPLICABLE)
                                     {
                                         portConfiguration.Pin2Configuration = Pin2Configuration.DigitalOutput;
                                         _communicationInterface.IqBehavior_set((ushort)(port - 1), E_IQBEHAVIOR_t.DIGITAL_OUTPUT);
@@ -1113,67 +1113,67 @@ namespace SolvoTra.STIWrapper
                         }
                         else if (instruction == Instruction.SupportedSIOConfigurationsGet)
                         {
-                            SupportedSIOOptions_t current = null;
-                            SupportedSIOOptions_t supported = null;
+                            SupportedSIOOptions_t cqOptions = null;
+                            SupportedSIOOptions_t iqOptions = null;
                             // Get the port index
                             var port = (ushort)(data[0] << 8 | data[1]);
-                            var ret = _communicationInterface.SupportedSIOConfigurations_Get(port, ref current, ref supported);
+                            var ret = _communicationInterface.SupportedSIOConfigurations_Get(port, ref cqOptions, ref iqOptions);
                             if (ret == CIW.E_CIW_RET.OK)
                             {
                                 // Each option list is written as a count byte followed by one byte
-                                // per option, current lists first and then, only if present, the
-                                // supported lists. The reader has to walk the counts to find each
+                                // per option, C/Q lists first and then, only if present, the
+                                // I/Q lists. The reader has to walk the counts to find each
                                 // list, and counts above 255 are truncated by the byte cast.
-                                var receive = new List<byte>() { (byte)current.DigitalInputModeOptions.Count };
-                                foreach (var option in current.DigitalInputModeOptions)
+                                var receive = new List<byte>() { (byte)cqOptions.DigitalInputModeOptions.Count };
+                                foreach (var option in cqOptions.DigitalInputModeOptions)
                                 {
                                     receive.Add((byte)option);
                                 }
-                                receive.Add((byte)current.DigitalInputCurrentStrengthOptions.Count);
-                                foreach (var option in current.DigitalInputCurrentStrengthOptions)
+                                receive.Add((byte)cqOptions.DigitalInputCurrentStrengthOptions.Count);
+                                foreach (var option in cqOptions.DigitalInputCurrentStrengthOptions)
                                 {
                                     receive.Add((byte)option);
                                 }
-                                receive.Add((byte)current.DigitalInputThresholdOptions.Count);
-                                foreach (var option in current.DigitalInputThresholdOptions)
+                                receive.Add((byte)cqOptions.DigitalInputThresholdOptions.Count);
+                                foreach (var option in cqOptions.DigitalInputThresholdOptions)
                                 {
                                     receive.Add((byte)option);
                                 }
-                                receive.Add((byte)current.DigitalOutputModeOptions.Count);
-                                foreach (var option in current.DigitalOutputModeOptions)
+                                receive.Add((byte)cqOptions.DigitalOutputModeOptions.Count);
+                                foreach (var option in cqOptions.DigitalOutputModeOptions)
                                 {
                                     receive.Add((byte)option);
                                 }
-                                receive.Add((byte)current.DigitalOutputSlopeOptions.Count);
-                                foreach (var option in current.DigitalOutputSlopeOptions)
+                                receive.Add((byte)cqOptions.DigitalOutputSlopeOptions.Count);
+                                foreach (var option in cqOptions.DigitalOutputSlopeOptions)
                                 {
                                     receive.Add((byte)option);
                                 }
 
-                                if (supported is not null)
+                                if (iqOptions is not null)
                                 {
-                                    receive.Add((byte)supported.DigitalInputModeOptions.Count);
-                                    foreach (var option in supported.DigitalInputModeOptions)
+                                    receive.Add((byte)iqOptions.DigitalInputModeOptions.Count);
+                                    foreach (var option in iqOptions.DigitalInputModeOptions)
                                     {
                                         receive.Add((byte)option);
                                     }
-                                    receive.Add((byte)supported.DigitalInputCurrentStrengthOptions.Count);
-                                    foreach (var option in supported.DigitalInputCurrentStrengthOptions)
+                                    receive.Add((byte)iqOptions.DigitalInputCurrentStrengthOptions.Count);
+                                    foreach (var option in iqOptions.DigitalInputCurrentStrengthOptions)
                                     {
                                         receive.Add((byte)option);
                                     }
-                                    receive.Add((byte)supported.DigitalInputThresholdOptions.Count);
-                                    foreach (var option in supported.DigitalInputThresholdOptions)
+                                    receive.Add((byte)iqOptions.DigitalInputThresholdOptions.Count);
+                                    foreach (var option in iqOptions.DigitalInputThresholdOptions)
                                     {
                                         receive.Add((byte)option);
                                     }
-                                    receive.Add((byte)supported.DigitalOutputModeOptions.Count);
-                                    foreach (var option in supported.DigitalOutputModeOptions)
+                                    receive.Add((byte)iqOptions.DigitalOutputModeOptions.Count);
+                                    foreach (var option in iqOptions.DigitalOutputModeOptions)
                                     {
                                         receive.Add((byte)option);
                                     }
-                                    receive.Add((byte)supported.DigitalOutputSlopeOptions.Count);
-                                    foreach (var option in supported.DigitalOutputSlopeOptions)
+                                    receive.Add((byte)iqOptions.DigitalOutputSlopeOptions.Count);
+                                    foreach (var option in iqOptions.DigitalOutputSlopeOptions)
                                     {
                                         receive.Add((byte)option);
                                     }
@@ -1185,33 +1185,33 @@ namespace SolvoTra.STIWrapper
                         }
                         else if (instruction == Instruction.SIOConfigurationGet)
                         {
-                            PortSIOConfiguration_t current = null;
-                            PortSIOConfiguration_t supported = null;
+                            PortSIOConfiguration_t cqConfiguration = null;
+                            PortSIOConfiguration_t iqConfiguration = null;
                             // Get the port index
                             var port = (ushort)(data[0] << 8 | data[1]);
-                            var ret = _communicationInterface.SIOConfiguration_Get(port, ref current, ref supported);
+                            var ret = _communicationInterface.SIOConfiguration_Get(port, ref cqConfiguration, ref iqConfiguration);
                             if (ret == CIW.E_CIW_RET.OK)
                             {
                                 // Each half is a presence flag (1 or 0) optionally followed by
                                 // five bytes in the fixed order: input mode, input threshold,
                                 // input current strength, output mode, output slope.
-                                var receive = new List<byte>() { (byte)(current is not null ? 0x01 : 0x00) };
-                                if (current is not null)
+                                var receive = new List<byte>() { (byte)(cqConfiguration is not null ? 0x01 : 0x00) };
+                                if (cqConfiguration is not null)
                                 {
-                                    receive.Add((byte)current.DigitalInputMode);
-                                    receive.Add((byte)current.DigitalInputThreshold);
-                                    receive.Add((byte)current.DigitalInputCurrentStrength);
-                                    receive.Add((byte)current.DigitalOutputMode);
-                                    receive.Add((byte)current.DigitalOutputSlope);
+                                    receive.Add((byte)cqConfiguration.DigitalInputMode);
+                                    receive.Add((byte)cqConfiguration.DigitalInputThreshold);
+                                    receive.Add((byte)cqConfiguration.DigitalInputCurrentStrength);
+                                    receive.Add((byte)cqConfiguration.DigitalOutputMode);
+                                    receive.Add((byte)cqConfiguration.DigitalOutputSlope);
                                 }
-                                receive.Add((byte)(supported is not null ? 0x01 : 0x00));
-                                if(supported is not null)
+                                receive.Add((byte)(iqConfiguration is not null ? 0x01 : 0x00));
+                                if(iqConfiguration is not null)
                                 {
-                                    receive.Add((byte)supported.DigitalInputMode);
-                                    receive.Add((byte)supported.DigitalInputThreshold);
-                                    receive.Add((byte)supported.DigitalInputCurrentStrength);
-                                    receive.Add((byte)supported.DigitalOutputMode);
-                                    receive.Add((byte)supported.DigitalOutputSlope);
+                                    receive.Add((byte)iqConfiguration.DigitalInputMode);
+                                    receive.Add((byte)iqConfiguration.DigitalInputThreshold);
+                                    receive.Add((byte)iqConfiguration.DigitalInputCurrentStrength);
+                                    receive.Add((byte)iqConfiguration.DigitalOutputMode);
+                                    receive.Add((byte)iqConfiguration.DigitalOutputSlope);
                                 }
                                 received = receive.ToArray();
                                 return Result_t.SuccessResult;
@@ -1223,12 +1223,12 @@ namespace SolvoTra.STIWrapper
                         {
                             // Get the port index
                             var port = (ushort)(data[0] << 8 | data[1]);
-                            Utility.TelegramToSIOConfiguration(data, out PortSIOConfiguration_t current, out PortSIOConfiguration_t supported);
-                            E_SIO_CONFIGURATION_STATUS_t currentStatus, supportedStatus;
-                            var ret = _communicationInterface.SIOConfiguration_Set(port, current, supported, out currentStatus, out supportedStatus);
+                            Utility.TelegramToSIOConfiguration(data, out PortSIOConfiguration_t cqConfiguration, out PortSIOConfiguration_t iqConfiguration);
+                            E_SIO_CONFIGURATION_STATUS_t cqStatus, iqStatus;
+                            var ret = _communicationInterface.SIOConfiguration_Set(port, cqConfiguration, iqConfiguration, out cqStatus, out iqStatus);
                             if (ret == CIW.E_CIW_RET.OK)
                             {
-                                received = new[] { (byte)currentStatus, (byte)supportedStatus };
+                                received = new[] { (byte)cqStatus, (byte)iqStatus };
                                 return Result_t.SuccessResult;
                             }
                             else if (ret == CIW.E_CIW_RET.INVALID_PORT)
@@ -1244,7 +1244,7 @@ namespace SolvoTra.STIWrapper
                                 // A general error is still answered with success, so the caller
                                 // gets the per-part status bytes and judges the outcome from
                                 // those.
-                                received = new[] { (byte)currentStatus, (byte)supportedStatus };
+                                received = new[] { (byte)cqStatus, (byte)iqStatus };
                                 return Result_t.SuccessResult;
                             }
                             return new Result_t(ServiceResult.Unknown, $"The internal request result is: {ret}.");
