@@ -401,17 +401,17 @@ namespace SolvoTra.STIWrapper
         {
             state = default(bool);
             bool valid = false;
-            byte[] outData = null;
+            byte[] inData = null;
             var mode = IOL_enumerations.E_OPERATING_MODE.INACTIVE;
             var ret = _communicationInterface.Operatingmode_get((ushort)(port - 1), ref mode);
             if (ret == CIW.E_CIW_RET.OK)
             {
                 if (mode == IOL_enumerations.E_OPERATING_MODE.DI)
                 {
-                    ret = _communicationInterface.PD_in_get((ushort)(port - 1), ref valid, ref outData);
-                    if (ret == CIW.E_CIW_RET.OK && outData.Length > 0)
+                    ret = _communicationInterface.PD_in_get((ushort)(port - 1), ref valid, ref inData);
+                    if (ret == CIW.E_CIW_RET.OK && inData.Length > 0)
                     {
-                        state = outData[0] > 0;
+                        state = inData[0] > 0;
                         return Result_t.SuccessResult;
                     }
 
@@ -438,12 +438,12 @@ namespace SolvoTra.STIWrapper
 
             // Set the Data storage command in the index list.
             byte downloadStore = 0x05;
-            ushort e = 0;
+            ushort errorCode = 0;
             var state = IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_ERROR;
-            var ret = _communicationInterface.Parameter_write((ushort)(port - 1), 0x0002, 0x00, new[] { downloadStore }, ref state, ref e);
+            var ret = _communicationInterface.Parameter_write((ushort)(port - 1), 0x0002, 0x00, new[] { downloadStore }, ref state, ref errorCode);
             if (ret == CIW.E_CIW_RET.OK)
             {
-                if (state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS && e == 0x0000)
+                if (state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS && errorCode == 0x0000)
                 {
                     // Wait for the event
                     _dsWaitHandles[port - 1].Reset();
@@ -463,7 +463,7 @@ namespace SolvoTra.STIWrapper
                     return new Result_t(ServiceResult.Timeout, "The requested service timed out, reading the data storage may take more time.");
                 }
 
-                return new Result_t(ServiceResult.Unknown, $"Triggering the data storage by the 'ParamDownloadStore' command failed with the error code: 0x{e:X}.");
+                return new Result_t(ServiceResult.Unknown, $"Triggering the data storage by the 'ParamDownloadStore' command failed with the error code: 0x{errorCode:X}.");
             }
 
             // Every failure of the transport call is reported as a timeout, whatever the library
@@ -485,17 +485,16 @@ namespace SolvoTra.STIWrapper
             byte eventsCount = 0;
             var hasDsContent = false;
             var portState = IOL_enumerations.E_PORTFAULT.NOFAULT;
-            var inactive = false;
-            var communicationLost = false;
+            var readyToOperate = false;
+            var operating = false;
             var ret = _communicationInterface.Status_get((ushort)(port - 1), ref eventsCount, ref hasDsContent,
-                ref portState, ref inactive, ref communicationLost);
+                ref portState, ref readyToOperate, ref operating);
             if (ret == CIW.E_CIW_RET.OK)
             {
                 portStatus = new PortStatus_t();
-                // communicationLost holds the operating bit (see below). The cached device info
-                // is dropped while the port does not operate, so a port the master restarts with
-                // a new configuration is read again once it is back.
-                if (!communicationLost)
+                // The cached device info is dropped while the port does not operate, so a port
+                // the master restarts with a new configuration is read again once it is back.
+                if (!operating)
                 {
                     _completeDeviceInfos[port - 1] = null;
                 }
@@ -522,7 +521,7 @@ namespace SolvoTra.STIWrapper
                         _dsWaitHandles[port - 1].Set();
                     }
                 }
-                // A port fault takes priority over the inactive and communication flags, and the
+                // A port fault takes priority over the ready-to-operate and operating flags, and the
                 // result is returned without reading the operating mode.
                 if (portState != IOL_enumerations.E_PORTFAULT.NOFAULT)
                 {
@@ -562,15 +561,14 @@ namespace SolvoTra.STIWrapper
                 else
                 {
                     // This flag is the master's ready-to-operate bit: the device is starting up.
-                    if (inactive == true)
+                    if (readyToOperate == true)
                     {
                         portStatus.PortStatus = StatusInfo.STATUS_PREOPERATE;
                     }
                     else
                     {
-                        // Despite its name, a true flag here is the branch that treats the port as
-                        // having a device attached and reports its identity.
-                        if (communicationLost == true)
+                        // An operating port has a device attached, and its identity is reported.
+                        if (operating == true)
                         {
                             portStatus.PortStatus = StatusInfo.PortWithDevice;
                             // Device info is read from the master once the port operates and then
