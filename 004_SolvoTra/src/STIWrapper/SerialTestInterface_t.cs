@@ -1062,46 +1062,44 @@ namespace SolvoTra.STIWrapper
                         if (instruction == Instruction.FirmwareUpdate)
                         {
                             byte[] data2 = new byte[send.Length - 4];
-                            // The firmware payload after the 4-byte instruction is: port index,
-                            // communication speed, a big-endian 32-bit start address, an AND mask,
-                            // an OR mask, a sum byte and a quit flag, so rows start at offset 10.
+                            // The firmware payload after the 4-byte instruction is: the firmware
+                            // type, the CRC, a big-endian 32-bit image size and a big-endian 32-bit
+                            // row count, as the firmware update plugin packs it, so rows start at
+                            // offset 10.
                             // Fewer than 10 payload bytes throw here and are reported through the
                             // catch block as an Unknown result.
                             Array.Copy(send, 4, data2, 0, data2.Length);
-                            byte portIndex = data2[0];
-                            byte communicationSpeed = data2[1];
-                            uint u32Address = (uint)((data2[2] << 24) | (data2[3] << 16) | (data2[4] << 8) | data2[5]);
-                            byte andMask = data2[6];
-                            byte orMask = data2[7];
-                            byte sum = data2[8];
-                            byte quitFlag = data2[9];
+                            byte firmwareType = data2[0];
+                            byte crc = data2[1];
+                            uint imageSize = (uint)((data2[2] << 24) | (data2[3] << 16) | (data2[4] << 8) | data2[5]);
+                            uint rowCount = (uint)((data2[6] << 24) | (data2[7] << 16) | (data2[8] << 8) | data2[9]);
 
-                            var array = new List<SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row>();
-                            for (int j2 = 10; j2 < data2.Length; j2++)
+                            var rows = new List<SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row>();
+                            for (int offset = 10; offset < data2.Length; offset++)
                             {
                                 // Each row is a big-endian 32-bit address and a big-endian 16-bit
                                 // length followed by that many data bytes. For example, the bytes
                                 // 00 00 10 00 00 02 AA BB give address 0x1000 and length 2 with
                                 // data AA BB. A row that runs past the end of the buffer throws
                                 // and ends up in the catch block.
-                                var address = (uint)((data2[j2] << 24) | (data2[j2 + 1] << 16) | (data2[j2 + 2] << 8) | data2[j2 + 3]);
-                                var length = (ushort)((data2[j2 + 4] << 8) | data2[j2 + 5]);
-                                j2 += 6;
+                                var address = (uint)((data2[offset] << 24) | (data2[offset + 1] << 16) | (data2[offset + 2] << 8) | data2[offset + 3]);
+                                var length = (ushort)((data2[offset + 4] << 8) | data2[offset + 5]);
+                                offset += 6;
 
-                                var data3 = new byte[length];
-                                Array.Copy(data2, j2, data3, 0, data3.Length);
-                                array.Add(new SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row(address, length, data3));
+                                var rowData = new byte[length];
+                                Array.Copy(data2, offset, rowData, 0, rowData.Length);
+                                rows.Add(new SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row(address, length, rowData));
 
                                 // The minus one offsets the loop's own increment, so the next row
                                 // starts right after this row's data. Removing it would skip the
                                 // first byte of every following row.
-                                j2 += data3.Length - 1;
+                                offset += rowData.Length - 1;
                             }
 
                             // A successful upgrade leaves the master out of the current session,
                             // so the connection is marked lost and subscribers are told, as if the
                             // link had dropped.
-                            if (_communicationInterface.FirmwareUpdateModule.UpgradeWithoutCallback(portIndex, array, communicationSpeed, u32Address, 0x10, out string message))
+                            if (_communicationInterface.FirmwareUpdateModule.UpgradeWithoutCallback(firmwareType, rows, crc, imageSize, 0x10, out string message))
                             {
                                 _isConnected = false;
                                 CommunicationLost?.Invoke();
