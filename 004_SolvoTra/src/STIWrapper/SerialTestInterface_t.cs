@@ -124,9 +124,8 @@ namespace SolvoTra.STIWrapper
                 // the OS lists, and this check is an exact, case-sensitive match.
                 if (!SerialPort.GetPortNames().ToList().Exists(port => port.Equals(_connectionConfiguration.ConnectionString)))
                 {
-                    var cm = new Result_t(ServiceResult.CommunicationError,
+                    return new Result_t(ServiceResult.CommunicationError,
                         "The selected COM port: " + _connectionConfiguration.ConnectionString + " does not exist.");
-                    return cm;
                 }
             }
 
@@ -1061,33 +1060,31 @@ namespace SolvoTra.STIWrapper
                         Array.Copy(send, 4, data, 0, data.Length);
                         if (instruction == Instruction.FirmwareUpdate)
                         {
-                            byte[] data2 = new byte[send.Length - 4];
                             // The firmware payload after the 4-byte instruction is: the firmware
                             // type, the CRC, a big-endian 32-bit image size and a big-endian 32-bit
                             // row count, as the firmware update plugin packs it, so rows start at
                             // offset 10.
                             // Fewer than 10 payload bytes throw here and are reported through the
                             // catch block as an Unknown result.
-                            Array.Copy(send, 4, data2, 0, data2.Length);
-                            byte firmwareType = data2[0];
-                            byte crc = data2[1];
-                            uint imageSize = (uint)((data2[2] << 24) | (data2[3] << 16) | (data2[4] << 8) | data2[5]);
-                            uint rowCount = (uint)((data2[6] << 24) | (data2[7] << 16) | (data2[8] << 8) | data2[9]);
+                            byte firmwareType = data[0];
+                            byte crc = data[1];
+                            uint imageSize = (uint)((data[2] << 24) | (data[3] << 16) | (data[4] << 8) | data[5]);
+                            uint rowCount = (uint)((data[6] << 24) | (data[7] << 16) | (data[8] << 8) | data[9]);
 
                             var rows = new List<SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row>();
-                            for (int offset = 10; offset < data2.Length; offset++)
+                            for (int offset = 10; offset < data.Length; offset++)
                             {
                                 // Each row is a big-endian 32-bit address and a big-endian 16-bit
                                 // length followed by that many data bytes. For example, the bytes
                                 // 00 00 10 00 00 02 AA BB give address 0x1000 and length 2 with
                                 // data AA BB. A row that runs past the end of the buffer throws
                                 // and ends up in the catch block.
-                                var address = (uint)((data2[offset] << 24) | (data2[offset + 1] << 16) | (data2[offset + 2] << 8) | data2[offset + 3]);
-                                var length = (ushort)((data2[offset + 4] << 8) | data2[offset + 5]);
+                                var address = (uint)((data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3]);
+                                var length = (ushort)((data[offset + 4] << 8) | data[offset + 5]);
                                 offset += 6;
 
                                 var rowData = new byte[length];
-                                Array.Copy(data2, offset, rowData, 0, rowData.Length);
+                                Array.Copy(data, offset, rowData, 0, rowData.Length);
                                 rows.Add(new SolvoTra.CommunicationInterfaceWrapper.Firmware_upgrade_Master.Master_firmware_data_row(address, length, rowData));
 
                                 // The minus one offsets the loop's own increment, so the next row
