@@ -7,6 +7,7 @@ using SolvoTra.ControlTool.SDK.Communication;
 using SolvoTra.ControlTool.SDK.Enumerations;
 using SolvoTra.ControlTool.SDK.Interfaces;
 using SolvoTra.ControlTool.SDK.Types;
+using SolvoTra.ControlTool.Shared.Classes;
 using SolvoTra.CommunicationInterfaceWrapper;
 using SolvoTra.SerialInterface;
 using SolvoTra.SerialInterfaceWrapper;
@@ -15,6 +16,7 @@ using Event = SolvoTra.SerialInterfaceWrapper.Event;
 using Event_t = SolvoTra.ControlTool.SDK.Types.Event_t;
 using PortStatus_t = SolvoTra.ControlTool.SDK.Types.PortStatus_t;
 using Index = SolvoTra.ControlTool.SDK.Types.Index_t;
+using StandardSystemCommands = SolvoTra.IOLink.IODD.Types.StandardSystemCommands;
 
 namespace SolvoTra.STIWrapper
 {
@@ -141,7 +143,7 @@ namespace SolvoTra.STIWrapper
 
                 // A missing vendor ID falls back to a fixed default, and a missing master ID
                 // becomes 0.
-                _masterIdentification = new MasterIdentification_t(masterInfo.VendorId ?? 0x0286,
+                _masterIdentification = new MasterIdentification_t(masterInfo.VendorId ?? Constants.SolvoTraVendorId,
                     masterInfo.MasterId.GetValueOrDefault(),
                     (byte)masterInfo.num_of_ports,
                     MasterType.MasterWithIolVersion10)
@@ -436,10 +438,10 @@ namespace SolvoTra.STIWrapper
             data = null;
 
             // Set the Data storage command in the index list.
-            byte downloadStore = 0x05;
+            byte downloadStore = (byte)StandardSystemCommands.ParameterDownloadStore;
             ushort errorCode = 0;
             var state = IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_ERROR;
-            var ret = _communicationInterface.Parameter_write((ushort)(port - 1), 0x0002, 0x00, new[] { downloadStore }, ref state, ref errorCode);
+            var ret = _communicationInterface.Parameter_write((ushort)(port - 1), SystemCommandWriteRequest_t.SystemCommandIndex, 0x00, new[] { downloadStore }, ref state, ref errorCode);
             if (ret == CIW.E_CIW_RET.OK)
             {
                 if (state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS && errorCode == 0x0000)
