@@ -140,16 +140,16 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
             {
                 if (this.CommunicationInterface.IsConnected)
                 {
-                    MasterIdentification_t _masterIdentification = this.CommunicationInterface.GetMasterIdentification();
+                    MasterIdentification_t masterIdentification = this.CommunicationInterface.GetMasterIdentification();
 
-                    if (_masterIdentification != null)
+                    if (masterIdentification != null)
                     {
                         for (int i = 0; i < this._tabItems.Length; i++)
                         {
                             // Example: NumberOfPorts = 4 shows tabs 0 to 3 and collapses tabs 4 to
                             // 7. A master reporting more than eight ports still shows only eight
                             // tabs.
-                            if (i < _masterIdentification.NumberOfPorts)
+                            if (i < masterIdentification.NumberOfPorts)
                             {
                                 this._tabItems[i].Visibility = Visibility.Visible;
                             }
@@ -201,61 +201,61 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
                 {
                     // The C/Q and I/Q settings of the selected port are sent together in one
                     // telegram. The master answers with one status per line.
-                    PortSIOConfiguration_t _csConfig = this._portControls[selectedTabItemIndex].CQSIOConfiguration;
-                    PortSIOConfiguration_t _ioConfig = this._portControls[selectedTabItemIndex].IQSIOConfiguration;
-                    Result_t _result = this.CommunicationInterface.TransferData(Converter.SetSIOConfigurationTelegram(this._portControls[selectedTabItemIndex].Port, _csConfig, _ioConfig), out byte[] _telegramResponse);
-                    if (_result == Result_t.SuccessResult)
+                    PortSIOConfiguration_t cqConfiguration = this._portControls[selectedTabItemIndex].CQSIOConfiguration;
+                    PortSIOConfiguration_t iqConfiguration = this._portControls[selectedTabItemIndex].IQSIOConfiguration;
+                    Result_t result = this.CommunicationInterface.TransferData(Converter.SetSIOConfigurationTelegram(this._portControls[selectedTabItemIndex].Port, cqConfiguration, iqConfiguration), out byte[] telegramResponse);
+                    if (result == Result_t.SuccessResult)
                     {
-                        Converter.TelegramToConfigurationStatus(_telegramResponse, out E_SIO_CONFIGURATION_STATUS_t _csStatus, out E_SIO_CONFIGURATION_STATUS_t _ioStatus);
+                        Converter.TelegramToConfigurationStatus(telegramResponse, out E_SIO_CONFIGURATION_STATUS_t cqStatus, out E_SIO_CONFIGURATION_STATUS_t iqStatus);
 
                         // A response where both lines report CLEARED is shown as a communication
                         // error.
-                        if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.CLEARED && _ioStatus == E_SIO_CONFIGURATION_STATUS_t.CLEARED)
+                        if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.CLEARED && iqStatus == E_SIO_CONFIGURATION_STATUS_t.CLEARED)
                         {
                             MessageBox.Show("General communication error with the master, can't set the configuration.", "Error");
                         }
-                        else if (_csStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
+                        else if (cqStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
                         {
-                            if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.DI_MODE_INVALID)
+                            if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_MODE_INVALID)
                             {
                                 MessageBox.Show("The Digital Input mode is invalid for the C/Q line.", "Error");
                             }
-                            else if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.DO_MODE_INVALID)
+                            else if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.DO_MODE_INVALID)
                             {
                                 MessageBox.Show("The Digital Output mode is invalid for the C/Q line.", "Error");
                             }
-                            else if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.DI_CURRENT_STRENGTH_INVALID)
+                            else if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_CURRENT_STRENGTH_INVALID)
                             {
                                 MessageBox.Show("The C/Q input current strength configuration is not applied.", "Error");
                             }
-                            else if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.DI_THRESHOLD_INVALID)
+                            else if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_THRESHOLD_INVALID)
                             {
                                 MessageBox.Show("The C/Q input threshold configuration is not applied.", "Error");
                             }
-                            else if (_csStatus == E_SIO_CONFIGURATION_STATUS_t.DO_SLOPE_INVALID)
+                            else if (cqStatus == E_SIO_CONFIGURATION_STATUS_t.DO_SLOPE_INVALID)
                             {
                                 MessageBox.Show("The C/Q Digital Output slope is invalid.", "Error");
                             }
                         }
-                        if (_ioStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
+                        if (iqStatus != E_SIO_CONFIGURATION_STATUS_t.CLEARED)
                         {
-                            if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DI_MODE_INVALID)
+                            if (iqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_MODE_INVALID)
                             {
                                 MessageBox.Show("The Digital Input mode is invalid for the I/Q line.", "Error");
                             }
-                            else if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DO_MODE_INVALID)
+                            else if (iqStatus == E_SIO_CONFIGURATION_STATUS_t.DO_MODE_INVALID)
                             {
                                 MessageBox.Show("The Digital Output mode is invalid for the I/Q line.", "Error");
                             }
-                            else if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DI_CURRENT_STRENGTH_INVALID)
+                            else if (iqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_CURRENT_STRENGTH_INVALID)
                             {
                                 MessageBox.Show("The I/Q input current strength configuration is not applied.", "Error");
                             }
-                            else if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DI_THRESHOLD_INVALID)
+                            else if (iqStatus == E_SIO_CONFIGURATION_STATUS_t.DI_THRESHOLD_INVALID)
                             {
                                 MessageBox.Show("The I/Q input threshold configuration is not applied.", "Error");
                             }
-                            else if (_ioStatus == E_SIO_CONFIGURATION_STATUS_t.DO_SLOPE_INVALID)
+                            else if (iqStatus == E_SIO_CONFIGURATION_STATUS_t.DO_SLOPE_INVALID)
                             {
                                 MessageBox.Show("The I/Q Digital Output slope is invalid.", "Error");
                             }
@@ -264,7 +264,7 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
                     else
                     {
                         // The service result is used as the message box caption.
-                        MessageBox.Show($"Setting the SIO configuration failed with the error message: {_result.ErrorMessage}.", _result.ServiceResult.ToString());
+                        MessageBox.Show($"Setting the SIO configuration failed with the error message: {result.ErrorMessage}.", result.ServiceResult.ToString());
                     }
                 }
                 catch (Exception ex)
@@ -286,17 +286,17 @@ namespace SolvoTra.Plugins.SIOConfiguration.View
             // are visible. If the layout could not be initialized, all eight ports are queried.
             this.InitializeLayout();
             
-            bool _supportedOptionsQueried = true;
+            bool supportedOptionsQueried = true;
             for (int i = 0; i < this._tabItems.Length; i++)
             {
                 if (this._tabItems[i].Visibility == Visibility.Visible)
                 {
                     // &= evaluates its right side even after a failure, so every visible port is
                     // still queried. A single failure leaves the result false.
-                    _supportedOptionsQueried &= this._portControls[i].QuerieSupportedOptions();
+                    supportedOptionsQueried &= this._portControls[i].QuerieSupportedOptions();
                 }
             }
-            if (!_supportedOptionsQueried)
+            if (!supportedOptionsQueried)
             {
                 // Refresh and Set stay disabled for the lifetime of this control once any visible
                 // port failed its options query. No port's state is read in that case.
