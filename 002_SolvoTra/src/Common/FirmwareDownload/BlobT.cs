@@ -48,31 +48,29 @@ namespace SolvoTra.Common.FirmwareDownload
     #region Properties
     public string FileName
     {
-      get { string result = _fileName; return result;  }
+      get { return _fileName; }
       set { _fileName = value; }
     }
     public List<HEXData> HexDataRaw
     {
-      get { List<HEXData> result = _rawHexData; return result; }
+      get { return _rawHexData; }
       set { _rawHexData = value; }
     }
     public List<byte> BlobData
     {
-      get { List<byte> result = _blobData; return result; }
+      get { return _blobData; }
       set { _blobData = value; }
     }
     public List<byte> OrigonalblobData
     {
-      get { List<byte> result = _origonalblobData; return result; }      
+      get { return _origonalblobData; }      
     }
     #endregion
 
     #region Methods
     public int GetBlobSize()
     {
-      int result = _blobData.Count;
-      
-      return result;
+      return _blobData.Count;
     }
 
     public string GetBlobDescription()
@@ -84,9 +82,7 @@ namespace SolvoTra.Common.FirmwareDownload
         description.AppendLine(_rawHexData[i].ToString());
       }
 
-      string result = description.ToString();
-
-      return result;
+      return description.ToString();
     }
 
     public string GetBlobDescription(int startAddress)
@@ -99,9 +95,7 @@ namespace SolvoTra.Common.FirmwareDownload
           description.AppendLine(_rawHexData[i].ToString());
       }
 
-      string result = description.ToString();
-
-      return result;
+      return description.ToString();
     }
     /// <summary>
     /// Splits the file into 16-byte pieces at increasing addresses and keeps the data of pieces
@@ -262,9 +256,7 @@ namespace SolvoTra.Common.FirmwareDownload
 
       checkSumByte = (byte)((~checkSumByte) + 1);
 
-      byte result = checkSumByte;
-
-      return result;
+      return checkSumByte;
     }
     #endregion
 
