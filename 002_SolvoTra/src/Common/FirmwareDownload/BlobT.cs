@@ -123,25 +123,25 @@ namespace SolvoTra.Common.FirmwareDownload
 
         int currentAddress       = 0;
         int currentPosition      = 0;
-        byte[] strBuffer;
+        byte[] chunk;
         do 
         {
           // The last piece takes whatever is left, so it may be shorter than MAX_CHUNK_SIZE.
           if ( (currentPosition + MAX_CHUNK_SIZE) <= fileLength )
           {
-            strBuffer = new byte[MAX_CHUNK_SIZE];
-            Array.Copy(fileContent, currentPosition, strBuffer, 0, strBuffer.Length);
-            currentPosition += strBuffer.Length;
+            chunk = new byte[MAX_CHUNK_SIZE];
+            Array.Copy(fileContent, currentPosition, chunk, 0, chunk.Length);
+            currentPosition += chunk.Length;
           }
           else
           {
-            strBuffer = new byte[(fileLength - currentPosition)];
-            Array.Copy(fileContent, currentPosition, strBuffer, 0, strBuffer.Length);
-            currentPosition += strBuffer.Length;
+            chunk = new byte[(fileLength - currentPosition)];
+            Array.Copy(fileContent, currentPosition, chunk, 0, chunk.Length);
+            currentPosition += chunk.Length;
           }
 
-          _rawHexData.Add(new HEXData(currentAddress, strBuffer));
-          currentAddress += strBuffer.Length;
+          _rawHexData.Add(new HEXData(currentAddress, chunk));
+          currentAddress += chunk.Length;
 
         } while ((currentPosition != fileLength) && (fileContent != null) && (fileContent.Length != 0) );
 
