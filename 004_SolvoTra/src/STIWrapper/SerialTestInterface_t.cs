@@ -536,26 +536,26 @@ namespace SolvoTra.STIWrapper
                                 EventType.ErrorCode,
                                 EventInstance.Application,
                                 EventSource.Device,
-                                (ushort)0xFF22));
+                                0xFF22));
                             break;
                         case IOL_enumerations.E_PORTFAULT.REVISION:
                             diagEntries.Add(new Event_t(EventMode.AppearedEvent,
                                 EventType.ErrorCode,
                                 EventInstance.Application,
                                 EventSource.Device,
-                                (ushort)0x6001));
+                                0x6001));
                             break;
                         case IOL_enumerations.E_PORTFAULT.COMPATIBILITY:
                             diagEntries.Add(new Event_t(EventMode.AppearedEvent,
                                 EventType.ErrorCode,
                                 EventInstance.Application,
                                 EventSource.Device,
-                                (ushort)0x1802));
+                                0x1802));
                             diagEntries.Add(new Event_t(EventMode.AppearedEvent,
                                 EventType.ErrorCode,
                                 EventInstance.Application,
                                 EventSource.Device,
-                                (ushort)0x1803));
+                                0x1803));
                             break;
                     }
                 }

@@ -84,26 +84,26 @@ namespace SolvoTra.STIWrapper.Models
         /// </summary>
         public static uint CalculateCycleTime(this byte ct)
         {
-            uint calculatedCycleTime = (uint)ct;
+            uint calculatedCycleTime = ct;
 
             if (calculatedCycleTime > 0)
             {
-                uint multiplier = (ushort)(calculatedCycleTime >> 6);
-                uint timerValue = (ushort)(calculatedCycleTime & 63);
+                uint multiplier = calculatedCycleTime >> 6;
+                uint timerValue = calculatedCycleTime & 63;
 
                 if (multiplier == 0)
                 {
-                    calculatedCycleTime = (uint)(timerValue * 100);
+                    calculatedCycleTime = timerValue * 100;
                 }
                 else if (multiplier == 1)
                 {
                     // multiplier shifted  << 6
-                    calculatedCycleTime = (uint)(6400 + (timerValue * 400));
+                    calculatedCycleTime = 6400 + (timerValue * 400);
                 }
                 else
                 {
                     // multiplier shifted << 6
-                    calculatedCycleTime = (uint)(32000 + (timerValue * 1600));
+                    calculatedCycleTime = 32000 + (timerValue * 1600);
                 }
             }
             else

@@ -25,19 +25,19 @@ namespace SolvoTra.STIWrapper.Models.ValueConverters
                     case E_CIW_CONNECTION_TYPE.PEAK_PCAN_USB:
                     case E_CIW_CONNECTION_TYPE.C_SERIAL_INTERFACE_WRAPPER:
                     case E_CIW_CONNECTION_TYPE.JSON:
-                        return (int)0;
+                        return 0;
                         
                     case E_CIW_CONNECTION_TYPE.SERIAL:
-                        return (int)0;
+                        return 0;
 
                     case E_CIW_CONNECTION_TYPE.TCPIP:
-                        return (int)1;
+                        return 1;
 
                     case E_CIW_CONNECTION_TYPE.FTDI_USB_SPI:
-                        return (int)2;
+                        return 2;
                 }
             }
-            return (int)0;
+            return 0;
         }
 
         /// <summary>
