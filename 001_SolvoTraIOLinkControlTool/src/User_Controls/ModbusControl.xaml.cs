@@ -100,7 +100,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
               {
                 int count = param.AddressSize*2;
                 List<uint> size = new List<uint>();
-                List<ushort> resulttArr = new List<ushort>();
+                List<ushort> registers = new List<ushort>();
 
                 //convert to byte arr - most significant 
                 byte[] bytesInput = Encoding.ASCII.GetBytes(param.InputString);
@@ -128,21 +128,21 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                 // cast wraps lengths above 255.
                 mostbytes[0] = (byte)param.InputString.Length;
                 //write most signficant data
-                for (int tmp = 0; tmp < mostbytes.Length; tmp += 2)
+                for (int i = 0; i < mostbytes.Length; i += 2)
                 {
-                  if (tmp == mostbytes.Length - 1)
+                  if (i == mostbytes.Length - 1)
                   {
-                    ushort registerData = (ushort)((mostbytes[tmp] << 8) | 0);
-                    resulttArr.Add(registerData);
+                    ushort registerData = (ushort)((mostbytes[i] << 8) | 0);
+                    registers.Add(registerData);
                   }
                   else
                   {
-                    ushort registerData = (ushort)((mostbytes[tmp] << 8) | mostbytes[tmp + 1]);
-                    resulttArr.Add(registerData);
+                    ushort registerData = (ushort)((mostbytes[i] << 8) | mostbytes[i + 1]);
+                    registers.Add(registerData);
                   }
                 }
-                master.WriteMultipleRegisters(1, param.Address, resulttArr.ToArray());
-                resulttArr.Clear();
+                master.WriteMultipleRegisters(1, param.Address, registers.ToArray());
+                registers.Clear();
                 #endregion write regiter 1051-1066
 
 
@@ -160,51 +160,51 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                   // was written.
                   Array.Copy(bytesInput, count - 1, leastbytes, 0, bytesInput.Length - count + 1);
                 }              
-                for (int tmp = 0; tmp < count; tmp += 2)
+                for (int i = 0; i < count; i += 2)
                 {
-                  ushort registerData = (ushort)((leastbytes[tmp] << 8) | leastbytes[tmp + 1]);
-                  resulttArr.Add(registerData);
+                  ushort registerData = (ushort)((leastbytes[i] << 8) | leastbytes[i + 1]);
+                  registers.Add(registerData);
                 }
                 // Block two always goes to the fixed address 1067, not param.Address +
                 // AddressSize. The two blocks only sit back to back when AddressSize is 16, since
                 // 1051 + 16 = 1067.
-                master.WriteMultipleRegisters(1, 1067, resulttArr.ToArray());
-                resulttArr.Clear();
+                master.WriteMultipleRegisters(1, 1067, registers.ToArray());
+                registers.Clear();
                 #endregion write regiter 1067-1082
 
                 if (param.IsReadAble)
                 {
-                  int tmpCount = param.AddressSize * 4;
-                  ushort[] someData = new ushort[param.AddressSize];
-                  ushort[] tmpSomeData = new ushort[param.AddressSize];
-                  ushort[] tmpData = new ushort[param.AddressSize*2];
-                  byte[] original = new byte[tmpCount];
+                  int byteCount = param.AddressSize * 4;
+                  ushort[] firstBlock = new ushort[param.AddressSize];
+                  ushort[] secondBlock = new ushort[param.AddressSize];
+                  ushort[] textRegisters = new ushort[param.AddressSize*2];
+                  byte[] original = new byte[byteCount];
                   byte[] result = new byte[original.Length];
                   Array.Clear(original, 0, original.Length);
                   Array.Clear(result, 0, result.Length);
 
-                  someData = await master.ReadInputRegistersAsync(1, param.Address, param.AddressSize);
-                  tmpSomeData = await master.ReadInputRegistersAsync(1, 1067, param.AddressSize);
+                  firstBlock = await master.ReadInputRegistersAsync(1, param.Address, param.AddressSize);
+                  secondBlock = await master.ReadInputRegistersAsync(1, 1067, param.AddressSize);
 
-                  int resulttCount = 0;
+                  int registerIndex = 0;
                   // The first AddressSize registers come from the 1051 block and the rest from the
                   // 1067 block. Each register is split high byte first. Two blocks of AddressSize
                   // registers give AddressSize*4 bytes.
-                  for (int tmp = 0; tmp < tmpCount; tmp += 2)
+                  for (int i = 0; i < byteCount; i += 2)
                   {
-                    if (resulttCount > param.AddressSize - 1)
+                    if (registerIndex > param.AddressSize - 1)
                     {
-                      byte[] mostbytess = ConvertUint16ToTwoByteWrthBigEndian(tmpSomeData[resulttCount - param.AddressSize]);
-                      original[tmp] = mostbytess[0];
-                      original[tmp + 1] = mostbytess[1];
+                      byte[] registerBytes = ConvertUint16ToBigEndianBytes(secondBlock[registerIndex - param.AddressSize]);
+                      original[i] = registerBytes[0];
+                      original[i + 1] = registerBytes[1];
                     }
                     else
                     {
-                      byte[] mostbytess = ConvertUint16ToTwoByteWrthBigEndian(someData[resulttCount]);
-                      original[tmp] = mostbytess[0];
-                      original[tmp + 1] = mostbytess[1];
+                      byte[] registerBytes = ConvertUint16ToBigEndianBytes(firstBlock[registerIndex]);
+                      original[i] = registerBytes[0];
+                      original[i + 1] = registerBytes[1];
                     }
-                    resulttCount++;
+                    registerIndex++;
                   }
 
                   // Byte 0 is the length prefix, so it is dropped. The text shifts left by one and
@@ -220,17 +220,17 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                   result = Encoding.ASCII.GetBytes(lowerData);
 
 
-                  resulttCount = 0;
+                  registerIndex = 0;
                   // This packs `size` text bytes two per register, high byte first. An odd size
                   // also takes the byte after the text into the low half. Registers past the text
                   // stay zero.
-                  for (int tmp = 0; tmp < size[0]; tmp += 2)
+                  for (int i = 0; i < size[0]; i += 2)
                   {
-                    tmpData[resulttCount] = (ushort)((result[tmp] << 8) | result[tmp + 1]);
-                    resulttCount++;
+                    textRegisters[registerIndex] = (ushort)((result[i] << 8) | result[i + 1]);
+                    registerIndex++;
                   }
 
-                  param.Values = tmpData;
+                  param.Values = textRegisters;
                 }
               }
               else
@@ -240,19 +240,19 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                 // becomes {1,2,3,4}.
                 if (data.Length != param.AddressSize)
                 {
-                  List<ushort> dataMaker = new List<ushort>();
-                  for (int tmp = 0; tmp < param.AddressSize; tmp++)
+                  List<ushort> paddedData = new List<ushort>();
+                  for (int i = 0; i < param.AddressSize; i++)
                   {
-                    if(data.Length > tmp)
+                    if(data.Length > i)
                     {
-                      dataMaker.Add(data[tmp]);
+                      paddedData.Add(data[i]);
                     }
                     else
                     {
-                      dataMaker.Add(0);
+                      paddedData.Add(0);
                     }
                   }
-                  data = dataMaker.ToArray();
+                  data = paddedData.ToArray();
                 }
 
                 master.WriteMultipleRegisters(1, param.Address, data);
@@ -387,34 +387,34 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                       // 1051.
                       if (item.Address == 1051)
                       {
-                        int tmpCount = item.AddressSize * 4;
-                        ushort[] someData = new ushort[item.AddressSize];
-                        ushort[] tmpSomeData = new ushort[item.AddressSize];
-                        ushort[] tmpData = new ushort[item.AddressSize*2];
-                        byte[] original = new byte[tmpCount];
+                        int byteCount = item.AddressSize * 4;
+                        ushort[] firstBlock = new ushort[item.AddressSize];
+                        ushort[] secondBlock = new ushort[item.AddressSize];
+                        ushort[] textRegisters = new ushort[item.AddressSize*2];
+                        byte[] original = new byte[byteCount];
                         byte[] result = new byte[original.Length];
                         Array.Clear(original, 0, original.Length);
                         Array.Clear(result, 0, result.Length);
 
-                        someData = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
-                        tmpSomeData = await master.ReadInputRegistersAsync(1, 1067, item.AddressSize);
+                        firstBlock = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
+                        secondBlock = await master.ReadInputRegistersAsync(1, 1067, item.AddressSize);
 
-                        int resulttCount = 0;
-                        for (int tmp = 0; tmp < tmpCount; tmp += 2)
+                        int registerIndex = 0;
+                        for (int i = 0; i < byteCount; i += 2)
                         {
-                          if (resulttCount > item.AddressSize - 1)
+                          if (registerIndex > item.AddressSize - 1)
                           {
-                            byte[] mostbytes = ConvertUint16ToTwoByteWrthBigEndian(tmpSomeData[resulttCount - item.AddressSize]);
-                            original[tmp] = mostbytes[0];
-                            original[tmp + 1] = mostbytes[1];
+                            byte[] registerBytes = ConvertUint16ToBigEndianBytes(secondBlock[registerIndex - item.AddressSize]);
+                            original[i] = registerBytes[0];
+                            original[i + 1] = registerBytes[1];
                           }
                           else
                           {
-                            byte[] mostbytes = ConvertUint16ToTwoByteWrthBigEndian(someData[resulttCount]);
-                            original[tmp] = mostbytes[0];
-                            original[tmp + 1] = mostbytes[1];
+                            byte[] registerBytes = ConvertUint16ToBigEndianBytes(firstBlock[registerIndex]);
+                            original[i] = registerBytes[0];
+                            original[i + 1] = registerBytes[1];
                           }
-                          resulttCount++;
+                          registerIndex++;
                         }
 
                         int size = original[0];
@@ -426,14 +426,14 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                         result = Encoding.ASCII.GetBytes(lowerData);
 
 
-                        resulttCount = 0;
-                        for (int tmp = 0; tmp < size; tmp += 2)
+                        registerIndex = 0;
+                        for (int i = 0; i < size; i += 2)
                         {
-                          tmpData[resulttCount] = (ushort)((result[tmp] << 8) | result[tmp + 1]);
-                          resulttCount++;
+                          textRegisters[registerIndex] = (ushort)((result[i] << 8) | result[i + 1]);
+                          registerIndex++;
                         }
 
-                        item.Values = tmpData;
+                        item.Values = textRegisters;
                       }
                       else
                       {
@@ -448,15 +448,15 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                       {
                         ushort[] mostResult = new ushort[item.AddressSize];
                         ushort[] leastResult = new ushort[item.AddressSize];
-                        ushort[] merher = new ushort[item.AddressSize+item.AddressSize];
+                        ushort[] merged = new ushort[item.AddressSize+item.AddressSize];
 
                         mostResult = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
                         leastResult = await master.ReadInputRegistersAsync(1, 213, item.AddressSize);
 
-                        Array.Copy(mostResult, 0, merher, 0, item.AddressSize);
-                        Array.Copy(leastResult, 0, merher, item.AddressSize, item.AddressSize);
+                        Array.Copy(mostResult, 0, merged, 0, item.AddressSize);
+                        Array.Copy(leastResult, 0, merged, item.AddressSize, item.AddressSize);
 
-                        item.Values = merher;
+                        item.Values = merged;
                       }
                       else
                       {
@@ -485,34 +485,34 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                     {
                       if (item.Address == 1051)
                       {
-                        int tmpCount = item.AddressSize * 4;
-                        ushort[] someData = new ushort[item.AddressSize];
-                        ushort[] tmpSomeData = new ushort[item.AddressSize];
-                        ushort[] tmpData = new ushort[item.AddressSize * 2];
-                        byte[] original = new byte[tmpCount];
+                        int byteCount = item.AddressSize * 4;
+                        ushort[] firstBlock = new ushort[item.AddressSize];
+                        ushort[] secondBlock = new ushort[item.AddressSize];
+                        ushort[] textRegisters = new ushort[item.AddressSize * 2];
+                        byte[] original = new byte[byteCount];
                         byte[] result = new byte[original.Length];
                         Array.Clear(original, 0, original.Length);
                         Array.Clear(result, 0, result.Length);
 
-                        someData = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
-                        tmpSomeData = await master.ReadInputRegistersAsync(1, 1067, item.AddressSize);
+                        firstBlock = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
+                        secondBlock = await master.ReadInputRegistersAsync(1, 1067, item.AddressSize);
 
-                        int resulttCount = 0;
-                        for (int tmp = 0; tmp < tmpCount; tmp += 2)
+                        int registerIndex = 0;
+                        for (int i = 0; i < byteCount; i += 2)
                         {
-                          if (resulttCount > item.AddressSize - 1)
+                          if (registerIndex > item.AddressSize - 1)
                           {
-                            byte[] mostbytes = ConvertUint16ToTwoByteWrthBigEndian(tmpSomeData[resulttCount - item.AddressSize]);
-                            original[tmp] = mostbytes[0];
-                            original[tmp + 1] = mostbytes[1];
+                            byte[] registerBytes = ConvertUint16ToBigEndianBytes(secondBlock[registerIndex - item.AddressSize]);
+                            original[i] = registerBytes[0];
+                            original[i + 1] = registerBytes[1];
                           }
                           else
                           {
-                            byte[] mostbytes = ConvertUint16ToTwoByteWrthBigEndian(someData[resulttCount]);
-                            original[tmp] = mostbytes[0];
-                            original[tmp + 1] = mostbytes[1];
+                            byte[] registerBytes = ConvertUint16ToBigEndianBytes(firstBlock[registerIndex]);
+                            original[i] = registerBytes[0];
+                            original[i + 1] = registerBytes[1];
                           }
-                          resulttCount++;
+                          registerIndex++;
                         }
 
                         int size = original[0];
@@ -524,14 +524,14 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                         result = Encoding.ASCII.GetBytes(lowerData);
 
 
-                        resulttCount = 0;
-                        for (int tmp = 0; tmp < size; tmp += 2)
+                        registerIndex = 0;
+                        for (int i = 0; i < size; i += 2)
                         {
-                          tmpData[resulttCount] = (ushort)((result[tmp] << 8) | result[tmp + 1]);
-                          resulttCount++;
+                          textRegisters[registerIndex] = (ushort)((result[i] << 8) | result[i + 1]);
+                          registerIndex++;
                         }
 
-                        item.Values = tmpData;
+                        item.Values = textRegisters;
                       }
                       else 
                       {
@@ -544,15 +544,15 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                       {
                         ushort[] mostResult = new ushort[item.AddressSize];
                         ushort[] leastResult = new ushort[item.AddressSize];
-                        ushort[] merher = new ushort[item.AddressSize + item.AddressSize];
+                        ushort[] merged = new ushort[item.AddressSize + item.AddressSize];
 
                         mostResult = await master.ReadInputRegistersAsync(1, item.Address, item.AddressSize);
                         leastResult = await master.ReadInputRegistersAsync(1, 213, item.AddressSize);
 
-                        Array.Copy(mostResult, 0, merher, 0, item.AddressSize);
-                        Array.Copy(leastResult, 0, merher, item.AddressSize, item.AddressSize);
+                        Array.Copy(mostResult, 0, merged, 0, item.AddressSize);
+                        Array.Copy(leastResult, 0, merged, item.AddressSize, item.AddressSize);
 
-                        item.Values = merher;
+                        item.Values = merged;
                       }
                       else
                       {
@@ -602,12 +602,12 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
     /// For example, 0x4142 becomes {0x41, 0x42}, high byte first, matching the Modbus register byte
     /// order.
     /// </summary>
-    private byte[] ConvertUint16ToTwoByteWrthBigEndian(ushort data)
+    private byte[] ConvertUint16ToBigEndianBytes(ushort data)
     {
-      byte tmp1 = (byte)((data & 0xFF00) >> 8);
-      byte tmp2 = (byte)(data & 0x00FF);
+      byte high = (byte)((data & 0xFF00) >> 8);
+      byte low = (byte)(data & 0x00FF);
 
-      return new byte[] { tmp1, tmp2 };
+      return new byte[] { high, low };
     }
   }
 }
