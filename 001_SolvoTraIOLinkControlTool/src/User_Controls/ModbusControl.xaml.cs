@@ -71,7 +71,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
         {
           // GoOffline runs on a pool thread so the UI stays responsive. It is awaited, so it
           // completes before this method opens the serial port. Its result is not used.
-          var result = await Task.Run(() => Master.GoOffline());
+          await Task.Run(() => Master.GoOffline());
         }
         // The port name comes from Master.ComPorts, not ModbusMap.Comport. Disposing the port at
         // the end of the using block closes it after every command.
@@ -307,7 +307,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
       {
         if (Master.ConnectionState == SolvoTra.ControlTool.Shared.Classes.ConnectionState.ConnectedOnline)
         {
-          var result = await Task.Run(() => Master.GoOffline());
+          await Task.Run(() => Master.GoOffline());
         }
         using (SerialPort port = new SerialPort(Master.ComPorts))
         {
@@ -349,7 +349,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
       {
         if (Master.ConnectionState == SolvoTra.ControlTool.Shared.Classes.ConnectionState.ConnectedOnline)
         {
-          var result = await Task.Run(() => Master.GoOffline());
+          await Task.Run(() => Master.GoOffline());
         }
         using (SerialPort port = new SerialPort(Master.ComPorts))
         {
