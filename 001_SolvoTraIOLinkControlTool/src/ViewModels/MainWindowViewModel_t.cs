@@ -268,22 +268,22 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                 {
                     // A descriptor whose connection type matches no loaded communication module is
                     // skipped without any message.
-                    var communicaitonModule = CommunicationModuleManager_t.Instance.Modules.Find(x => x.Name.Equals(masterDescriptor.ConnectionType));
-                    if (communicaitonModule != null)
+                    var communicationModule = CommunicationModuleManager_t.Instance.Modules.Find(x => x.Name.Equals(masterDescriptor.ConnectionType));
+                    if (communicationModule != null)
                     {
                         MasterConnectionBase_t masterConnection = null;
-                        if (communicaitonModule.IsWired)
+                        if (communicationModule.IsWired)
                         {
-                            var communicaitonInstance = (SolvoTra.ControlTool.SDK.Communication.IWiredCommunication)
-                                Activator.CreateInstance(communicaitonModule.CommunicationInterfaceType);
+                            var communicationInstance = (SolvoTra.ControlTool.SDK.Communication.IWiredCommunication)
+                                Activator.CreateInstance(communicationModule.CommunicationInterfaceType);
 
                             // The saved connection string is applied only when the module exposes
                             // a configuration object. Otherwise the instance keeps its own
                             // defaults.
-                            if (communicaitonInstance.ConnectionConfiguration != null)
-                                communicaitonInstance.ConnectionConfiguration.Deserialize(masterDescriptor.ConnectionString);
+                            if (communicationInstance.ConnectionConfiguration != null)
+                                communicationInstance.ConnectionConfiguration.Deserialize(masterDescriptor.ConnectionString);
 
-                            masterConnection = new MasterConnection_t(masterDescriptor.ConnectionType, masterDescriptor.NumberOfPorts, communicaitonInstance)
+                            masterConnection = new MasterConnection_t(masterDescriptor.ConnectionType, masterDescriptor.NumberOfPorts, communicationInstance)
                             {
                                 Name = masterDescriptor.Name,
                                 CycleTime = masterDescriptor.CycleTime
@@ -291,13 +291,13 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                         }
                         else
                         {
-                            var communicaitonInstance = (SolvoTra.ControlTool.SDK.Communication.IWirelessCommunication)
-                                Activator.CreateInstance(communicaitonModule.CommunicationInterfaceType);
+                            var communicationInstance = (SolvoTra.ControlTool.SDK.Communication.IWirelessCommunication)
+                                Activator.CreateInstance(communicationModule.CommunicationInterfaceType);
 
-                            if (communicaitonInstance.ConnectionConfiguration != null)
-                                communicaitonInstance.ConnectionConfiguration.Deserialize(masterDescriptor.ConnectionString);
+                            if (communicationInstance.ConnectionConfiguration != null)
+                                communicationInstance.ConnectionConfiguration.Deserialize(masterDescriptor.ConnectionString);
 
-                            masterConnection = new WirelessMasterConnection_t(masterDescriptor.ConnectionType, masterDescriptor.NumberOfPorts, communicaitonInstance)
+                            masterConnection = new WirelessMasterConnection_t(masterDescriptor.ConnectionType, masterDescriptor.NumberOfPorts, communicationInstance)
                             {
                                 Name = masterDescriptor.Name,
                                 CycleTime = masterDescriptor.CycleTime
