@@ -784,11 +784,11 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
 
         #region METHODS
 
-        private byte CalculatePreoperateOnrequestDataLength(byte msequenceCapatibility, IODDVersion revision)
+        private byte CalculatePreoperateOnrequestDataLength(byte mSequenceCapability, IODDVersion revision)
         {
             // Because >> binds tighter than &, this reads bits 4–5 of the capability. Example:
             // 0x20 gives 2, which maps to 8 bytes.
-            byte ontype = (byte)(msequenceCapatibility >> 4 & 0x3);
+            byte ontype = (byte)(mSequenceCapability >> 4 & 0x3);
             byte odlength = 0;
             if (revision != IODDVersion.IODD_V10)
             {
@@ -819,9 +819,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             return odlength;
         }
 
-        private string GetPreoperateType(byte msequenceCapatibility, IODDVersion revision)
+        private string GetPreoperateType(byte mSequenceCapability, IODDVersion revision)
         {
-            byte ontype = (byte)(msequenceCapatibility >> 4 & 0x3);
+            byte ontype = (byte)(mSequenceCapability >> 4 & 0x3);
             string odType = string.Empty;
 
             if (revision != IODDVersion.IODD_V10)
@@ -846,10 +846,10 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             return odType;
         }
 
-        private string GetOperateType(byte msequenceCapatibility, ushort pdInLength, ushort pdOutLength)
+        private string GetOperateType(byte mSequenceCapability, ushort pdInLength, ushort pdOutLength)
         {
             // Reads bits 1–3 of the capability. Example: 0x0C gives (0x0C >> 1) & 7 = 6.
-            byte ontype = (byte)(msequenceCapatibility >> 1 & 0x7);
+            byte ontype = (byte)(mSequenceCapability >> 1 & 0x7);
             string odType = string.Empty;
 
             if (ontype == 0x01) // Type 1.2
@@ -919,10 +919,10 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         /// Uses the same bit field as GetOperateType. Codes 2 and 3 match no branch, so the length
         /// stays 0 and the type string is empty.
         /// </summary>
-        private byte CalculateOperateOnrequestDataLength(byte msequenceCapatibility, ushort pdInLength, ushort pdOutLength)
+        private byte CalculateOperateOnrequestDataLength(byte mSequenceCapability, ushort pdInLength, ushort pdOutLength)
         {
             // Example: 0x0E gives (0x0E >> 1) & 7 = 7, which maps to 32 bytes.
-            byte ontype = (byte)(msequenceCapatibility >> 1 & 0x7);
+            byte ontype = (byte)(mSequenceCapability >> 1 & 0x7);
             byte odlength = 0;
             if (ontype == 0x01) // Type 1.2
             {
@@ -982,9 +982,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             // SupportedErrors follows the same rule.
             if (IoddModel != null && IoddModel.EventCollection != null && IoddModel.EventCollection.Events != null)
             {
-                foreach (var eve in IoddModel.EventCollection.Events)
+                foreach (var supportedEvent in IoddModel.EventCollection.Events)
                 {
-                    SupportedEvents.Add(eve);
+                    SupportedEvents.Add(supportedEvent);
                 }
             }
         }
@@ -995,9 +995,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
 
             if (IoddModel != null && IoddModel.ErrorCollection != null && IoddModel.ErrorCollection.ErrorTypes != null)
             {
-                foreach (var eve in IoddModel.ErrorCollection.ErrorTypes)
+                foreach (var errorType in IoddModel.ErrorCollection.ErrorTypes)
                 {
-                    SupportedErrors.Add(eve);
+                    SupportedErrors.Add(errorType);
                 }
             }
         }
@@ -1013,16 +1013,16 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
 
             if (IoddModel != null && IoddModel.Features != null)
             {
-                foreach (var prof in IoddModel.Features.ProfileCharacteristic)
+                foreach (var profileId in IoddModel.Features.ProfileCharacteristic)
                 {
                     ProfileId_t profile;
-                    if (ProfileCharacteristicCollection_t.TryGetProfileId(prof, ApplicationSettings_t.Instance.Language, out profile))
+                    if (ProfileCharacteristicCollection_t.TryGetProfileId(profileId, ApplicationSettings_t.Instance.Language, out profile))
                     {
                         ProfileCharacteristic.Add(profile);
                     }
                     else
                     {
-                        ProfileCharacteristic.Add(new ProfileId_t(prof, TextResources.DeviceInfoViewModel_t_SetProfiles_UnknownProfile));
+                        ProfileCharacteristic.Add(new ProfileId_t(profileId, TextResources.DeviceInfoViewModel_t_SetProfiles_UnknownProfile));
                     }
                 }
             }
