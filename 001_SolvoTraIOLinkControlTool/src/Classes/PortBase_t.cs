@@ -269,11 +269,11 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
                         // selected; without one, unknown codes fall through to an unnamed entry.
                         if (this.IoddModel != null)
                         {
-                            var iodEvent = this.IoddModel.GetEvent(newEvent.Code);
+                            var ioddEvent = this.IoddModel.GetEvent(newEvent.Code);
 
-                            if (iodEvent != null)
+                            if (ioddEvent != null)
                             {
-                                this.Events.Add(new EventModel_t(newEvent, iodEvent?.Name?.Value, iodEvent?.Description?.Value));
+                                this.Events.Add(new EventModel_t(newEvent, ioddEvent?.Name?.Value, ioddEvent?.Description?.Value));
                                 continue;
                             }
                         }

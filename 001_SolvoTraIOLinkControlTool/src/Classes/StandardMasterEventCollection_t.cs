@@ -33,18 +33,18 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 			XmlNode eventCollectionNode = GetElementByName("EventCollection", doc);
 			if (eventCollectionNode != null)
 			{
-				foreach (XmlNode evenNode in eventCollectionNode.ChildNodes)
+				foreach (XmlNode eventNode in eventCollectionNode.ChildNodes)
 				{
 					try
 					{
-						Event_t evt = new Event_t(evenNode, externalTextCollection);
+						Event_t evt = new Event_t(eventNode, externalTextCollection);
 						// Add throws on a repeated code, so a duplicate is logged and the first
 						// event with that code is kept.
 						_standardMasterEvents.Add(evt.Code, evt);
 					}
 					catch (Exception ex)
 					{
-						MessageLogger.Instance.LogError($"Can't parse the master event xml node: {evenNode}. The error message: {ex}.");
+						MessageLogger.Instance.LogError($"Can't parse the master event xml node: {eventNode}. The error message: {ex}.");
 					}
 				}
 			}
@@ -59,16 +59,16 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 				XmlNode eventCollectionNode = GetElementByName("EventCollection", document);
 				if (eventCollectionNode != null)
 				{
-					foreach (XmlNode evenNode in eventCollectionNode.ChildNodes)
+					foreach (XmlNode eventNode in eventCollectionNode.ChildNodes)
 					{
 						try
 						{
-							Event_t evt = new Event_t(evenNode, externalTextCollection);
+							Event_t evt = new Event_t(eventNode, externalTextCollection);
 							_standardMasterEvents.Add(evt.Code, evt);
 						}
 						catch (Exception ex)
 						{
-							MessageLogger.Instance.LogError($"Can't parse the master event xml node: {evenNode}. The error message: {ex}.");
+							MessageLogger.Instance.LogError($"Can't parse the master event xml node: {eventNode}. The error message: {ex}.");
 						}
 					}
 				}

@@ -10,7 +10,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
   /// </summary>
   public class WQualityTopologyNode_t : ViewModelBase_t, ITopologyNode
   {
-    private string _nameName = "Signal Quality:";
+    private string _nodeName = "Signal Quality:";
 
     public WQualityTopologyNode_t(WPort_t port)
     {
@@ -20,13 +20,13 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
     public string NodeName
     {
-      get => _nameName;
+      get => _nodeName;
       set
       {
         // Change notification fires only when the label really changes.
-        if (_nameName != value)
+        if (_nodeName != value)
         {
-          _nameName = value;
+          _nodeName = value;
           OnPropertyChanged("NodeName");
         }
       }
@@ -45,7 +45,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
   /// </summary>
   public class WStatusTopologyNode_t : ViewModelBase_t, ITopologyNode
   {
-    private string _nameName = "Status:";
+    private string _nodeName = "Status:";
 
     public WStatusTopologyNode_t(WPort_t port)
     {
@@ -54,12 +54,12 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
 
     public string NodeName
     {
-      get => _nameName;
+      get => _nodeName;
       set
       {
-        if (_nameName != value)
+        if (_nodeName != value)
         {
-          _nameName = value;
+          _nodeName = value;
           OnPropertyChanged("NodeName");
         }
       }
