@@ -121,7 +121,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
         void TrySetPowerState(Port_t portModel)
         {
             // Holds the command in flight, so the exception log names the step that failed.
-            string minimumRequired = "GetPowerState";
+            string currentCommand = "GetPowerState";
             try
             {
                 //If the power set of the port is supported then check
@@ -138,7 +138,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                         {
                             if (!actPortPowerState)
                             {
-                                minimumRequired = "SetPowerMode";
+                                currentCommand = "SetPowerMode";
                                 result = portModel.CommunicationInterface.SetPowerMode(portModel.PortNumber, true);
                                 // Fixed settle time after switching power on. It blocks the
                                 // calling thread, which is the Task.Run worker in the download
@@ -158,7 +158,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
                     else
                     {
                         // Without a way to read the state, power on is always sent.
-                        minimumRequired = "SetPowerMode";
+                        currentCommand = "SetPowerMode";
                         result = portModel.CommunicationInterface.SetPowerMode(portModel.PortNumber, true);
                         Thread.Sleep(500);
                         if (result != Result_t.SuccessResult)
@@ -170,7 +170,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
             }
             catch (Exception ex)
             {
-                MessageLogger.Instance.LogError($"Not handled exception occurred while issuing the command: {minimumRequired}, the error trace is: {ex}.");
+                MessageLogger.Instance.LogError($"Not handled exception occurred while issuing the command: {currentCommand}, the error trace is: {ex}.");
             }
         }
 
