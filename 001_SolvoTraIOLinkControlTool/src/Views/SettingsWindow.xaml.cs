@@ -144,7 +144,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
             // the file is always named VendorTable.xml. For example, a saved path
             // D:\defs\vendors.xml downloads to D:\defs\VendorTable.xml.
             var directory = Path.GetDirectoryName(ApplicationSettings_t.Instance.Standards.VendorIdTablePath);
-            var fileAdress = "https://io-link.com/share/Downloads/Vendor_ID_Table.xml";
+            var vendorTableUrl = "https://io-link.com/share/Downloads/Vendor_ID_Table.xml";
             var filePath = directory == null ? null : Path.Combine(directory, "VendorTable.xml");
 
 
@@ -159,7 +159,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
 
                     using (var client = new WebClient())
                     {
-                        client.DownloadFile(fileAdress, filePath);
+                        client.DownloadFile(vendorTableUrl, filePath);
                     }
 
                     // Only the text box is updated here. The settings change only when Apply is
@@ -168,12 +168,12 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                 }
                 catch (Exception ex)
                 {
-                    var innerM = ex.Message;
+                    var errorMessage = ex.Message;
                     // The inner exception's message is shown in place of the outer one when one
                     // exists.
-                    if (ex.InnerException != null) innerM = ex.InnerException.Message;
+                    if (ex.InnerException != null) errorMessage = ex.InnerException.Message;
 
-                    _ = MessageBox.Show(string.Format(TextResources.Anexceptionoccurredwhiledownloading, fileAdress, innerM), "Error");
+                    _ = MessageBox.Show(string.Format(TextResources.Anexceptionoccurredwhiledownloading, vendorTableUrl, errorMessage), "Error");
                 }
             }
             else
@@ -190,9 +190,9 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
         {
             folderPath = null;
             var dialog = new System.Windows.Forms.FolderBrowserDialog();
-            var rc = dialog.ShowDialog();
+            var dialogResult = dialog.ShowDialog();
 
-            if (rc == System.Windows.Forms.DialogResult.OK && Directory.Exists(dialog.SelectedPath))
+            if (dialogResult == System.Windows.Forms.DialogResult.OK && Directory.Exists(dialog.SelectedPath))
             {
                 if (Utility.IsDirectoryWritable(dialog.SelectedPath, false))
                 {

@@ -26,10 +26,10 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
             // Stays false when the clicked role equals the current one, so picking the same role
             // again closes the dialog with a false result.
             bool roleSelected = false;
-            Border Button = sender as Border;
-            if (Button != null)
+            Border border = sender as Border;
+            if (border != null)
             {
-                if (Button.Name.Equals("ButtonObserver"))
+                if (border.Name.Equals("ButtonObserver"))
                 {
                     if (SelectedUserRole != UserRole.Observer)
                     {
@@ -37,7 +37,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                         roleSelected = true;
                     }
                 }
-                else if(Button.Name.Equals("ButtonMaitenance"))
+                else if(border.Name.Equals("ButtonMaitenance"))
                 {
                     if (SelectedUserRole != UserRole.Maintenance)
                     {
@@ -45,7 +45,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                         roleSelected = true;
                     }
                 }
-                else if (Button.Name.Equals("ButtonSpecialist"))
+                else if (border.Name.Equals("ButtonSpecialist"))
                 {
                     if (SelectedUserRole != UserRole.Specialist)
                     {
