@@ -58,7 +58,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             // Children refresh first, so each submenu's view is re-filtered before this view
             // re-evaluates its own entries. The refresh recurses through the whole menu tree.
-            foreach (var menuViewModelT in OriginalMenuCollection) menuViewModelT.Refresh();
+            foreach (var subMenu in OriginalMenuCollection) subMenu.Refresh();
 
             // The view exists only after AddSubMenus; before that, only the children are
             // refreshed.

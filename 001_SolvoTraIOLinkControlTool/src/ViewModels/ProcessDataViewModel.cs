@@ -102,9 +102,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             }
 
             // Ranges are appended to the collection, so calling Initialize twice lists them twice.
-            foreach (var vR in valueRanges)
+            foreach (var valueRange in valueRanges)
             {
-                ValueRanges.Add(vR.ToString());
+                ValueRanges.Add(valueRange.ToString());
             }
         }
     }
@@ -151,14 +151,14 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                 valueRanges = dataModel.GetFormattedValueRanges();
             }
 
-            foreach (var sV in singleValues)
+            foreach (var singleValue in singleValues)
             {
-                ValueOptions.Add(new SingleValueViewModel_t(sV));
+                ValueOptions.Add(new SingleValueViewModel_t(singleValue));
             }
 
-            foreach(var vR in valueRanges)
+            foreach(var valueRange in valueRanges)
             {
-                ValueOptions.Add(new ValueRangeViewModel_t(vR));
+                ValueOptions.Add(new ValueRangeViewModel_t(valueRange));
             }
             // Set through the field, so no change notification is raised; this only works because
             // it runs before the view binds.
