@@ -63,7 +63,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Classes
                         break;
                 }
 
-                return converter.Convert((object)shortValues, targetType, parameter, culture);
+                return converter.Convert(shortValues, targetType, parameter, culture);
             }
             catch
             {

@@ -1007,7 +1007,7 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
                         Name = menuModel.GetName(),
                         Items = menuModel.Childs()
                     };
-                    menu.AddSubMenus(CreateMenuViewModels(((MenuModel_t)model).Childs()));
+                    menu.AddSubMenus(CreateMenuViewModels(menuModel.Childs()));
                     menuViewModels.Add(menu);
                 }
             }

@@ -137,7 +137,7 @@ namespace SolvoTra.IO_Link_Control_Tool.Views
                     // The stored configuration is pushed into the module's shared control before
                     // selecting it, so the frame shows the master's settings rather than the
                     // control's last values.
-                    module.ConnectionPropertiesUserControl.ConnectionPropertiesControl.SetConnectionProperties(((IUnifiedCommunication)masterConnection.WiredCommunicationInterface).ConnectionConfiguration);
+                    module.ConnectionPropertiesUserControl.ConnectionPropertiesControl.SetConnectionProperties(masterConnection.WiredCommunicationInterface.ConnectionConfiguration);
                     ComboBoxCommunicaitonInterface.SelectedItem = module;
                 }
             };
