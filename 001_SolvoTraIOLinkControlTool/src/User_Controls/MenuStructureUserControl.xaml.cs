@@ -540,11 +540,11 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
         private void ButtonReadIsdu_Click(object sender, RoutedEventArgs e)
         {
-            var dc = (sender as Button).DataContext;
+            var dataContext = (sender as Button).DataContext;
 
-            if (dc is ControlTool.Shared.ViewModels.ElementBase_t)
+            if (dataContext is ControlTool.Shared.ViewModels.ElementBase_t)
             {
-                var elementBase = dc as ControlTool.Shared.ViewModels.ElementBase_t;
+                var elementBase = dataContext as ControlTool.Shared.ViewModels.ElementBase_t;
 
                 var isduRequest = ControlTool.Shared.Classes.RequestFactory.CreateReadRequest(elementBase);
                 HandleRequest(isduRequest);
@@ -553,11 +553,11 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
 
         private void ButtonWriteIsdu_Click(object sender, RoutedEventArgs e)
         {
-            var dc = (sender as Button).DataContext;
+            var dataContext = (sender as Button).DataContext;
 
-            if (dc is ControlTool.Shared.ViewModels.ElementBase_t)
+            if (dataContext is ControlTool.Shared.ViewModels.ElementBase_t)
             {
-                var elementBase = dc as ControlTool.Shared.ViewModels.ElementBase_t;
+                var elementBase = dataContext as ControlTool.Shared.ViewModels.ElementBase_t;
 
                 var isduRequest = ControlTool.Shared.Classes.RequestFactory.CreateWriteRequest(elementBase);
                 HandleRequest(isduRequest);

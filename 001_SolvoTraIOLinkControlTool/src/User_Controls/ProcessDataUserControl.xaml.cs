@@ -64,13 +64,13 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
     {
       // The editable text box is taken from the control template by name; the template must be
       // applied, so this runs only from drop-down events when the box is already shown.
-      TextBox t = (TextBox)comboBox.Template.FindName("PART_EditableTextBox", comboBox);
+      TextBox textBox = (TextBox)comboBox.Template.FindName("PART_EditableTextBox", comboBox);
       if (comboBox.IsEditable)
       {
         // Moving the caret to the end with zero length removes the selection WPF makes when the
         // drop-down opens or closes, so the next keystroke does not replace the whole value.
-        t.SelectionStart = comboBox.Text.Length;
-        t.SelectionLength = 0;
+        textBox.SelectionStart = comboBox.Text.Length;
+        textBox.SelectionLength = 0;
       }
     } // End of the DeselectComboboxText method.
 
