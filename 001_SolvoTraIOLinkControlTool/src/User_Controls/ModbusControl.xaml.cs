@@ -368,12 +368,12 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
           // list is read.
           switch (modelCheck)
           {
-            case 0:
+            case (int)ModelEnum.None:
               ModbusMap.IsModbusItemsEIMode = false;
               ModbusMap.IsModbusItemsPNMode = false;
               break;
 
-            case 1:
+            case (int)ModelEnum.EI:
               {
                 ModbusMap.IsModbusItemsEIMode = true;
                 ModbusMap.IsModbusItemsPNMode = false;
@@ -473,7 +473,7 @@ namespace SolvoTra.IO_Link_Control_Tool.User_Controls
               }
               break;
 
-            case 2:
+            case (int)ModelEnum.PN:
               {
                 ModbusMap.IsModbusItemsEIMode = false;
                 ModbusMap.IsModbusItemsPNMode = true;
