@@ -384,9 +384,9 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
             {
                 // True only for a wireless description whose transport layers define a bridge
                 // layer.
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null)
                     {
                         return true;
                     }
@@ -400,11 +400,11 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             get
             {
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null)
                     {
-                        return ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.DeviceFileName;
+                        return wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.DeviceFileName;
                     }
                 }
 
@@ -416,11 +416,11 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             get
             {
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null)
                     {
-                        return ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.BridgeFileName;
+                        return wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.BridgeFileName;
                     }
                 }
 
@@ -432,14 +432,14 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             get
             {
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
                     // Empty unless the description is wireless and both the bridge layer and its
                     // merger tool are present. The two sibling merger-tool properties follow the
                     // same rule.
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null && ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null && wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
                     {
-                        return ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.VendorName;
+                        return wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.VendorName;
                     }
                 }
 
@@ -451,11 +451,11 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             get
             {
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null && ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null && wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
                     {
-                        return ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.Name;
+                        return wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.Name;
                     }
                 }
 
@@ -467,11 +467,11 @@ namespace SolvoTra.IO_Link_Control_Tool.ViewModels
         {
             get
             {
-                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t ioLinkDeviceDescriptionWireless_T)
+                if (_ioddModel != null && _ioddModel is IOLinkDeviceDescriptionWireless_t wirelessIodd)
                 {
-                    if (ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer != null && ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
+                    if (wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer != null && wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool != null)
                     {
-                        return ioLinkDeviceDescriptionWireless_T.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.Version;
+                        return wirelessIodd.CommNetworkProfile.TransportLayers.BridgeLayer.MergerTool.Version;
                     }
                 }
 
