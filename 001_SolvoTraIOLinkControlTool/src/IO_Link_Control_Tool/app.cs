@@ -109,11 +109,11 @@ namespace IO_Link_Control_Tool
                         using (System.IO.StreamReader file = System.IO.File.OpenText(Constants.ApplicationConfigurationPath))
                         using (Newtonsoft.Json.JsonTextReader reader = new Newtonsoft.Json.JsonTextReader(file))
                         {
-                            JObject o = (JObject)JToken.ReadFrom(reader);
+                            JObject configuration = (JObject)JToken.ReadFrom(reader);
                             // A file without a "language" key makes the indexer return null and
                             // ToString throw; the catch below then leaves the system culture in
                             // place.
-                            string language = o["language"].ToString();
+                            string language = configuration["language"].ToString();
 
                             // Any name outside these four falls back to en-US, matching the choice
                             // OnStartup makes from an unknown system locale.
