@@ -258,30 +258,25 @@ namespace SolvoTra.SerialInterface
             UInt32 numOfByteToTx = USB2PMB.PMB_STATUS;
 
             //Select CS
-            dynamic _RV18_port1_str = _RV18_port;
             // Chip select is raised and flushed before any data byte is queued, so the whole
             // telegram goes out in one select window.
-            _RV18_port1_str.SPI_CS0Enable();
+            _RV18_port.SPI_CS0Enable();
 
-            _RV18_port1_str.PMB_Write();
+            _RV18_port.PMB_Write();
 
             for (UInt32 i = 0; i < telegram.Length; ++i)
             {
-                dynamic _RV18_port1_str1 = _RV18_port;
                 // Bytes are only queued here; the following PMB_Write sends them.
-                _RV18_port1_str1.SPI_W_transaction_8(telegram[i]);
+                _RV18_port.SPI_W_transaction_8(telegram[i]);
             }
 
-            dynamic _RV18_port1_str2 = _RV18_port;
-            _RV18_port1_str2.PMB_Write();
+            _RV18_port.PMB_Write();
 
             //Select CS
-            dynamic _RV18_port1_str3 = _RV18_port;
             // Chip select is dropped after the data is flushed, closing the telegram.
-            _RV18_port1_str3.SPI_CS0Disable();
+            _RV18_port.SPI_CS0Disable();
 
-            dynamic _RV18_port1_str4 = _RV18_port;
-            _RV18_port1_str4.PMB_Write();
+            _RV18_port.PMB_Write();
         }
 
 
@@ -304,28 +299,22 @@ namespace SolvoTra.SerialInterface
 
             UInt16 timeSpend = 0; //ms
 
-            dynamic _RV18_port1_str = _RV18_port;
             // Reads and discards whatever is left in the receive buffer so old bytes do not mix
             // into this answer.
-            _RV18_port1_str.PMB_Read(byteArr, ref numOfByteRxed);
+            _RV18_port.PMB_Read(byteArr, ref numOfByteRxed);
 
-            dynamic _RV18_port1_str1 = _RV18_port;
-            _RV18_port1_str1.SPI_CS0Enable();
+            _RV18_port.SPI_CS0Enable();
 
-            dynamic _RV18_port1_str2 = _RV18_port;
-            _RV18_port1_str2.PMB_Write();
+            _RV18_port.PMB_Write();
 
             while (numOfByteToRx < 2 && timeSpend < _spiTimeoutReadingTheAnswer_ms)
             {
 
-                dynamic _RV18_port1_str3 = _RV18_port;
-                _RV18_port1_str3.SPI_R_transaction_8();
+                _RV18_port.SPI_R_transaction_8();
 
-                dynamic _RV18_port1_str4 = _RV18_port;
-                _RV18_port1_str4.PMB_Write();
+                _RV18_port.PMB_Write();
 
-                dynamic _RV18_port1_str5 = _RV18_port;
-                _RV18_port1_str5.PMB_Read(byteArr, ref numOfByteRxed);
+                _RV18_port.PMB_Read(byteArr, ref numOfByteRxed);
 
                 // 0x55 is read as idle filler until the first real byte arrives; after that, every
                 // byte is kept even if it is 0x55.
@@ -355,19 +344,16 @@ namespace SolvoTra.SerialInterface
                     //Receive 2 more (if short telegram)
                     for (uint i = 0; i < 2U; i++)
                     {
-                        dynamic _RV18_port1_str6 = _RV18_port;
-                        _RV18_port1_str6.SPI_R_transaction_8();
+                        _RV18_port.SPI_R_transaction_8();
                         numOfByteToRx++;
                     }
 
                     //Read
-                    dynamic _RV18_port1_str7 = _RV18_port;
-                    _RV18_port1_str7.PMB_Write();
+                    _RV18_port.PMB_Write();
 
 
                     //Read
-                    dynamic _RV18_port1_str8 = _RV18_port;
-                    _RV18_port1_str8.PMB_Read(byteArr, ref numOfByteRxed);
+                    _RV18_port.PMB_Read(byteArr, ref numOfByteRxed);
 
                     for (int i = 0; i < numOfByteRxed; i++)
                     {
@@ -385,17 +371,14 @@ namespace SolvoTra.SerialInterface
                 //Receive the rest
                 for (UInt32 i = numOfByteToRx; i < lengthOfAnswer; i++)
                 {
-                    dynamic _RV18_port1_str9 = _RV18_port;
-                    _RV18_port1_str9.SPI_R_transaction_8();
+                    _RV18_port.SPI_R_transaction_8();
                 }
 
 
                 //Read
-                dynamic _RV18_port1_str10 = _RV18_port;
-                _RV18_port1_str10.PMB_Write();
+                _RV18_port.PMB_Write();
 
-                dynamic _RV18_port1_str11 = _RV18_port;
-                _RV18_port1_str11.PMB_Read(byteArr, ref numOfByteRxed);
+                _RV18_port.PMB_Read(byteArr, ref numOfByteRxed);
 
                 for (int i = 0; i < numOfByteRxed; i++)
                 {
@@ -407,12 +390,10 @@ namespace SolvoTra.SerialInterface
 
             // Chip select is always released, including after a timeout, so the next exchange
             // starts clean.
-            dynamic _RV18_port1_str12 = _RV18_port;
-            _RV18_port1_str12.SPI_CS0Disable();
+            _RV18_port.SPI_CS0Disable();
 
             //Read
-            dynamic _RV18_port1_str13 = _RV18_port;
-            _RV18_port1_str13.PMB_Write();
+            _RV18_port.PMB_Write();
         }
 
         /// <summary>

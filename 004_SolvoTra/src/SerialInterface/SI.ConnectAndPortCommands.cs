@@ -344,7 +344,7 @@ namespace SolvoTra.SerialInterface
                   _canDevice.Close();
                   break;
                case E_COMINTERFACE_t.USB_FTDI_USB_SPI:
-                  ((dynamic)_RV18_port).Close();
+                  _RV18_port.Close();
                   break;
                case E_COMINTERFACE_t.SERIALPORT:
                   _serialPort.Close();
