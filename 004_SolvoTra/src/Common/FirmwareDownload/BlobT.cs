@@ -134,38 +134,38 @@ namespace SolvoTra.Common.FirmwareDownload
 			this._blobData = new List<byte>();
 			this._origonalblobData = new List<byte>();
 			string filePath = Path.Combine(sourceDirectory, this.FileName);
-			StreamReader streamreaderktj = null;
-			FileStream fileKTJ = null;
+			StreamReader streamReader = null;
+			FileStream fileStream = null;
 			try
 			{
-				fileKTJ = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-				int lengthKTJ = (int)fileKTJ.Length;
-				byte[] dataKTJ = new byte[lengthKTJ];
+				fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+				int fileLength = (int)fileStream.Length;
+				byte[] fileData = new byte[fileLength];
 				// A single Read call is assumed to fill the whole buffer.
-				fileKTJ.Read(dataKTJ, 0, lengthKTJ);
+				fileStream.Read(fileData, 0, fileLength);
 
 				//Starts at Address 0x00000000
-				int startAddressKTJ = 0;
-				int bytesWrittenKTJ = 0;
-				while (bytesWrittenKTJ != lengthKTJ && dataKTJ != null && dataKTJ.Length != 0)
+				int recordAddress = 0;
+				int bytesWritten = 0;
+				while (bytesWritten != fileLength && fileData != null && fileData.Length != 0)
 				{
-					byte[] localData;
-					if (bytesWrittenKTJ + MAX_CHUNK_SIZE <= lengthKTJ)
+					byte[] recordData;
+					if (bytesWritten + MAX_CHUNK_SIZE <= fileLength)
 					{
-						localData = new byte[MAX_CHUNK_SIZE];
-						Array.Copy(dataKTJ, bytesWrittenKTJ, localData, 0, localData.Length);
-						bytesWrittenKTJ += localData.Length;
+						recordData = new byte[MAX_CHUNK_SIZE];
+						Array.Copy(fileData, bytesWritten, recordData, 0, recordData.Length);
+						bytesWritten += recordData.Length;
 					}
 					else//Last Record in the file.
 					{
-						localData = new byte[(lengthKTJ - bytesWrittenKTJ)];
-						Array.Copy(dataKTJ, bytesWrittenKTJ, localData, 0, localData.Length);
-						bytesWrittenKTJ += localData.Length;
+						recordData = new byte[(fileLength - bytesWritten)];
+						Array.Copy(fileData, bytesWritten, recordData, 0, recordData.Length);
+						bytesWritten += recordData.Length;
 					}
 
 					//will combine the data and create a record.
-					this._rawHexData.Add(new HEXData(startAddressKTJ, localData));
-					startAddressKTJ += localData.Length;
+					this._rawHexData.Add(new HEXData(recordAddress, recordData));
+					recordAddress += recordData.Length;
 				}
 
 				// Only type 0 records carry payload. Both lists get the same bytes, so the second
@@ -183,18 +183,18 @@ namespace SolvoTra.Common.FirmwareDownload
 				}
 
 			}
-			catch (Exception eks)
+			catch (Exception ex)
 			{
 				// Any failure is rethrown as a plain Exception that keeps only the message text.
-				throw new Exception("FileStream exception when reading the binary file. Error message: " + eks.Message);
+				throw new Exception("FileStream exception when reading the binary file. Error message: " + ex.Message);
 			}
 			finally
 			{
-				if (streamreaderktj != null)
-					streamreaderktj.Close();
+				if (streamReader != null)
+					streamReader.Close();
 
-				if (fileKTJ != null)
-					fileKTJ.Close();
+				if (fileStream != null)
+					fileStream.Close();
 			}
 		}
 
@@ -210,11 +210,11 @@ namespace SolvoTra.Common.FirmwareDownload
 			Boolean shouldLoop = true;
 			int dataWritten = 0;
 
-			List<Byte> btemp = new List<byte>();
+			List<Byte> recordBytes = new List<byte>();
 			byte type = 00;
 			byte length = 00;
 
-			StringBuilder sback = new StringBuilder();
+			StringBuilder hexText = new StringBuilder();
 
 			while (shouldLoop)
 			{
@@ -223,17 +223,17 @@ namespace SolvoTra.Common.FirmwareDownload
 				if (Address == 0 && dataWritten > 0)
 				{
 					List<byte> upper = new List<byte> { (byte)(dataWritten >> 24), (byte)(dataWritten >> 16) };
-					sback.Append(START_STR);
-					sback.Append("02000004");
-					sback.Append(upper[0].ToString("X2"));
-					sback.Append(upper[1].ToString("X2"));
-					sback.Append(Checksum(2, 4, 0, upper).ToString("X2"));
-					sback.AppendLine();
+					hexText.Append(START_STR);
+					hexText.Append("02000004");
+					hexText.Append(upper[0].ToString("X2"));
+					hexText.Append(upper[1].ToString("X2"));
+					hexText.Append(Checksum(2, 4, 0, upper).ToString("X2"));
+					hexText.AppendLine();
 				}
 
 				if (this._blobData.Count - dataWritten >= MAX_CHUNK_SIZE)
 				{
-					btemp = this._blobData.GetRange(dataWritten, MAX_CHUNK_SIZE);
+					recordBytes = this._blobData.GetRange(dataWritten, MAX_CHUNK_SIZE);
 					dataWritten += MAX_CHUNK_SIZE;
 					// When the data ends exactly on a chunk boundary this stops the loop, so no
 					// trailing empty record is written.
@@ -241,32 +241,32 @@ namespace SolvoTra.Common.FirmwareDownload
 				}
 				else
 				{
-					btemp = this._blobData.GetRange(dataWritten, this._blobData.Count - dataWritten);
+					recordBytes = this._blobData.GetRange(dataWritten, this._blobData.Count - dataWritten);
 					shouldLoop = false;
 				}
 
 				//a line in HexFile 
-				length = (byte)btemp.Count;
-				sback.Append(START_STR);
-				sback.Append(length.ToString("X2"));
-				sback.Append(Address.ToString("X4"));
-				sback.Append(type.ToString("X2"));
+				length = (byte)recordBytes.Count;
+				hexText.Append(START_STR);
+				hexText.Append(length.ToString("X2"));
+				hexText.Append(Address.ToString("X4"));
+				hexText.Append(type.ToString("X2"));
 
-				for (int i = 0; i < btemp.Count; i++)
+				for (int i = 0; i < recordBytes.Count; i++)
 				{
 					//writing out data in Hex words
-					sback.Append(btemp[i].ToString("X2"));
+					hexText.Append(recordBytes[i].ToString("X2"));
 				}
 
-				byte checksum = Checksum(length, type, Address, btemp);
-				sback.Append(checksum.ToString("X2"));
+				byte checksum = Checksum(length, type, Address, recordBytes);
+				hexText.Append(checksum.ToString("X2"));
 
-				sback.AppendLine();
+				hexText.AppendLine();
 				// Address is a 16-bit signed value. It wraps after 64 KB, where an extended linear
 				// address record carries the upper address bits.
 				Address += MAX_CHUNK_SIZE;
 			}
-			File.WriteAllText(saveFilePath, sback.ToString());
+			File.WriteAllText(saveFilePath, hexText.ToString());
 		}
 
 		/// <summary>

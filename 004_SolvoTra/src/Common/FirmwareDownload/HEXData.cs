@@ -118,9 +118,9 @@ namespace SolvoTra.Common.FirmwareDownload
 					throw new Exception("Record checksum does not match.");
 				}
 			}
-			catch (Exception eks)
+			catch (Exception ex)
 			{
-				Console.WriteLine("The selected firmware is damaged or it's Intel HEX file is incorrect. " + eks.Message);
+				Console.WriteLine("The selected firmware is damaged or it's Intel HEX file is incorrect. " + ex.Message);
 			}
 		}
 

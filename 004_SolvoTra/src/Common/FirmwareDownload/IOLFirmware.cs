@@ -255,7 +255,7 @@ namespace SolvoTra.Common.FirmwareDownload
                 System.Reflection.MethodInfo readMethod = _ionicZipLib.ZipFile.GetMethod("Read", new Type[] { typeof(string) });
                 dynamic zip = readMethod.Invoke(null, new object[] { firmwareFilepath });
 
-                var thisIsIOLink = Enum.Parse(_ionicZipLib.ExtractExistingFileActionEnum, "OverwriteSilently");
+                var overwriteSilently = Enum.Parse(_ionicZipLib.ExtractExistingFileActionEnum, "OverwriteSilently");
                 foreach (dynamic entry in zip)
                 {
                     string entryName = (string)entry.FileName;
@@ -265,7 +265,7 @@ namespace SolvoTra.Common.FirmwareDownload
                     {
                         throw new System.IO.IOException("The archive entry '" + entryName + "' points outside of the extraction folder.");
                     }
-                    entry.Extract(extractFolder, thisIsIOLink);
+                    entry.Extract(extractFolder, overwriteSilently);
                 }
             }
             catch (Exception ex)
