@@ -160,7 +160,7 @@ namespace SolvoTra.SerialInterface
                 _pauseTelegramSendingThread();
                 ushort numOfBytesToSend = 8;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 49; //STI service Code: Set IP Settings
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_SETIPINFO; //STI service Code: Set IP Settings
                 telegram[1] = Convert.ToByte(numOfBytesToSend);
                 telegram[2] = Convert.ToByte(fixip);
                 // ipaddress must hold at least 4 bytes.
@@ -254,7 +254,7 @@ namespace SolvoTra.SerialInterface
             // sending thread.
             ushort numOfBytesToSend = 3;            
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 80; //STI service Code: sende mir alle PHY Events vorhanden
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETMASTERPHYEVENT; //STI service Code: sende mir alle PHY Events vorhanden
             telegram[1] = (byte)numOfBytesToSend;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             // The command buffer is shared with the sending thread, so additions take the buffer
@@ -279,7 +279,7 @@ namespace SolvoTra.SerialInterface
                 // bytes stay zero.
                 ushort numOfBytesToSend = 8;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 96; //STI service Code: EMC Mode
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_EMCTESTERMODE; //STI service Code: EMC Mode
                 telegram[1] = Convert.ToByte(numOfBytesToSend);
                 _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
                 state = _sendTelegramSynchron(telegram, numOfBytesToSend, 200, true,false, 6);
@@ -316,7 +316,7 @@ namespace SolvoTra.SerialInterface
             // master's answer.
             ushort numOfBytesToSend = 6;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 81; //STI service Code: SIO Sensor Type
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETSENDORTYPESIO; //STI service Code: SIO Sensor Type
             telegram[1] = (byte)numOfBytesToSend;
             // The port number is truncated to one byte.
             telegram[2] = (byte)port;
@@ -571,7 +571,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 42;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 4; //STI service Code: Konfiguriere Port
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETCNFPAR; //STI service Code: Konfiguriere Port
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             telegram[3] = (byte)_portSetting[port].e_operatingmode;
@@ -647,7 +647,7 @@ namespace SolvoTra.SerialInterface
             {
                 ushort numOfBytesToSend = 4;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 5; //STI service Code: Port Status
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_GETCNFPAR; //STI service Code: Port Status
                 telegram[1] = (byte)numOfBytesToSend;
                 telegram[2] = (byte)port;
                 _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -771,7 +771,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 3;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 48; //STI service Code: Get IP Info
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETIPINFO; //STI service Code: Get IP Info
             telegram[1] = Convert.ToByte(numOfBytesToSend);
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             // Stale bytes are cleared so the answer parsed below belongs to this request.
@@ -826,7 +826,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 3;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 2; //STI service Code: Port Number                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETPDI; //STI service Code: Port Number                
             telegram[1] = (byte)numOfBytesToSend;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             if (_sendTelegramSynchron(telegram, numOfBytesToSend, _InitializationTimeout_ms, false, false, 6))
@@ -863,7 +863,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 7; //STI service Code: Get Data Storage Header                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETDSHDR; //STI service Code: Get Data Storage Header                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -886,7 +886,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 9; //STI service Code: Download Data Storage                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_DWNDS; //STI service Code: Download Data Storage                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -909,7 +909,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 5;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 25; //STI service Code: Download Data Storage Short                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_DWNDS_SHORT; //STI service Code: Download Data Storage Short                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             // The meaning of 0x01 is not given here; it is sent as shown.
@@ -936,7 +936,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 16; //STI service Code: Firmware Upgrade Mode                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_FIRMWAREUPGRADEMODE; //STI service Code: Firmware Upgrade Mode                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)fw_type;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -977,7 +977,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 0; //STI service Code: Info                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETINFO; //STI service Code: Info                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)e_info;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -1033,7 +1033,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 7;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 1; //STI service Code: Set PD Output                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETPDI; //STI service Code: Set PD Output                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)(_pdstreams.PDOutStreamLength >> 8);
             telegram[3] = (byte)(_pdstreams.PDOutStreamLength);
@@ -1062,7 +1062,7 @@ namespace SolvoTra.SerialInterface
             // Same telegram as _sendSetPDI but queued for the sending thread instead of awaited.
             ushort numOfBytesToSend = 7;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 1; //STI service Code: Set PD Output
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETPDI; //STI service Code: Set PD Output
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)(_pdstreams.PDOutStreamLength >> 8);
             telegram[3] = (byte)(_pdstreams.PDOutStreamLength);

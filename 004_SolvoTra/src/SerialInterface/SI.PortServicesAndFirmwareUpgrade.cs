@@ -61,7 +61,7 @@ namespace SolvoTra.SerialInterface
             // The length counts every byte, including the checksum in the last byte (buffer[41]).
             UInt16 length = 42;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x04;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_SETCNFPAR;
             buffer[1] = (Byte)length;
             buffer[2] = (Byte)port;
             buffer[3] = (Byte)e_operatingmode;
@@ -217,7 +217,7 @@ namespace SolvoTra.SerialInterface
             }
 
             Byte[] buffer = new Byte[length + datalength];
-            buffer[0] = 0x0A;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_ISDUREQ;
             // Convert.ToByte throws when the total exceeds 255, which happens when data is longer
             // than 247 bytes.
             buffer[1] = Convert.ToByte(length + datalength);
@@ -260,7 +260,7 @@ namespace SolvoTra.SerialInterface
             {//warten bis OperateThread läuft
                 UInt16 length = 4;
                 Byte[] buffer = new Byte[length];
-                buffer[0] = 0x0B;
+                buffer[0] = (Byte)E_FNCID_t.E_FNCID_ISDURDA;
                 buffer[1] = (Byte)length;
                 buffer[2] = (Byte)port;
 
@@ -306,7 +306,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length = 4;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x0C;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_RDEVENT;
             buffer[1] = (Byte)length;
             buffer[2] = (Byte)port;
 
@@ -368,7 +368,7 @@ namespace SolvoTra.SerialInterface
 
                 UInt16 length = 4;
                 Byte[] buffer = new Byte[length];
-                buffer[0] = 0x20;
+                buffer[0] = (Byte)E_FNCID_t.E_FNCID_GETCOMPLETEINFO;
                 buffer[1] = Convert.ToByte(length);
                 buffer[2] = (Byte)port;
                 _addChecksumByte(buffer, length);
@@ -491,7 +491,7 @@ namespace SolvoTra.SerialInterface
                 {
                     UInt16 length = 4;
                     Byte[] buffer = new Byte[length];
-                    buffer[0] = 0x20;
+                    buffer[0] = (Byte)E_FNCID_t.E_FNCID_GETCOMPLETEINFO;
                     buffer[1] = Convert.ToByte(length);
                     buffer[2] = (Byte)port;
                     _addChecksumByte(buffer, length);
@@ -535,7 +535,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length = 4;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x1A;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_GET_PORT_STATUS;
             buffer[1] = Convert.ToByte(length);
             buffer[2] = (Byte)port;
             _addChecksumByte(buffer, length);
@@ -579,7 +579,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length = 3;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x21;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_GETSTIREV;
             buffer[1] = Convert.ToByte(length);
             _addChecksumByte(buffer, length);
 
@@ -594,7 +594,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length = 3;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x22;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCIF_GETSUPPFNCID;
             buffer[1] = Convert.ToByte(length);
             _addChecksumByte(buffer, length);
 
@@ -630,7 +630,7 @@ namespace SolvoTra.SerialInterface
             }
 
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x19;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_DWNDS_SHORT;
             buffer[1] = (Byte)length;
             buffer[2] = (Byte)port;
             buffer[3] = (Byte)e_ds_download_command;
@@ -664,7 +664,7 @@ namespace SolvoTra.SerialInterface
             UInt16 length = 4;
 
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x09;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_DWNDS;
             buffer[1] = (Byte)length;
             buffer[2] = (Byte)port;
             _dataStorage[port].LastCommand = E_DS_DOWNLOAD_COMMAND_t.DOWNLOAD;
@@ -829,7 +829,7 @@ namespace SolvoTra.SerialInterface
 
             UInt16 length = 4;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x10;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_FIRMWAREUPGRADEMODE;
             buffer[1] = Convert.ToByte(length);
             buffer[2] = newfirmwaretype;
             _addChecksumByte(buffer, length);
@@ -927,7 +927,7 @@ namespace SolvoTra.SerialInterface
             Byte[] buffer = new Byte[length];
 
             //organize as wrappedType_dataWriteFlash if length > 255 
-            buffer[0] = 0x11;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_WRITEFLASH;
             UInt16 index;
             if (length <= 255) //send command dataflash
             {
@@ -997,7 +997,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length2 = 8;
             Byte[] buffer = new Byte[length2];
-            buffer[0] = 0x12;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_CHECKFLASHWRITE;
             buffer[1] = Convert.ToByte(length2);
             // The image length is sent as 32 bits, big-endian, followed by the CRC byte.
             buffer[2] = (Byte)(length >> 24);
@@ -1049,7 +1049,7 @@ namespace SolvoTra.SerialInterface
         {
             UInt16 length = 3;
             Byte[] buffer = new Byte[length];
-            buffer[0] = 0x13;
+            buffer[0] = (Byte)E_FNCID_t.E_FNCID_RESTART;
             buffer[1] = Convert.ToByte(length);
             _addChecksumByte(buffer, length);
 

@@ -894,7 +894,7 @@ namespace SolvoTra.SerialInterface
                         receivedTelegramIsOK = _commBuffer.crcCheck() && _commBuffer.fncidCheck(telegram[0]);
                         if ((receivedTelegramIsOK == false) && (_commBuffer.answerBuffer.Count >= 3))
                         {
-                            if (_commBuffer.answerBuffer[0] == 0x7E && _commBuffer.answerBuffer[2] == 0x01) // FL BUS ERR
+                            if (_commBuffer.answerBuffer[0] == (byte)E_FNCID_t.E_IOLMA_GWA_FNCID_ERROR && _commBuffer.answerBuffer[2] == 0x01) // FL BUS ERR
                                 b_abort = true;
                         }
                     }
