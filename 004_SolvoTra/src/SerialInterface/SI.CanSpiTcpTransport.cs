@@ -21,7 +21,7 @@ namespace SolvoTra.SerialInterface
         private uint _USBCANPlusReceiveAnswer(uint timeout)
         {
             VSCAN_MSG[] RXmessage = new VSCAN_MSG[1];
-            RXmessage[0].Data = new Byte[8];
+            RXmessage[0].Data = new Byte[CAN_PAYLOAD_LENGTH];
 
             uint numOfMessagesReceived = 0;
             uint timeSpend = 0; //msec
@@ -72,7 +72,7 @@ namespace SolvoTra.SerialInterface
 
                     // Ceiling division by 8 because VSCAN frames carry 8 payload bytes with no
                     // index byte; 300 bytes need 38 frames, 20 bytes need 3.
-                    numOfFragmentReceivedNeeded = Convert.ToUInt32((numOfBytesNeeded + 8 - 1) / 8);
+                    numOfFragmentReceivedNeeded = Convert.ToUInt32((numOfBytesNeeded + CAN_PAYLOAD_LENGTH - 1) / CAN_PAYLOAD_LENGTH);
                 }
 
                 //Check if multiframe-support is enabled

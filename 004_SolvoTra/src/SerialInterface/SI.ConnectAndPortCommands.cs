@@ -429,7 +429,7 @@ namespace SolvoTra.SerialInterface
       internal bool Is_ConnectionDisconnected()
       {
          // More than 6 missed telegrams in a row counts as a lost connection; 6 or fewer do not.
-         if (this._missedTelegrams > 6)
+         if (this._missedTelegrams > MAXLOSTTELEGRAMS)
          {
             return true;
          }

@@ -1281,25 +1281,25 @@ namespace SolvoTra.SerialInterface
         {
             // The telegram is split into CAN frames of up to 8 data bytes; the frame count is the
             // length divided by 8, rounded up, e.g. 42 bytes give 6 frames, the last with 2 bytes.
-            VSCAN_MSG[] messages = new VSCAN_MSG[(telegram.Length - 1 + 8) / 8];
+            VSCAN_MSG[] messages = new VSCAN_MSG[(telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH];
 
-            for (uint messageCounter = 0; messageCounter < (telegram.Length - 1 + 8) / 8; messageCounter++)
+            for (uint messageCounter = 0; messageCounter < (telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH; messageCounter++)
             {
                 // The frame index is used as the CAN ID, so the order of the pieces can be
                 // restored.
                 messages[messageCounter].Id = messageCounter;
-                byte px = Convert.ToByte(((telegram.Length - (messageCounter * 8)) >= 8) ? 8 : (telegram.Length - (messageCounter * 8)));
-                messages[messageCounter].Data = new Byte[8];
+                byte px = Convert.ToByte(((telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)) >= CAN_PAYLOAD_LENGTH) ? CAN_PAYLOAD_LENGTH : (telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)));
+                messages[messageCounter].Data = new Byte[CAN_PAYLOAD_LENGTH];
                 for (ushort i = 0; i < px; i++)
                 {
-                    messages[messageCounter].Data[i] = telegram[(messageCounter * 8) + i];
+                    messages[messageCounter].Data[i] = telegram[(messageCounter * CAN_PAYLOAD_LENGTH) + i];
                 }
                 messages[messageCounter].Size = px;
                 messages[messageCounter].Flags = Constants.VSCAN_FLAGS_STANDARD;
             }
 
             uint written = 0;
-            _canDevice.Write(messages, Convert.ToUInt32((telegram.Length - 1 + 8) / 8), ref written);
+            _canDevice.Write(messages, Convert.ToUInt32((telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH), ref written);
             // Flush pushes the queued frames to the bus at once.
             _canDevice.Flush();
         }

@@ -521,7 +521,7 @@ namespace SolvoTra.SerialInterface
             {
                 if (_missedTelegrams == 0)
                     communication_request = null;
-                if(_missedTelegrams>6)
+                if(_missedTelegrams>MAXLOSTTELEGRAMS)
                 {
                     if (_connectionLostCallback != null)
                         _connectionLostCallback();
