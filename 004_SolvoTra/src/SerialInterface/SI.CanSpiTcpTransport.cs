@@ -177,7 +177,7 @@ namespace SolvoTra.SerialInterface
             } while (result == TPCANStatus.PCAN_ERROR_QRCVEMPTY && timeSpend < timeout);
 
             //Received the header answer
-            if ((UInt32)result == 0)
+            if (result == TPCANStatus.PCAN_ERROR_OK)
             {
                 // Starts at 1 because byte 0 is the fragment index the sender puts in front of
                 // each frame.
@@ -224,7 +224,7 @@ namespace SolvoTra.SerialInterface
                         // the same slot.
                         result = PCANBasic.Read(m_PcanHandle, out RXmessage[numOfFragmentReceived - 1], out lpTimestamp);
 
-                        if ((UInt32)result == 0)
+                        if (result == TPCANStatus.PCAN_ERROR_OK)
                         {
                             for (byte j = 1; j < RXmessage[numOfFragmentReceived - 1].LEN; ++j) //the first byte is the fragment index, not data
                             {

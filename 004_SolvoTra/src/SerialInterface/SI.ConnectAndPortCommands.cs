@@ -39,7 +39,7 @@ namespace SolvoTra.SerialInterface
          ushort PDInLength = 0;
          ushort PDOutLength = 0;
 
-         _masterInfo.requestedNumOfPorts = Convert.ToUInt16(number_of_ports);
+         _masterInfo.requestedNumOfPorts = number_of_ports;
 
          _masterInfo.interleave = interleave;
          _masterInfo.PDSlicesLength = pd_slices_length;

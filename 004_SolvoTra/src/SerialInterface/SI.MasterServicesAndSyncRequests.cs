@@ -913,7 +913,7 @@ namespace SolvoTra.SerialInterface
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             // The meaning of 0x01 is not given here; it is sent as shown.
-            telegram[3] = (byte)0x01;
+            telegram[3] = 0x01;
 
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             if (_sendTelegramSynchron(telegram, numOfBytesToSend, _InitializationTimeout_ms, false, false, 6))

@@ -456,7 +456,7 @@ namespace SolvoTra.SerialInterface
                         receivedStatus[1] = _commBuffer.answerBuffer[offset + 3 + (i * 2)];
                         _statusCallback(i, receivedStatus);
                     }
-                    if (_pdstreams.pdInsettings[(int)i].length != 0 || _pdstreams.pdInsettings[i].iq_length>0)
+                    if (_pdstreams.pdInsettings[i].length != 0 || _pdstreams.pdInsettings[i].iq_length>0)
                     {
 
                         try
@@ -707,7 +707,7 @@ namespace SolvoTra.SerialInterface
                 telegram[offsetFromBeginning + _masterInfo.numOfPorts * 2 + i] = _pdstreams.GetPDOutStream(i);
             }
 
-            _addChecksumByte(telegram, System.Convert.ToUInt16(totalLength));
+            _addChecksumByte(telegram, totalLength);
 
             return telegram;
         }
@@ -854,7 +854,7 @@ namespace SolvoTra.SerialInterface
                         {
                             try
                             {
-                                if (!_serialPortWrite(telegram, (int)telegram.Length))
+                                if (!_serialPortWrite(telegram, telegram.Length))
                                 {
                                     _telegramSending = false;
                                     return false;
