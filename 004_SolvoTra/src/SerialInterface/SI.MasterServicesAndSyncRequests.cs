@@ -450,11 +450,11 @@ namespace SolvoTra.SerialInterface
             {
                 string caption = null;
 
-                foreach (ManagementObject envVar in searcher.Get())
+                foreach (ManagementObject pnpDevice in searcher.Get())
                 {
-                    if (envVar != null)
+                    if (pnpDevice != null)
                     {
-                        object captionObj = envVar["Caption"];
+                        object captionObj = pnpDevice["Caption"];
                         if (captionObj != null)
                         {
                             caption = captionObj.ToString();
@@ -970,10 +970,10 @@ namespace SolvoTra.SerialInterface
         /// Gets the info.
         /// </summary>
         /// <param name="e_info">The e_info.</param>
-        /// <param name="stemp">The stemp.</param>
+        /// <param name="infoText">The info text.</param>
         /// <param name="answer">The answer.</param>
         /// <returns>System.Boolean.</returns>
-        private bool _sendGetInfo(E_INFO_t e_info, ref string stemp, ref byte[] answer)
+        private bool _sendGetInfo(E_INFO_t e_info, ref string infoText, ref byte[] answer)
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
@@ -994,7 +994,7 @@ namespace SolvoTra.SerialInterface
                         buffer[i] = _commBuffer.answerBuffer[i + 3];
                     }
                     while (buffer[numOfBytes++] != (byte)0 && (numOfBytes < buffer.Length)) ;
-                    stemp = Encoding.UTF8.GetString(buffer, 0, numOfBytes);
+                    infoText = Encoding.UTF8.GetString(buffer, 0, numOfBytes);
 
                     ushort length = Convert.ToUInt16(_commBuffer.answerBuffer.Count - 4);
                     if (length > 0)
@@ -1288,13 +1288,13 @@ namespace SolvoTra.SerialInterface
                 // The frame index is used as the CAN ID, so the order of the pieces can be
                 // restored.
                 messages[messageCounter].Id = messageCounter;
-                byte px = Convert.ToByte(((telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)) >= CAN_PAYLOAD_LENGTH) ? CAN_PAYLOAD_LENGTH : (telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)));
+                byte frameDataLength = Convert.ToByte(((telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)) >= CAN_PAYLOAD_LENGTH) ? CAN_PAYLOAD_LENGTH : (telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)));
                 messages[messageCounter].Data = new Byte[CAN_PAYLOAD_LENGTH];
-                for (ushort i = 0; i < px; i++)
+                for (ushort i = 0; i < frameDataLength; i++)
                 {
                     messages[messageCounter].Data[i] = telegram[(messageCounter * CAN_PAYLOAD_LENGTH) + i];
                 }
-                messages[messageCounter].Size = px;
+                messages[messageCounter].Size = frameDataLength;
                 messages[messageCounter].Flags = Constants.VSCAN_FLAGS_STANDARD;
             }
 

@@ -602,11 +602,11 @@ namespace SolvoTra.SerialInterface
             {
                 // The header takes two bytes and the checksum one, so the IDs start at byte 2. For
                 // example, a 6-byte answer yields 3 function IDs, at bytes 2 to 4.
-                ushort numOfProcessData = Convert.ToUInt16(_commBuffer.answerBuffer.Count - 3);
-                if (numOfProcessData > 0)
+                ushort numOfFunctionIds = Convert.ToUInt16(_commBuffer.answerBuffer.Count - 3);
+                if (numOfFunctionIds > 0)
                 {
                     functions = new List<E_FNCID_t>();
-                    for (int i = 0; i < numOfProcessData; i++)
+                    for (int i = 0; i < numOfFunctionIds; i++)
                     {
                         functions.Add((E_FNCID_t)_commBuffer.answerBuffer[i + 2]);
                     }
@@ -995,10 +995,10 @@ namespace SolvoTra.SerialInterface
 
         public Boolean FirmwareUpgradeMode_CheckFlashWrite(UInt32 length, Byte crc)
         {
-            UInt16 length2 = 8;
-            Byte[] buffer = new Byte[length2];
+            UInt16 telegramLength = 8;
+            Byte[] buffer = new Byte[telegramLength];
             buffer[0] = (Byte)E_FNCID_t.E_FNCID_CHECKFLASHWRITE;
-            buffer[1] = Convert.ToByte(length2);
+            buffer[1] = Convert.ToByte(telegramLength);
             // The image length is sent as 32 bits, big-endian, followed by the CRC byte.
             buffer[2] = (Byte)(length >> 24);
             buffer[3] = (Byte)(length >> 16);
@@ -1007,9 +1007,9 @@ namespace SolvoTra.SerialInterface
             buffer[6] = crc;
 
 
-            _addChecksumByte(buffer, length2);
+            _addChecksumByte(buffer, telegramLength);
 
-            if (_sendTelegramSynchron(buffer, length2, _AnswerTimeout_CheckFlashWrite_ms, true, false, 6) == true)
+            if (_sendTelegramSynchron(buffer, telegramLength, _AnswerTimeout_CheckFlashWrite_ms, true, false, 6) == true)
             {  
                 if (MasterInfo.STIRevision != null && MasterInfo.STIRevision >= 2) 
                 {

@@ -277,10 +277,10 @@ namespace SolvoTra.SerialInterface
                 }
                 else if (_dataStorage[portnumber].LastCommand == E_DS_DOWNLOAD_COMMAND_t.DOWNLOAD)
                 {
-                    ushort idx2;
-                    idx2 = telegram[idx++];
-                    idx2 <<= 8;
-                    idx2 += telegram[idx++];
+                    ushort dsOffset;
+                    dsOffset = telegram[idx++];
+                    dsOffset <<= 8;
+                    dsOffset += telegram[idx++];
 
                     ushort length;
                     length = telegram[idx++];
@@ -294,7 +294,7 @@ namespace SolvoTra.SerialInterface
                         data[i] = telegram[idx + i];
                     }
 
-                    _dataStorage[portnumber].SetDS(idx2, length, data);
+                    _dataStorage[portnumber].SetDS(dsOffset, length, data);
                     if (_dataStorage[portnumber].Missing_bytes > 0)
                         DS_Download_Short(portnumber, E_DS_DOWNLOAD_COMMAND_t.DOWNLOAD);
                     else
@@ -306,22 +306,22 @@ namespace SolvoTra.SerialInterface
         private void _processDSDownloadTelegram(byte[] telegram)
         {
 
-            ushort requestNumber;
+            ushort telegramLength;
             byte idx;
             if (telegram[1] <= 1)
             {
-                requestNumber = telegram[2];
-                requestNumber <<= 8;
-                requestNumber += telegram[3];
+                telegramLength = telegram[2];
+                telegramLength <<= 8;
+                telegramLength += telegram[3];
                 idx = 4;
             }
             else
             {
-                requestNumber = telegram[1];
+                telegramLength = telegram[1];
                 idx = 2;
             }
 
-            int announcedLength = requestNumber - idx - 2;
+            int announcedLength = telegramLength - idx - 2;
             byte portnumber = telegram[idx++];
             if (portnumber >= _dataStorage.Length)
                 return;
@@ -545,7 +545,7 @@ namespace SolvoTra.SerialInterface
                         }
                         else //Interleave
                         {
-                            byte[] actinterlivedtelegram = new byte[0];
+                            byte[] actinterleavedtelegram = new byte[0];
                             byte[] actIOtelegram = _assembleStatTelegram();
 
                             if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.IDLE)
@@ -561,25 +561,25 @@ namespace SolvoTra.SerialInterface
                             if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.IDLE)
                             {
                                 actIOtelegram[0] |= 0x80;
-                                actinterlivedtelegram = new byte[_interleaveRequestBuffer.request_length];
+                                actinterleavedtelegram = new byte[_interleaveRequestBuffer.request_length];
                                 for (int i = 0; i < _interleaveRequestBuffer.request_length; i++)
                                 {
-                                    actinterlivedtelegram[i] = 0;
+                                    actinterleavedtelegram[i] = 0;
                                 }
                             }
                             else if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.SENDING)
                             {
-                                actinterlivedtelegram = _interleaveRequestBuffer.GetNextTelegram();
+                                actinterleavedtelegram = _interleaveRequestBuffer.GetNextTelegram();
                                 actIOtelegram[0] = (byte)((byte)_interleaveRequestBuffer.e_fncid | 0x80);
                             }
                             else if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.RECEIVING)
                             {
-                                actinterlivedtelegram = _interleaveRequestBuffer.GetNextTelegram();
+                                actinterleavedtelegram = _interleaveRequestBuffer.GetNextTelegram();
                                 actIOtelegram[0] = (byte)((byte)_interleaveRequestBuffer.e_fncid | 0x80);
                             }
-                            telegram = new byte[(actIOtelegram.Length + actinterlivedtelegram.Length)];
-                            Array.Copy(actinterlivedtelegram, 0, telegram, 2, actinterlivedtelegram.Length);
-                            Array.Copy(actIOtelegram, 2, telegram, 2 + actinterlivedtelegram.Length, actIOtelegram.Length - 2 - 1);
+                            telegram = new byte[(actIOtelegram.Length + actinterleavedtelegram.Length)];
+                            Array.Copy(actinterleavedtelegram, 0, telegram, 2, actinterleavedtelegram.Length);
+                            Array.Copy(actIOtelegram, 2, telegram, 2 + actinterleavedtelegram.Length, actIOtelegram.Length - 2 - 1);
                             telegram[0] = actIOtelegram[0];
                             telegram[1] = (byte)telegram.Length;
 
@@ -632,13 +632,13 @@ namespace SolvoTra.SerialInterface
 
         private bool _isEEPROMoperationInProgress()
         {
-            bool ispentinginEEPROMoperation = false;
+            bool eepromOperationInProgress = false;
             for (int i = 0; i < MasterInfo.numOfPorts; i++)
             {
                 if (DataStorage[i].IsDownloading)
-                    ispentinginEEPROMoperation = true;
+                    eepromOperationInProgress = true;
             }
-            return ispentinginEEPROMoperation;
+            return eepromOperationInProgress;
         }
         private byte[] _assembleStatTelegram()
         {
@@ -975,12 +975,12 @@ namespace SolvoTra.SerialInterface
 
         private byte[] _masterInfoTelegram(byte[] rawdata)
         {
-            byte[] processdatainanswer = new byte[3];
+            byte[] masterinfoanswer = new byte[3];
 
-            processdatainanswer[0] = rawdata[0];
-            processdatainanswer[1] = _masterInfoByte();
-            processdatainanswer[2] = _calculateCheckSum(processdatainanswer);
-            return processdatainanswer;
+            masterinfoanswer[0] = rawdata[0];
+            masterinfoanswer[1] = _masterInfoByte();
+            masterinfoanswer[2] = _calculateCheckSum(masterinfoanswer);
+            return masterinfoanswer;
         }
 
         private byte _masterInfoByte()
