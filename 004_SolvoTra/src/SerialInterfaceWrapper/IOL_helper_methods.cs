@@ -1,7 +1,7 @@
 namespace SolvoTra.SerialInterfaceWrapper
 {
     /// <summary>
-    /// IO-Link indices that TIW reads to describe a connected device.
+    /// IO-Link indices that TIW and SIW read and write.
     /// </summary>
     public static class IOL_helper_methods
     {

@@ -450,7 +450,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                 byte[] read_buffer = null;
                 // Index 0 is read to get the device's identity. The vendor ID sits big-endian in
                 // bytes 7 and 8, which is the same layout Connecteddevice_getinfo decodes.
-                if (E_SIW_RET.OK != Parameter_read((ushort)port, 0x00, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                if (E_SIW_RET.OK != Parameter_read((ushort)port, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                 {
                     e_dfu_ret = E_DFU_RET.ISDU_READ_ERROR;
                 }
@@ -1922,7 +1922,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                         byte[] read_buffer = null;
                         IOL_enumerations.E_PARAM_REQUEST_STATE e_param_request_state = IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS;
                         ushort error_code = 0;
-                        if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x00, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                        if (E_SIW_RET.OK == _parameter_exchange(port, true, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                         {
                             complete_device_info.vendorID = (ushort)(read_buffer[7] << 8 | read_buffer[8]);
                             // The device ID is three big-endian bytes, 9..11. For example, 01 02
@@ -1935,17 +1935,17 @@ namespace SolvoTra.SerialInterfaceWrapper
                             complete_device_info.processDataIn = (byte)(read_buffer[5]);
                             complete_device_info.processDataOut = (byte)(read_buffer[6]);
                             complete_device_info.functionID = (ushort)(read_buffer[12] << 8 | read_buffer[13]);
-                            if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x13, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                            if (E_SIW_RET.OK == _parameter_exchange(port, true, (ushort)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductID, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 complete_device_info.productID = Encoding.UTF8.GetString(read_buffer);
                             else complete_device_info.productID = "-";
 
-                            if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x15, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                            if (E_SIW_RET.OK == _parameter_exchange(port, true, (ushort)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.SerialNumber, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 complete_device_info.serialNumber = Encoding.UTF8.GetString(read_buffer);
                             else complete_device_info.serialNumber = "-";
-                            if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x10, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                            if (E_SIW_RET.OK == _parameter_exchange(port, true, (ushort)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.VendorName, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 complete_device_info.vendorName = Encoding.UTF8.GetString(read_buffer);
                             else complete_device_info.vendorName = "-";
-                            if (E_SIW_RET.OK == _parameter_exchange(port, true, 0x12, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                            if (E_SIW_RET.OK == _parameter_exchange(port, true, (ushort)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductName, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 complete_device_info.productName = Encoding.UTF8.GetString(read_buffer);
                             else complete_device_info.productName = "-";
                             return E_SIW_RET.OK;
@@ -2258,7 +2258,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             byte[] master_command = new byte[1] { 0x99 };
                             IOL_enumerations.E_PARAM_REQUEST_STATE e_param_request_state = IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS;
                             ushort error_code = 0;
-                            _parameter_exchange(port, false, 0x00, 1, ref master_command, ref e_param_request_state, ref error_code);
+                            _parameter_exchange(port, false, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 1, ref master_command, ref e_param_request_state, ref error_code);
                         }
                         else
                             SerialInterface.PD_Out_Invalid(port);
@@ -2268,7 +2268,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                         byte[] master_command = new byte[1] { 0x98 };
                         IOL_enumerations.E_PARAM_REQUEST_STATE e_param_request_state = IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS;
                         ushort error_code = 0;
-                        _parameter_exchange(port, false, 0x00, 1, ref master_command, ref e_param_request_state, ref error_code);
+                        _parameter_exchange(port, false, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 1, ref master_command, ref e_param_request_state, ref error_code);
                     }
                     else
                         SerialInterface.PD_Out_Valid(port);
