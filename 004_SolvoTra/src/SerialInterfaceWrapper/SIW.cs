@@ -450,7 +450,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                 byte[] read_buffer = null;
                 // Index 0 is read to get the device's identity. The vendor ID sits big-endian in
                 // bytes 7 and 8, which is the same layout Connecteddevice_getinfo decodes.
-                if (E_SIW_RET.OK != Parameter_read((ushort)port, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                if (E_SIW_RET.OK != Parameter_read(port, (ushort)IOL_helper_methods.E_IOL_PREDEFINED_INDICES.DIRECT_PARAMETER_PAGE, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                 {
                     e_dfu_ret = E_DFU_RET.ISDU_READ_ERROR;
                 }
@@ -459,7 +459,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                     if (iol_firmware.MetaInfo.VendorID == ((read_buffer[7]<<8)|read_buffer[8]))
                     {
                         read_buffer = null;
-                        if (E_SIW_RET.OK != Parameter_read((ushort)port, HWIDKEY_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                        if (E_SIW_RET.OK != Parameter_read(port, HWIDKEY_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                         {
                             e_dfu_ret = E_DFU_RET.CAN_NOT_READ_HWIDKEY;
                         }
@@ -484,7 +484,7 @@ namespace SolvoTra.SerialInterfaceWrapper
             if (e_dfu_ret == E_DFU_RET.OK)
             {
                 byte[] read_buffer = null;
-                if (E_SIW_RET.OK == Parameter_read((ushort)port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                if (E_SIW_RET.OK == Parameter_read(port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                 {
                     // Password, unlock and confirmation steps run only when the device is still in
                     // standard mode. If it already reports bootloader mode, these are skipped and
@@ -499,7 +499,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             {
                                 byte[] write_buffer = new byte[0];
                                 write_buffer = Encoding.UTF8.GetBytes(password);
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, FW_PASSWORD_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, FW_PASSWORD_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                     e_dfu_ret = E_DFU_RET.INCORRECT_PASSWORD;
                             }
                             else
@@ -518,7 +518,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             for (ushort idx = 0; idx < list.Count && e_dfu_ret == E_DFU_RET.OK; idx++)
                             {
                                 byte[] write_buffer = list[idx];
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                     e_dfu_ret = E_DFU_RET.CAN_NOT_CHANGE_TO_BOOTLOADER_MODE;
                             }
                         }
@@ -531,7 +531,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             const byte MAX_ATTEMPTS = 3;
                             byte idx = MAX_ATTEMPTS;
                             while(idx>0)
-                                if ((E_SIW_RET.OK != Parameter_read((ushort)port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS) || read_buffer == null || read_buffer[0] != (byte)E_BOOTMODE_STATUS.ACTIVE)
+                                if ((E_SIW_RET.OK != Parameter_read(port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS) || read_buffer == null || read_buffer[0] != (byte)E_BOOTMODE_STATUS.ACTIVE)
                                 {
                                     if (--idx == 0)
                                     {
@@ -551,7 +551,7 @@ namespace SolvoTra.SerialInterfaceWrapper
             if (e_dfu_ret == E_DFU_RET.OK)
             {
                 // Firmware images always go to blob id 1.
-                e_blob_ret = _writeBlob(port, (Int16)1, iol_firmware.Blob.BlobData);
+                e_blob_ret = _writeBlob(port, 1, iol_firmware.Blob.BlobData);
                 if (e_blob_ret == E_BLOB_RET.OK)
                 {
                     //4. Write the BM_ACTIVATE into the Standard command (->write)
@@ -561,7 +561,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                     const byte MAX_ATTEMPTS = 3;
                     byte idx = MAX_ATTEMPTS;
                     while(idx>0)
-                        if (E_SIW_RET.OK != Parameter_write((ushort)port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                        if (E_SIW_RET.OK != Parameter_write(port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                         {
                             if (--idx == 0)
                             {
@@ -585,7 +585,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                     const byte MAX_ATTEMPTS = 3;
                     byte idx = MAX_ATTEMPTS;
                     while(idx>0)
-                        if ((E_SIW_RET.OK != Parameter_read((ushort)port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS) || read_buffer[0] != (byte)E_BOOTMODE_STATUS.INACTIVE)
+                        if ((E_SIW_RET.OK != Parameter_read(port, BOOTMODE_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS) || read_buffer[0] != (byte)E_BOOTMODE_STATUS.INACTIVE)
                         {
                             if (--idx == 0)
                             {
@@ -600,7 +600,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                 if (b_set_back_to_standard_mode)
                 {
                     byte[] write_buffer = new byte[] { (byte)E_BOOTLOAD_SYSCOMMAND.RESET_DEVICE };
-                    Parameter_write((ushort)port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code);
+                    Parameter_write(port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code);
                 }
             }
             return e_dfu_ret;
@@ -629,13 +629,13 @@ namespace SolvoTra.SerialInterfaceWrapper
 
             //1.Start the blob transfer with the chosen blob ID
             byte[] write_buffer = new byte[] { (byte)E_BLOB_COMMAND_t.BLOB_Start, Convert.ToByte((blob_id & 0xFF00) >> 8), Convert.ToByte(blob_id & 0xFF) };
-            if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+            if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
             {
                 e_blob_ret = E_BLOB_RET.CAN_NOT_START_BLOB_TRANSFER;
             }
             else
             {
-                if (E_SIW_RET.OK != Parameter_read((ushort)port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                if (E_SIW_RET.OK != Parameter_read(port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                 {
                     e_blob_ret = E_BLOB_RET.CAN_NOT_READ_BLOB_INFO;
                 }
@@ -684,7 +684,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                                 Array.Copy(blob.GetRange((int)start_idx, (int)bytes_per_transfer).ToArray(), 0, write_blob_buffer, 1, blob.GetRange((int)start_idx, (int)bytes_per_transfer).ToArray().Length);
                                 start_idx += bytes_per_transfer;
 
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_blob_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_blob_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                     e_blob_ret = E_BLOB_RET.SEGMENT_WRITE_ERROR;
                             }
                             // If everything is fine, then send last cycle with the last command
@@ -693,10 +693,10 @@ namespace SolvoTra.SerialInterfaceWrapper
                                 // The last frame is sized to the remaining bytes only, never
                                 // padded to the negotiated length.
                                 write_blob_buffer = new byte[no_of_bytes_last_transfer + 1];
-                                write_blob_buffer[0] = (byte)((byte)E_BLOB_COMMAND_t.BLOB_Last);
+                                write_blob_buffer[0] = (byte)E_BLOB_COMMAND_t.BLOB_Last;
                                 Array.Copy(blob.GetRange((int)start_idx, (int)no_of_bytes_last_transfer).ToArray(), 0, write_blob_buffer, 1, blob.GetRange((int)start_idx, (int)no_of_bytes_last_transfer).ToArray().Length);
 
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_blob_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_blob_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                     e_blob_ret = E_BLOB_RET.LAST_SEGMENT_WRITE_ERROR;
                             }
                             //3.Calculate blob CRC and transfer it to Device 
@@ -710,7 +710,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                                 uint crc = CRC.CalculateCRC(bytes);
                                 write_buffer = new byte[] { (byte)E_BLOB_COMMAND_t.BLOB_CRC, (byte)(crc>>24), (byte)(((crc&0xFF0000)>>16)), (byte)((crc&0xFF00)>>8), (byte)(crc&0xFF)};
 
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 {
                                     // Only a CRC failure sends an abort here. Segment or finish
                                     // failures return without an abort.
@@ -723,7 +723,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             {
                                 write_buffer = new byte[] { (byte)E_BLOB_COMMAND_t.BLOB_Finish };
 
-                                if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                                if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                     e_blob_ret = E_BLOB_RET.BLOB_FINISH_WRITE_ERROR;
                             }
                         }
@@ -762,13 +762,13 @@ namespace SolvoTra.SerialInterfaceWrapper
 
             //1.Start the blob transfer with the chosen blob ID
             byte[] write_buffer = new byte[] { (byte)E_BLOB_COMMAND_t.BLOB_Start, Convert.ToByte((blob_id & 0xFF00) >> 8), Convert.ToByte(blob_id & 0xFF) };
-            if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+            if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
             {
                 e_blob_ret = E_BLOB_RET.CAN_NOT_START_BLOB_TRANSFER;
             }
             else
             {
-                if (E_SIW_RET.OK != Parameter_read((ushort)port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                if (E_SIW_RET.OK != Parameter_read(port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                 {
                     e_blob_ret = E_BLOB_RET.CAN_NOT_READ_BLOB_INFO;
                 }
@@ -792,7 +792,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                         while (!b_iolfw_trasnfer_finished && e_blob_ret == E_BLOB_RET.OK)
                         {
                             read_buffer = null;
-                            if (E_SIW_RET.OK != Parameter_read((ushort)port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS || read_buffer == null || read_buffer.Length == 0)
+                            if (E_SIW_RET.OK != Parameter_read(port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS || read_buffer == null || read_buffer.Length == 0)
                             {
                                 e_blob_ret = E_BLOB_RET.SEGMENT_READ_ERROR;
                             }
@@ -826,7 +826,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                             read_buffer = null;
                             // The CRC frame must be exactly 5 bytes: the command plus a big-endian
                             // CRC32.
-                            if (E_SIW_RET.OK != Parameter_read((ushort)port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS || read_buffer == null || read_buffer.Length != 5)
+                            if (E_SIW_RET.OK != Parameter_read(port, BLOB_CH_INDEX, 0, ref read_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS || read_buffer == null || read_buffer.Length != 5)
                             {
                                 e_blob_ret = E_BLOB_RET.CRC_READ_ERROR;
                             }
@@ -858,7 +858,7 @@ namespace SolvoTra.SerialInterfaceWrapper
                         {
                             write_buffer = new byte[] { (byte)E_BLOB_COMMAND_t.BLOB_Finish };
 
-                            if (E_SIW_RET.OK != Parameter_write((ushort)port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
+                            if (E_SIW_RET.OK != Parameter_write(port, BLOB_CH_INDEX, 0, write_buffer, ref e_param_request_state, ref error_code) || e_param_request_state != IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                                 e_blob_ret = E_BLOB_RET.BLOB_FINISH_WRITE_ERROR;
                         }
                     }
@@ -940,7 +940,7 @@ namespace SolvoTra.SerialInterfaceWrapper
             {
                 _port_started_events[port].Set();
                 if (_port_fault_callback != null)
-                    _port_fault_callback((ushort)port, (IOL_enumerations.E_PORTFAULT)((status_bytes[1] >> 4) & 0x0F));
+                    _port_fault_callback(port, (IOL_enumerations.E_PORTFAULT)((status_bytes[1] >> 4) & 0x0F));
             }
             // The last fault is updated every cycle, including back to zero. The blob and firmware
             // entry points rely on it.
@@ -1011,11 +1011,11 @@ namespace SolvoTra.SerialInterfaceWrapper
                 iol_event.e_mode = (IOL_enumerations.E_EVENT_MODE)mode;
                 iol_event.e_type = (IOL_enumerations.E_EVENT_TYPE)type;
                 iol_event.e_origin = (IOL_enumerations.E_EVENT_ORIGIN)origin;
-                iol_event.event_code = (UInt16)eventcode;
+                iol_event.event_code = eventcode;
                 _iol_events[port].Add(iol_event);
                 _b_event_read_in_progress[port] = false;
                 if (was_empty != 0 && _event_occured_callback != null)
-                    _event_occured_callback((ushort)port);
+                    _event_occured_callback(port);
             }
         }
 
