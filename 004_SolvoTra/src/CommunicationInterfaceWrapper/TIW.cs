@@ -556,14 +556,11 @@ namespace SolvoTra.CommunicationInterfaceWrapper
         /// guaranteed for the duration of the call. Port bytes arrive one-based (1 to 8) and are
         /// turned into zero-based indices, so a port byte of 0 would wrap to 65535.
         /// </summary>
-        static private void event_callback(E_DUT_EVENT e_dE, IntPtr dataPtr, uint s)
+        static private void event_callback(E_DUT_EVENT e_dutEvent, IntPtr dataPtr, uint size)
         {
 
-            byte[] data = new byte[s];
-            System.Runtime.InteropServices.Marshal.Copy(dataPtr, data, 0, (int)s); //Creation copy buffer
-            E_DUT_EVENT e_dutEvent = e_dE;
-            byte[] buffer = new byte[data.Length];
-            Array.Copy(data, buffer, data.Length);
+            byte[] buffer = new byte[size];
+            System.Runtime.InteropServices.Marshal.Copy(dataPtr, buffer, 0, (int)size); //Creation copy buffer
             Event one_event = new Event();
 
             if (e_dutEvent == E_DUT_EVENT.eCONNECTION_STATUS_CHANGED)
