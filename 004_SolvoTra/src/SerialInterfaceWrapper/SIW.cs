@@ -2401,13 +2401,13 @@ namespace SolvoTra.SerialInterfaceWrapper
             {
                 if (port < SerialInterface.MasterInfo.numOfPorts)
                 {
-                    byte[] _Port_Status_bytes = new byte[2];
-                    bool _b_Port_Status_DataStorageUpdated = false;
-                    SerialInterface.StatusBytes_Get(port, ref _Port_Status_bytes, ref _b_Port_Status_DataStorageUpdated);
+                    byte[] status_bytes = new byte[2];
+                    bool b_ds_updated = false;
+                    SerialInterface.StatusBytes_Get(port, ref status_bytes, ref b_ds_updated);
                     // Blob and firmware transfers require no recorded fault and the operating bit
                     // 0x40. Otherwise DEVICE_NOT_IN_IOLINK is returned without touching the
                     // device.
-                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(_Port_Status_bytes[0] & 0x40) != 0)
+                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(status_bytes[0] & 0x40) != 0)
                     {
                         blob_ret = _readBlob(port, blob_id, ref blob);
                         if (blob_ret != E_BLOB_RET.OK)
@@ -2438,10 +2438,10 @@ namespace SolvoTra.SerialInterfaceWrapper
             {
                 if (port < SerialInterface.MasterInfo.numOfPorts)
                 {
-                    byte[] _Port_Status_bytes = new byte[2];
-                    bool _b_Port_Status_DataStorageUpdated = false;
-                    SerialInterface.StatusBytes_Get(port, ref _Port_Status_bytes, ref _b_Port_Status_DataStorageUpdated);
-                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(_Port_Status_bytes[0] & 0x40) != 0)
+                    byte[] status_bytes = new byte[2];
+                    bool b_ds_updated = false;
+                    SerialInterface.StatusBytes_Get(port, ref status_bytes, ref b_ds_updated);
+                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(status_bytes[0] & 0x40) != 0)
                     {
                         blob_ret = _writeBlob(port, blob_id, blob);
                         if (blob_ret != E_BLOB_RET.OK)
@@ -2472,10 +2472,10 @@ namespace SolvoTra.SerialInterfaceWrapper
             {
                 if (port < SerialInterface.MasterInfo.numOfPorts)
                 {
-                    byte[] _Port_Status_bytes = new byte[2];
-                    bool _b_Port_Status_DataStorageUpdated = false;
-                    SerialInterface.StatusBytes_Get(port, ref _Port_Status_bytes, ref _b_Port_Status_DataStorageUpdated);
-                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(_Port_Status_bytes[0] & 0x40) != 0)
+                    byte[] status_bytes = new byte[2];
+                    bool b_ds_updated = false;
+                    SerialInterface.StatusBytes_Get(port, ref status_bytes, ref b_ds_updated);
+                    if (_e_last_portfault[port] == IOL_enumerations.E_PORTFAULT.NOFAULT && (byte)(status_bytes[0] & 0x40) != 0)
                     {
                         e_dfu_ret = _device_Firmware_upgrade(port, iolfw_file_path, ref e_blob_ret, password);
                         if (e_dfu_ret != E_DFU_RET.OK)
