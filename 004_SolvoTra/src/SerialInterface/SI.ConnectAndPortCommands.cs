@@ -39,7 +39,7 @@ namespace SolvoTra.SerialInterface
          ushort PDInLength = 0;
          ushort PDOutLength = 0;
 
-         _masterInfo.requestedNumOfPorts = Convert.ToUInt16(number_of_ports);
+         _masterInfo.requestedNumOfPorts = number_of_ports;
 
          _masterInfo.interleave = interleave;
          _masterInfo.PDSlicesLength = pd_slices_length;
@@ -344,7 +344,7 @@ namespace SolvoTra.SerialInterface
                   _canDevice.Close();
                   break;
                case E_COMINTERFACE_t.USB_FTDI_USB_SPI:
-                  ((dynamic)_RV18_port).Close();
+                  _RV18_port.Close();
                   break;
                case E_COMINTERFACE_t.SERIALPORT:
                   _serialPort.Close();
@@ -429,7 +429,7 @@ namespace SolvoTra.SerialInterface
       internal bool Is_ConnectionDisconnected()
       {
          // More than 6 missed telegrams in a row counts as a lost connection; 6 or fewer do not.
-         if (this._missedTelegrams > 6)
+         if (this._missedTelegrams > MAXLOSTTELEGRAMS)
          {
             return true;
          }

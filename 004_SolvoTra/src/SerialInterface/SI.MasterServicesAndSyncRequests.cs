@@ -160,7 +160,7 @@ namespace SolvoTra.SerialInterface
                 _pauseTelegramSendingThread();
                 ushort numOfBytesToSend = 8;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 49; //STI service Code: Set IP Settings
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_SETIPINFO; //STI service Code: Set IP Settings
                 telegram[1] = Convert.ToByte(numOfBytesToSend);
                 telegram[2] = Convert.ToByte(fixip);
                 // ipaddress must hold at least 4 bytes.
@@ -254,7 +254,7 @@ namespace SolvoTra.SerialInterface
             // sending thread.
             ushort numOfBytesToSend = 3;            
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 80; //STI service Code: sende mir alle PHY Events vorhanden
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETMASTERPHYEVENT; //STI service Code: sende mir alle PHY Events vorhanden
             telegram[1] = (byte)numOfBytesToSend;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             // The command buffer is shared with the sending thread, so additions take the buffer
@@ -279,7 +279,7 @@ namespace SolvoTra.SerialInterface
                 // bytes stay zero.
                 ushort numOfBytesToSend = 8;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 96; //STI service Code: EMC Mode
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_EMCTESTERMODE; //STI service Code: EMC Mode
                 telegram[1] = Convert.ToByte(numOfBytesToSend);
                 _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
                 state = _sendTelegramSynchron(telegram, numOfBytesToSend, 200, true,false, 6);
@@ -316,7 +316,7 @@ namespace SolvoTra.SerialInterface
             // master's answer.
             ushort numOfBytesToSend = 6;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 81; //STI service Code: SIO Sensor Type
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETSENDORTYPESIO; //STI service Code: SIO Sensor Type
             telegram[1] = (byte)numOfBytesToSend;
             // The port number is truncated to one byte.
             telegram[2] = (byte)port;
@@ -450,11 +450,11 @@ namespace SolvoTra.SerialInterface
             {
                 string caption = null;
 
-                foreach (ManagementObject envVar in searcher.Get())
+                foreach (ManagementObject pnpDevice in searcher.Get())
                 {
-                    if (envVar != null)
+                    if (pnpDevice != null)
                     {
-                        object captionObj = envVar["Caption"];
+                        object captionObj = pnpDevice["Caption"];
                         if (captionObj != null)
                         {
                             caption = captionObj.ToString();
@@ -571,7 +571,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 42;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 4; //STI service Code: Konfiguriere Port
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETCNFPAR; //STI service Code: Konfiguriere Port
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             telegram[3] = (byte)_portSetting[port].e_operatingmode;
@@ -647,7 +647,7 @@ namespace SolvoTra.SerialInterface
             {
                 ushort numOfBytesToSend = 4;
                 byte[] telegram = new byte[numOfBytesToSend];
-                telegram[0] = 5; //STI service Code: Port Status
+                telegram[0] = (byte)E_FNCID_t.E_FNCID_GETCNFPAR; //STI service Code: Port Status
                 telegram[1] = (byte)numOfBytesToSend;
                 telegram[2] = (byte)port;
                 _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -771,7 +771,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 3;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 48; //STI service Code: Get IP Info
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETIPINFO; //STI service Code: Get IP Info
             telegram[1] = Convert.ToByte(numOfBytesToSend);
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             // Stale bytes are cleared so the answer parsed below belongs to this request.
@@ -826,7 +826,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 3;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 2; //STI service Code: Port Number                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETPDI; //STI service Code: Port Number                
             telegram[1] = (byte)numOfBytesToSend;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             if (_sendTelegramSynchron(telegram, numOfBytesToSend, _InitializationTimeout_ms, false, false, 6))
@@ -863,7 +863,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 7; //STI service Code: Get Data Storage Header                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETDSHDR; //STI service Code: Get Data Storage Header                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -886,7 +886,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 9; //STI service Code: Download Data Storage                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_DWNDS; //STI service Code: Download Data Storage                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -909,11 +909,11 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 5;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 25; //STI service Code: Download Data Storage Short                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_DWNDS_SHORT; //STI service Code: Download Data Storage Short                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)port;
             // The meaning of 0x01 is not given here; it is sent as shown.
-            telegram[3] = (byte)0x01;
+            telegram[3] = 0x01;
 
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
             if (_sendTelegramSynchron(telegram, numOfBytesToSend, _InitializationTimeout_ms, false, false, 6))
@@ -936,7 +936,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 16; //STI service Code: Firmware Upgrade Mode                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_FIRMWAREUPGRADEMODE; //STI service Code: Firmware Upgrade Mode                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)fw_type;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -970,14 +970,14 @@ namespace SolvoTra.SerialInterface
         /// Gets the info.
         /// </summary>
         /// <param name="e_info">The e_info.</param>
-        /// <param name="stemp">The stemp.</param>
+        /// <param name="infoText">The info text.</param>
         /// <param name="answer">The answer.</param>
         /// <returns>System.Boolean.</returns>
-        private bool _sendGetInfo(E_INFO_t e_info, ref string stemp, ref byte[] answer)
+        private bool _sendGetInfo(E_INFO_t e_info, ref string infoText, ref byte[] answer)
         {
             ushort numOfBytesToSend = 4;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 0; //STI service Code: Info                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_GETINFO; //STI service Code: Info                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)e_info;
             _addChecksumByte(telegram, numOfBytesToSend); //Checksum-Byte hinzufügen
@@ -994,7 +994,7 @@ namespace SolvoTra.SerialInterface
                         buffer[i] = _commBuffer.answerBuffer[i + 3];
                     }
                     while (buffer[numOfBytes++] != (byte)0 && (numOfBytes < buffer.Length)) ;
-                    stemp = Encoding.UTF8.GetString(buffer, 0, numOfBytes);
+                    infoText = Encoding.UTF8.GetString(buffer, 0, numOfBytes);
 
                     ushort length = Convert.ToUInt16(_commBuffer.answerBuffer.Count - 4);
                     if (length > 0)
@@ -1033,7 +1033,7 @@ namespace SolvoTra.SerialInterface
         {
             ushort numOfBytesToSend = 7;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 1; //STI service Code: Set PD Output                
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETPDI; //STI service Code: Set PD Output                
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)(_pdstreams.PDOutStreamLength >> 8);
             telegram[3] = (byte)(_pdstreams.PDOutStreamLength);
@@ -1062,7 +1062,7 @@ namespace SolvoTra.SerialInterface
             // Same telegram as _sendSetPDI but queued for the sending thread instead of awaited.
             ushort numOfBytesToSend = 7;
             byte[] telegram = new byte[numOfBytesToSend];
-            telegram[0] = 1; //STI service Code: Set PD Output
+            telegram[0] = (byte)E_FNCID_t.E_FNCID_SETPDI; //STI service Code: Set PD Output
             telegram[1] = (byte)numOfBytesToSend;
             telegram[2] = (byte)(_pdstreams.PDOutStreamLength >> 8);
             telegram[3] = (byte)(_pdstreams.PDOutStreamLength);
@@ -1281,25 +1281,25 @@ namespace SolvoTra.SerialInterface
         {
             // The telegram is split into CAN frames of up to 8 data bytes; the frame count is the
             // length divided by 8, rounded up, e.g. 42 bytes give 6 frames, the last with 2 bytes.
-            VSCAN_MSG[] messages = new VSCAN_MSG[(telegram.Length - 1 + 8) / 8];
+            VSCAN_MSG[] messages = new VSCAN_MSG[(telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH];
 
-            for (uint messageCounter = 0; messageCounter < (telegram.Length - 1 + 8) / 8; messageCounter++)
+            for (uint messageCounter = 0; messageCounter < (telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH; messageCounter++)
             {
                 // The frame index is used as the CAN ID, so the order of the pieces can be
                 // restored.
                 messages[messageCounter].Id = messageCounter;
-                byte px = Convert.ToByte(((telegram.Length - (messageCounter * 8)) >= 8) ? 8 : (telegram.Length - (messageCounter * 8)));
-                messages[messageCounter].Data = new Byte[8];
-                for (ushort i = 0; i < px; i++)
+                byte frameDataLength = Convert.ToByte(((telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)) >= CAN_PAYLOAD_LENGTH) ? CAN_PAYLOAD_LENGTH : (telegram.Length - (messageCounter * CAN_PAYLOAD_LENGTH)));
+                messages[messageCounter].Data = new Byte[CAN_PAYLOAD_LENGTH];
+                for (ushort i = 0; i < frameDataLength; i++)
                 {
-                    messages[messageCounter].Data[i] = telegram[(messageCounter * 8) + i];
+                    messages[messageCounter].Data[i] = telegram[(messageCounter * CAN_PAYLOAD_LENGTH) + i];
                 }
-                messages[messageCounter].Size = px;
+                messages[messageCounter].Size = frameDataLength;
                 messages[messageCounter].Flags = Constants.VSCAN_FLAGS_STANDARD;
             }
 
             uint written = 0;
-            _canDevice.Write(messages, Convert.ToUInt32((telegram.Length - 1 + 8) / 8), ref written);
+            _canDevice.Write(messages, Convert.ToUInt32((telegram.Length - 1 + CAN_PAYLOAD_LENGTH) / CAN_PAYLOAD_LENGTH), ref written);
             // Flush pushes the queued frames to the bus at once.
             _canDevice.Flush();
         }

@@ -277,10 +277,10 @@ namespace SolvoTra.SerialInterface
                 }
                 else if (_dataStorage[portnumber].LastCommand == E_DS_DOWNLOAD_COMMAND_t.DOWNLOAD)
                 {
-                    ushort idx2;
-                    idx2 = telegram[idx++];
-                    idx2 <<= 8;
-                    idx2 += telegram[idx++];
+                    ushort dsOffset;
+                    dsOffset = telegram[idx++];
+                    dsOffset <<= 8;
+                    dsOffset += telegram[idx++];
 
                     ushort length;
                     length = telegram[idx++];
@@ -294,7 +294,7 @@ namespace SolvoTra.SerialInterface
                         data[i] = telegram[idx + i];
                     }
 
-                    _dataStorage[portnumber].SetDS(idx2, length, data);
+                    _dataStorage[portnumber].SetDS(dsOffset, length, data);
                     if (_dataStorage[portnumber].Missing_bytes > 0)
                         DS_Download_Short(portnumber, E_DS_DOWNLOAD_COMMAND_t.DOWNLOAD);
                     else
@@ -306,22 +306,22 @@ namespace SolvoTra.SerialInterface
         private void _processDSDownloadTelegram(byte[] telegram)
         {
 
-            ushort requestNumber;
+            ushort telegramLength;
             byte idx;
             if (telegram[1] <= 1)
             {
-                requestNumber = telegram[2];
-                requestNumber <<= 8;
-                requestNumber += telegram[3];
+                telegramLength = telegram[2];
+                telegramLength <<= 8;
+                telegramLength += telegram[3];
                 idx = 4;
             }
             else
             {
-                requestNumber = telegram[1];
+                telegramLength = telegram[1];
                 idx = 2;
             }
 
-            int announcedLength = requestNumber - idx - 2;
+            int announcedLength = telegramLength - idx - 2;
             byte portnumber = telegram[idx++];
             if (portnumber >= _dataStorage.Length)
                 return;
@@ -456,7 +456,7 @@ namespace SolvoTra.SerialInterface
                         receivedStatus[1] = _commBuffer.answerBuffer[offset + 3 + (i * 2)];
                         _statusCallback(i, receivedStatus);
                     }
-                    if (_pdstreams.pdInsettings[(int)i].length != 0 || _pdstreams.pdInsettings[i].iq_length>0)
+                    if (_pdstreams.pdInsettings[i].length != 0 || _pdstreams.pdInsettings[i].iq_length>0)
                     {
 
                         try
@@ -521,7 +521,7 @@ namespace SolvoTra.SerialInterface
             {
                 if (_missedTelegrams == 0)
                     communication_request = null;
-                if(_missedTelegrams>6)
+                if(_missedTelegrams>MAXLOSTTELEGRAMS)
                 {
                     if (_connectionLostCallback != null)
                         _connectionLostCallback();
@@ -545,7 +545,7 @@ namespace SolvoTra.SerialInterface
                         }
                         else //Interleave
                         {
-                            byte[] actinterlivedtelegram = new byte[0];
+                            byte[] actinterleavedtelegram = new byte[0];
                             byte[] actIOtelegram = _assembleStatTelegram();
 
                             if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.IDLE)
@@ -561,25 +561,25 @@ namespace SolvoTra.SerialInterface
                             if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.IDLE)
                             {
                                 actIOtelegram[0] |= 0x80;
-                                actinterlivedtelegram = new byte[_interleaveRequestBuffer.request_length];
+                                actinterleavedtelegram = new byte[_interleaveRequestBuffer.request_length];
                                 for (int i = 0; i < _interleaveRequestBuffer.request_length; i++)
                                 {
-                                    actinterlivedtelegram[i] = 0;
+                                    actinterleavedtelegram[i] = 0;
                                 }
                             }
                             else if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.SENDING)
                             {
-                                actinterlivedtelegram = _interleaveRequestBuffer.GetNextTelegram();
+                                actinterleavedtelegram = _interleaveRequestBuffer.GetNextTelegram();
                                 actIOtelegram[0] = (byte)((byte)_interleaveRequestBuffer.e_fncid | 0x80);
                             }
                             else if (_interleaveRequestBuffer.e_interleave_buff_state == E_INTERLEAVE_BUFF_STATE_t.RECEIVING)
                             {
-                                actinterlivedtelegram = _interleaveRequestBuffer.GetNextTelegram();
+                                actinterleavedtelegram = _interleaveRequestBuffer.GetNextTelegram();
                                 actIOtelegram[0] = (byte)((byte)_interleaveRequestBuffer.e_fncid | 0x80);
                             }
-                            telegram = new byte[(actIOtelegram.Length + actinterlivedtelegram.Length)];
-                            Array.Copy(actinterlivedtelegram, 0, telegram, 2, actinterlivedtelegram.Length);
-                            Array.Copy(actIOtelegram, 2, telegram, 2 + actinterlivedtelegram.Length, actIOtelegram.Length - 2 - 1);
+                            telegram = new byte[(actIOtelegram.Length + actinterleavedtelegram.Length)];
+                            Array.Copy(actinterleavedtelegram, 0, telegram, 2, actinterleavedtelegram.Length);
+                            Array.Copy(actIOtelegram, 2, telegram, 2 + actinterleavedtelegram.Length, actIOtelegram.Length - 2 - 1);
                             telegram[0] = actIOtelegram[0];
                             telegram[1] = (byte)telegram.Length;
 
@@ -632,13 +632,13 @@ namespace SolvoTra.SerialInterface
 
         private bool _isEEPROMoperationInProgress()
         {
-            bool ispentinginEEPROMoperation = false;
+            bool eepromOperationInProgress = false;
             for (int i = 0; i < MasterInfo.numOfPorts; i++)
             {
                 if (DataStorage[i].IsDownloading)
-                    ispentinginEEPROMoperation = true;
+                    eepromOperationInProgress = true;
             }
-            return ispentinginEEPROMoperation;
+            return eepromOperationInProgress;
         }
         private byte[] _assembleStatTelegram()
         {
@@ -707,7 +707,7 @@ namespace SolvoTra.SerialInterface
                 telegram[offsetFromBeginning + _masterInfo.numOfPorts * 2 + i] = _pdstreams.GetPDOutStream(i);
             }
 
-            _addChecksumByte(telegram, System.Convert.ToUInt16(totalLength));
+            _addChecksumByte(telegram, totalLength);
 
             return telegram;
         }
@@ -854,7 +854,7 @@ namespace SolvoTra.SerialInterface
                         {
                             try
                             {
-                                if (!_serialPortWrite(telegram, (int)telegram.Length))
+                                if (!_serialPortWrite(telegram, telegram.Length))
                                 {
                                     _telegramSending = false;
                                     return false;
@@ -894,7 +894,7 @@ namespace SolvoTra.SerialInterface
                         receivedTelegramIsOK = _commBuffer.crcCheck() && _commBuffer.fncidCheck(telegram[0]);
                         if ((receivedTelegramIsOK == false) && (_commBuffer.answerBuffer.Count >= 3))
                         {
-                            if (_commBuffer.answerBuffer[0] == 0x7E && _commBuffer.answerBuffer[2] == 0x01) // FL BUS ERR
+                            if (_commBuffer.answerBuffer[0] == (byte)E_FNCID_t.E_IOLMA_GWA_FNCID_ERROR && _commBuffer.answerBuffer[2] == 0x01) // FL BUS ERR
                                 b_abort = true;
                         }
                     }
@@ -975,12 +975,12 @@ namespace SolvoTra.SerialInterface
 
         private byte[] _masterInfoTelegram(byte[] rawdata)
         {
-            byte[] processdatainanswer = new byte[3];
+            byte[] masterinfoanswer = new byte[3];
 
-            processdatainanswer[0] = rawdata[0];
-            processdatainanswer[1] = _masterInfoByte();
-            processdatainanswer[2] = _calculateCheckSum(processdatainanswer);
-            return processdatainanswer;
+            masterinfoanswer[0] = rawdata[0];
+            masterinfoanswer[1] = _masterInfoByte();
+            masterinfoanswer[2] = _calculateCheckSum(masterinfoanswer);
+            return masterinfoanswer;
         }
 
         private byte _masterInfoByte()
