@@ -1,4 +1,4 @@
-// The enumerations of the control tool SDK. The app (001) and the communication module (004)
+// The enumerations of the control tool SDK. The app and the communication module (STIWrapper)
 // name some members differently; where two names mean the same thing they share one value, so a
 // value set by one side compares equal to the name the other side uses.
 namespace SolvoTra.ControlTool.SDK.Enumerations
