@@ -874,11 +874,14 @@ namespace SolvoTra.STIWrapper
                         {
                             portConfiguration.ValidationAndBackup = ValidationAndBackupMode.TypeCompatibleV11WithRestore;
                         }
+                        else if (iolConfig.revision_id == 0x10)
+                        {
+                            portConfiguration.ValidationAndBackup = ValidationAndBackupMode.TypeCompatibleV10;
+                        }
                         else
                         {
-                            // Only the backup level is read back here, so a manual port without
-                            // backup always reads as NoDeviceCheck, whichever revision was
-                            // written.
+                            // TypeCompatibleV11 is written as NoDeviceCheck is, revision 1.1
+                            // without backup, so both read back as NoDeviceCheck.
                             portConfiguration.ValidationAndBackup = ValidationAndBackupMode.NoDeviceCheck;
                         }
                     }

@@ -610,7 +610,10 @@ namespace SolvoTra.CommunicationInterfaceWrapper
                     one_event.e_origin = (IOL_enumerations.E_EVENT_ORIGIN)((buffer[1] & 0x08) >> 3);
                     one_event.e_type = (IOL_enumerations.E_EVENT_TYPE)((buffer[1] & 0x30) >> 4);//2 bits
                     one_event.event_code = (UInt16)(buffer[2] << 8 | buffer[3]);
-                    m_iol_events[port].Add(one_event);
+                    lock (m_iol_events[port])
+                    {
+                        m_iol_events[port].Add(one_event);
+                    }
                 }
             }
             else if (e_dutEvent == E_DUT_EVENT.ePORT_STATUS_CHANGED)
@@ -1128,22 +1131,21 @@ namespace SolvoTra.CommunicationInterfaceWrapper
                     complete_device_info.processDataOut = readbuffer[6];
                     complete_device_info.functionID = (UInt16)((UInt16)readbuffer[12] << 8 | (UInt16)readbuffer[13]);
 
-                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.VendorName, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK)
+                    // A read that succeeds on the driver but ends with an ISDU error keeps the
+                    // previous readbuffer, so each field is taken only from a successful request.
+                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.VendorName, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                     {
-                        // A read that succeeds on the driver but ends with an ISDU error keeps the
-                        // previous readbuffer, so this field would decode the earlier index's
-                        // data.
                         complete_device_info.vendorName = System.Text.Encoding.UTF8.GetString(readbuffer);
                     }
-                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductName, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK)
+                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductName, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                     {
                         complete_device_info.productName = System.Text.Encoding.UTF8.GetString(readbuffer);
                     }
-                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductID, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK)
+                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.ProductID, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                     {
                         complete_device_info.productID = System.Text.Encoding.UTF8.GetString(readbuffer);
                     }
-                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.SerialNumber, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK)
+                    if (Parameter_read(port, (UInt16)IOL_helper_methods.E_IOL_OPTIONAL_INDICES.SerialNumber, 0, ref readbuffer, ref e_param_request_state, ref error_code) == E_TIW_RET.eOK && e_param_request_state == IOL_enumerations.E_PARAM_REQUEST_STATE.FINISHED_SUCCESS)
                     {
                         complete_device_info.serialNumber = System.Text.Encoding.UTF8.GetString(readbuffer);
                     }
@@ -1305,14 +1307,18 @@ namespace SolvoTra.CommunicationInterfaceWrapper
             }
             // Hands back all queued events for the port and empties the queue. Null, not an empty
             // array, means no events.
-            if (m_iol_events[port].Count > 0)
+            // The driver thread adds to the same list, so the copy and clear hold its lock.
+            lock (m_iol_events[port])
             {
-                iol_event = m_iol_events[port].ToArray();
-                m_iol_events[port].Clear();
-            }
-            else
-            {
-                iol_event = null;
+                if (m_iol_events[port].Count > 0)
+                {
+                    iol_event = m_iol_events[port].ToArray();
+                    m_iol_events[port].Clear();
+                }
+                else
+                {
+                    iol_event = null;
+                }
             }
             return E_TIW_RET.eOK;
         }

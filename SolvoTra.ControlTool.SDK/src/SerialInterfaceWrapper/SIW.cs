@@ -596,12 +596,12 @@ namespace SolvoTra.SerialInterfaceWrapper
                         else
                             idx = 0;
                 }
-                //6.If FW update failed, set back the device to the standard mode
-                if (b_set_back_to_standard_mode)
-                {
-                    byte[] write_buffer = new byte[] { (byte)E_BOOTLOAD_SYSCOMMAND.RESET_DEVICE };
-                    Parameter_write(port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code);
-                }
+            }
+            //6.If FW update failed, set back the device to the standard mode
+            if (b_set_back_to_standard_mode)
+            {
+                byte[] write_buffer = new byte[] { (byte)E_BOOTLOAD_SYSCOMMAND.RESET_DEVICE };
+                Parameter_write(port, 0x02, 0, write_buffer, ref e_param_request_state, ref error_code);
             }
             return e_dfu_ret;
         }
@@ -1012,7 +1012,11 @@ namespace SolvoTra.SerialInterfaceWrapper
                 iol_event.e_type = (IOL_enumerations.E_EVENT_TYPE)type;
                 iol_event.e_origin = (IOL_enumerations.E_EVENT_ORIGIN)origin;
                 iol_event.event_code = eventcode;
-                _iol_events[port].Add(iol_event);
+                // Events_get drains the queue from another thread, so both hold its lock.
+                lock (_iol_events[port])
+                {
+                    _iol_events[port].Add(iol_event);
+                }
                 _b_event_read_in_progress[port] = false;
                 if (was_empty != 0 && _event_occured_callback != null)
                     _event_occured_callback(port);
@@ -1223,6 +1227,60 @@ namespace SolvoTra.SerialInterfaceWrapper
                         if (master_info.PortTypes == null)
                             master_info.PortTypes = new E_PORT_TYPE_t[master_info.num_of_ports];
 
+                        // All per-port tables are sized from the reported port count. They are
+                        // made before the start, as the status and event callbacks index them from
+                        // the first cycle on. The public per-port calls assume Communication_start
+                        // has returned OK.
+                        _iol_events = new List<Event>[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                        {
+                            _iol_events[Port_Number] = new List<Event>();
+                        }
+                        _b_event_read_in_progress = new bool[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _b_event_read_in_progress[Port_Number] = false;
+
+                        _b_isdu_read_in_progress = new bool[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _b_isdu_read_in_progress[Port_Number] = false;
+                        _ISDU_answers = new ISDU_answer[master_info.num_of_ports];
+
+                        _isdu_events = new ManualResetEvent[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _isdu_events[Port_Number] = new ManualResetEvent(false);
+                        _port_started_events = new ManualResetEvent[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _port_started_events[Port_Number] = new ManualResetEvent(false);
+                        _operating_set_events = new ManualResetEvent[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _operating_set_events[Port_Number] = new ManualResetEvent(false);
+                        _operating_reset_events = new ManualResetEvent[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _operating_reset_events[Port_Number] = new ManualResetEvent(false);
+                        _e_last_portfault = new IOL_enumerations.E_PORTFAULT[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _e_last_portfault[Port_Number] = IOL_enumerations.E_PORTFAULT.NOFAULT;
+
+                        _parameter_exchange_mutex = new Mutex[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _parameter_exchange_mutex[Port_Number] = new Mutex();
+
+                        _operating_mode_mutex = new Mutex[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _operating_mode_mutex[Port_Number] = new Mutex();
+
+                        _b_pd_in_validity = new bool[master_info.num_of_ports];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _b_pd_in_validity[Port_Number] = false;
+                        _pd_in = new byte[master_info.num_of_ports][];
+                        for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
+                            _pd_in[Port_Number] = null;
+                        _dataStorageDownloadCounter = new ushort[master_info.num_of_ports];
+
+                        // The cycle time is kept for the data storage download timeout count
+                        // in _statusCallback.
+                        _si_dll_cycle_time = cycle_time;
+
                         if (SerialInterface.Start(cycle_time, b_short_isdu_answer_telegram))
                         {
                             for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
@@ -1231,58 +1289,6 @@ namespace SolvoTra.SerialInterfaceWrapper
                                 SerialInterface.DU_Start(Port_Number);
                                 SerialInterface.PD_Start(Port_Number);
                             }
-                            // All per-port tables are sized from the reported port count. They
-                            // exist only after a successful start, so the public per-port calls
-                            // assume Communication_start has returned OK.
-                            _iol_events = new List<Event>[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                            {
-                                _iol_events[Port_Number] = new List<Event>();
-                            }
-                            _b_event_read_in_progress = new bool[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _b_event_read_in_progress[Port_Number] = false;
-
-                            _b_isdu_read_in_progress = new bool[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _b_isdu_read_in_progress[Port_Number] = false;
-                            _ISDU_answers = new ISDU_answer[master_info.num_of_ports];
-
-                            _isdu_events = new ManualResetEvent[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _isdu_events[Port_Number] = new ManualResetEvent(false);
-                            _port_started_events = new ManualResetEvent[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _port_started_events[Port_Number] = new ManualResetEvent(false);
-                            _operating_set_events = new ManualResetEvent[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _operating_set_events[Port_Number] = new ManualResetEvent(false);
-                            _operating_reset_events = new ManualResetEvent[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _operating_reset_events[Port_Number] = new ManualResetEvent(false);
-                            _e_last_portfault = new IOL_enumerations.E_PORTFAULT[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _e_last_portfault[Port_Number] = IOL_enumerations.E_PORTFAULT.NOFAULT;
-
-                            _parameter_exchange_mutex = new Mutex[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _parameter_exchange_mutex[Port_Number] = new Mutex();
-
-                            _operating_mode_mutex = new Mutex[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _operating_mode_mutex[Port_Number] = new Mutex();
-
-                            _b_pd_in_validity = new bool[master_info.num_of_ports];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _b_pd_in_validity[Port_Number] = false;
-                            _pd_in = new byte[master_info.num_of_ports][];
-                            for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
-                                _pd_in[Port_Number] = null;
-                            _dataStorageDownloadCounter = new ushort[master_info.num_of_ports];
-
-                            // The cycle time is kept for the data storage download timeout count
-                            // in _statusCallback.
-                            _si_dll_cycle_time = cycle_time;
 
                             //Upload the data storage of each port, if it is not already being downloaded
                             for (ushort Port_Number = 0; Port_Number < master_info.num_of_ports; Port_Number++)
@@ -2293,12 +2299,15 @@ namespace SolvoTra.SerialInterfaceWrapper
                 {
                     // Reading drains the queue, so each event is returned once. An empty queue
                     // yields null, not an empty array.
-                    if (_iol_events[port].Count > 0)
+                    lock (_iol_events[port])
                     {
-                        iol_event = _iol_events[port].ToArray();
-                        _iol_events[port].Clear();
+                        if (_iol_events[port].Count > 0)
+                        {
+                            iol_event = _iol_events[port].ToArray();
+                            _iol_events[port].Clear();
+                        }
+                        else iol_event = null;
                     }
-                    else iol_event = null;
                     return E_SIW_RET.OK;
                 }
                 return E_SIW_RET.INVALID_PORT;

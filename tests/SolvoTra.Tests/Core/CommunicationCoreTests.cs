@@ -41,6 +41,8 @@ namespace SolvoTra.Tests.Core
             var badCrc = lines.ToArray();
             badCrc[3] = TestHex.Line(0x30, 0, row);
             Assert.Throws<ArgumentException>(() => Parse(string.Join(Environment.NewLine, badCrc)));
+            // a record cut after its type is refused by the record class too
+            Assert.ThrowsAny<Exception>(() => new HEXData(lines[3].Substring(0, 9)));
         }
 
         [Theory]

@@ -58,12 +58,15 @@ namespace SolvoTra.Tests.StiWrapper
             var device = _master.Device(1);
             var manual = new ManualPortModeConfiguration_t(device.VendorId, device.DeviceId,
                 ValidationAndBackupMode.TypeCompatibleV11WithBackupAndRestore, 5000, Pin2Configuration.Pin2ConfigurationNa);
+            var manualV10 = new ManualPortModeConfiguration_t(device.VendorId, device.DeviceId,
+                ValidationAndBackupMode.TypeCompatibleV10, 5000, Pin2Configuration.Pin2ConfigurationNa);
             var modes = new (AbstractPortConfiguration_t Set, PortMode Expected)[]
             {
                 (new DigitalInputPortConfiguration_t(), PortMode.PortModeDI),
                 (new DigitalOutputPortConfiguration_t(), PortMode.PortModeDO),
                 (new AutostartPortConfiguration_t(), PortMode.PortModeIOLinkAutostart),
                 (manual, PortMode.PortModeIOLink),
+                (manualV10, PortMode.PortModeIOLink),
                 (new DeactivatedPortConfiguration_t(), PortMode.PortModeInactive),
             };
             foreach (var (set, expected) in modes)
@@ -71,12 +74,13 @@ namespace SolvoTra.Tests.StiWrapper
                 Assert.Equal(Result_t.SuccessResult, _sti.SetPortConfiguration(2, set));
                 Assert.Equal(Result_t.SuccessResult, _sti.GetPortConfiguration(2, out var read));
                 Assert.Equal(expected, read.PortMode);
+                if (set is ManualPortModeConfiguration_t manualSet)
+                    Assert.Equal(manualSet.ValidationAndBackup, read.ValidationAndBackup);
                 if (set == manual)
                 {
                     Assert.Equal(device.VendorId, read.VendorId);
                     Assert.Equal(device.DeviceId, read.DeviceId);
                     Assert.Equal(5000u, read.CycleTime);
-                    Assert.Equal(ValidationAndBackupMode.TypeCompatibleV11WithBackupAndRestore, read.ValidationAndBackup);
                     // The port operated in autostart: the status reads back the second configuration's cycle time.
                     Until(() => _sti.GetPortStatus(2, out var status, out _) == Result_t.SuccessResult && status.MasterCycleTime == 5000);
                 }

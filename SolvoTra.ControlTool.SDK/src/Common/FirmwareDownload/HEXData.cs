@@ -56,9 +56,8 @@ namespace SolvoTra.Common.FirmwareDownload
 		}
 
 		/// <summary>
-		/// Parses one text record of the form ":LLAAAATT&lt;data&gt;CC". Parse failures are written
-		/// to the console and not rethrown, so a bad record yields a partly filled object. Data is
-		/// null if parsing fails before the type is known or if the checksum does not match.
+		/// Parses one text record of the form ":LLAAAATT&lt;data&gt;CC". Parse failures, a
+		/// checksum that does not match included, are written to the console and rethrown.
 		/// </summary>
 		public HEXData(string record)
 		{
@@ -121,6 +120,7 @@ namespace SolvoTra.Common.FirmwareDownload
 			catch (Exception ex)
 			{
 				Console.WriteLine("The selected firmware is damaged or it's Intel HEX file is incorrect. " + ex.Message);
+				throw;
 			}
 		}
 
